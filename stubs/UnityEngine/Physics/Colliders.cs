@@ -25,6 +25,9 @@ namespace UnityEngine
         internal static readonly List<Collider> All = new List<Collider>();
         internal int index = -1;
         internal bool live;
+        // Broadphase bookkeeping: the grid columns it is filed under, and the last query that took it.
+        internal bool placed, big;
+        internal int cx0, cz0, cx1, cz1, stamp;
         bool _enabled = true;
         internal ShapeState state = new ShapeState();
         bool _dirty = true;
@@ -76,10 +79,11 @@ namespace UnityEngine
         internal override void EngineAdded()
         {
             state = new ShapeState(); _chain = new Transform[4]; _lp = new Vector3[4]; _ls = new Vector3[4]; _lr = new Quaternion[4];
-            _chainLen = 0; _dirty = true; index = -1;
+            _chainLen = 0; _dirty = true; index = -1; placed = big = false;
             Fit();
             index = All.Count; All.Add(this);
             Relive();
+            Broad.fresh.Add(this);
         }
 
         internal override void EngineRemoved()
@@ -91,6 +95,7 @@ namespace UnityEngine
                 All.RemoveAt(All.Count - 1);
             }
             index = -1;
+            Broad.Remove(this);
             if (live) { live = false; Rigidbody.WakeAll(); }
         }
 
@@ -102,13 +107,14 @@ namespace UnityEngine
             if (now == live) return;
             live = now;
             _dirty = true;
-            if (!now) Rigidbody.WakeAll();
+            if (now) Broad.fresh.Add(this);
+            else { Broad.Remove(this); Rigidbody.WakeAll(); }
         }
 
         /// <summary>Sizes a new collider to the object's mesh, as the engine does.</summary>
         internal virtual void Fit() { }
 
-        internal void Dirty() { _dirty = true; }
+        internal void Dirty() { _dirty = true; if (live) Broad.fresh.Add(this); }
 
         /// <summary>The shape at the transform's pose now, rebuilt when the pose or a size changed.</summary>
         internal ShapeState Current()
@@ -128,6 +134,7 @@ namespace UnityEngine
             }
             var tr = transform;
             Build(tr.position, tr.rotation, tr.lossyScale, state);
+            Broad.Place(this);
             return state;
         }
 

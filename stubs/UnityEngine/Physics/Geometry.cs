@@ -209,19 +209,30 @@ namespace UnityEngine
                 t0 = Math.Max(t0, ta); t1 = Math.Min(t1, tb);
                 if (t0 > t1) return Sweep.Miss;
             }
-            // The gap is convex along the sweep: find its least value, then the first place it closes.
-            float a = t0, b = t1;
-            for (int i = 0; i < 50; i++)
+            // The gap shrinks no faster than the sweep moves, so stepping by the gap never passes
+            // the first touch; most sweeps touch or leave within a few steps.
+            float at = t0;
+            for (int i = 0; i < 24; i++)
+            {
+                float gapNow = F(at);
+                if (gapNow <= 1e-5f) { hitT = at; goto found; }
+                at += gapNow;
+                if (at > t1) return Sweep.Miss;
+            }
+            // A grazing sweep: the gap is convex along it, so find its least value, then the first
+            // place it closes.
+            float a = at, b = t1;
+            for (int i = 0; i < 40; i++)
             {
                 float m1 = a + (b - a) / 3f, m2 = b - (b - a) / 3f;
                 if (F(m1) <= F(m2)) b = m2; else a = m1;
             }
             float tm = (a + b) * 0.5f;
             if (F(tm) > 0f) return Sweep.Miss;
-            float lo2 = t0, hi2 = tm;
-            if (F(lo2) > 0f)
-                for (int i = 0; i < 50; i++) { float mid = (lo2 + hi2) * 0.5f; if (F(mid) > 0f) lo2 = mid; else hi2 = mid; }
+            float lo2 = at, hi2 = tm;
+            for (int i = 0; i < 40; i++) { float mid = (lo2 + hi2) * 0.5f; if (F(mid) > 0f) lo2 = mid; else hi2 = mid; }
             hitT = lo2;
+        found:
             Closest(p + dir * hitT, q + dir * hitT, ref P, out var onQ, out var onP);
             var gap = onQ - onP;
             float len = gap.magnitude;
@@ -346,17 +357,18 @@ namespace UnityEngine
         public static bool RayAabb(Vector3 o, Vector3 d, float maxDist, Vector3 min, Vector3 max)
         {
             float t0 = 0f, t1 = maxDist;
-            for (int i = 0; i < 3; i++)
-            {
-                float oi = o[i], di = d[i];
-                if (Math.Abs(di) < 1e-12f) { if (oi < min[i] || oi > max[i]) return false; continue; }
-                float ta = (min[i] - oi) / di, tb = (max[i] - oi) / di;
-                if (ta > tb) (ta, tb) = (tb, ta);
-                if (ta > t0) t0 = ta;
-                if (tb < t1) t1 = tb;
-                if (t0 > t1) return false;
-            }
-            return true;
+            return Slab(o.x, d.x, min.x, max.x, ref t0, ref t1) && Slab(o.y, d.y, min.y, max.y, ref t0, ref t1)
+                && Slab(o.z, d.z, min.z, max.z, ref t0, ref t1);
+        }
+
+        static bool Slab(float o, float d, float min, float max, ref float t0, ref float t1)
+        {
+            if (Math.Abs(d) < 1e-12f) return o >= min && o <= max;
+            float ta = (min - o) / d, tb = (max - o) / d;
+            if (ta > tb) (ta, tb) = (tb, ta);
+            if (ta > t0) t0 = ta;
+            if (tb < t1) t1 = tb;
+            return t0 <= t1;
         }
     }
 
@@ -405,12 +417,15 @@ namespace UnityEngine
             var ext = cmx - cmn;
             int axis = ext.x >= ext.y && ext.x >= ext.z ? 0 : ext.y >= ext.z ? 1 : 2;
             var keys = new float[count];
+            var ids = new int[count];
             for (int i = 0; i < count; i++)
             {
-                Corners(_order[start + i], out var a, out var b, out var c);
+                ids[i] = _order[start + i];
+                Corners(ids[i], out var a, out var b, out var c);
                 keys[i] = a[axis] + b[axis] + c[axis];
             }
-            Array.Sort(keys, _order, start, count);
+            Array.Sort(keys, ids);
+            Array.Copy(ids, 0, _order, start, count);
             int half = count / 2;
             int l = Build(start, half), r = Build(start + half, count - half);
             var node = _nodes[id]; node.left = l; node.right = r; _nodes[id] = node;

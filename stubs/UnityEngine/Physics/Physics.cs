@@ -178,12 +178,13 @@ namespace UnityEngine
             if (d.sqrMagnitude < 1e-12f || !(maxDist >= 0f)) return;
             d = d.normalized;
             bool trig = SeesTriggers(q);
-            var all = Collider.All;
+            var all = new List<Collider>();
+            Broad.Along(o, d, maxDist, all);
             for (int i = 0; i < all.Count; i++)
             {
                 var c = all[i];
                 if (!Passes(c, mask, trig)) continue;
-                var s = c.Current();
+                var s = c.state;
                 if (!s.ok || !Geo.RayAabb(o, d, maxDist, s.min, s.max)) continue;
                 if (RayCollider(c, o, d, maxDist, out var hit)) into.Add(hit);
             }
@@ -247,13 +248,14 @@ namespace UnityEngine
             var min = Vector3.Min(Vector3.Min(p, q), Vector3.Min(p + d * reach, q + d * reach)) - e;
             var max = Vector3.Max(Vector3.Max(p, q), Vector3.Max(p + d * reach, q + d * reach)) + e;
             bool trig = SeesTriggers(qt);
-            var all = Collider.All;
+            var all = new List<Collider>();
+            Broad.Near(min, max, all);
             var tris = new List<Prim>();
             for (int i = 0; i < all.Count; i++)
             {
                 var c = all[i];
                 if (!Passes(c, mask, trig)) continue;
-                var s = c.Current();
+                var s = c.state;
                 if (!s.ok || !Geo.AabbOverlap(s.min, s.max, min, max)) continue;
                 tris.Clear();
                 if (c is MeshCollider mc) mc.Tris(s, min, max, tris); else tris.Add(s.prim);
@@ -279,14 +281,15 @@ namespace UnityEngine
             var e = new Vector3(r, r, r);
             var min = Vector3.Min(p, q) - e; var max = Vector3.Max(p, q) + e;
             bool trig = SeesTriggers(qt);
-            var all = Collider.All;
+            var all = new List<Collider>();
+            Broad.Near(min, max, all);
             var tris = new List<Prim>();
             int n = 0;
             for (int i = 0; i < all.Count && n < results.Length; i++)
             {
                 var c = all[i];
                 if (!Passes(c, mask, trig)) continue;
-                var s = c.Current();
+                var s = c.state;
                 if (!s.ok || !Geo.AabbOverlap(s.min, s.max, min, max)) continue;
                 tris.Clear();
                 if (c is MeshCollider mc) mc.Tris(s, min, max, tris); else tris.Add(s.prim);
@@ -353,6 +356,7 @@ namespace UnityEngine
         public static void Simulate(float step)
         {
             if (!(step > 0f)) return;
+            Broad.Sync();
             var touching = new Dictionary<(Collider, Collider), Touch>(new Same());
             var inside = new Dictionary<(Collider, Collider), Touch>(new Same());
             var bodies = Rigidbody.All.ToArray();
@@ -418,7 +422,8 @@ namespace UnityEngine
                 foreach (var c in own) { mn = Vector3.Min(mn, c.Current().min); mx = Vector3.Max(mx, c.Current().max); }
                 var pad = new Vector3(0.05f, 0.05f, 0.05f) + Collider.Abs(v * dt) + Vector3.one * (w.magnitude * dt * (mx - mn).magnitude);
                 mn -= pad; mx += pad;
-                var all = Collider.All;
+                var all = new List<Collider>();
+                Broad.Near(mn, mx, all);
                 for (int i = 0; i < all.Count; i++)
                 {
                     var c = all[i];
@@ -516,11 +521,12 @@ namespace UnityEngine
         {
             b.Colliders(own);
             if (own.Count == 0) return;
-            var all = Collider.All;
+            var all = new List<Collider>();
             foreach (var A in own)
             {
                 var sa = A.Current();
                 if (!sa.ok) continue;
+                Broad.Near(sa.min, sa.max, all);
                 for (int i = 0; i < all.Count; i++)
                 {
                     var C = all[i];

@@ -25,8 +25,17 @@ namespace UnityEngine
         internal Vector3 movePos;
         internal Quaternion moveRot;
 
-        public Vector3 position { get => transform.position; set { transform.position = value; WakeUp(); } }
-        public Quaternion rotation { get => transform.rotation; set { transform.rotation = value; WakeUp(); } }
+        public Vector3 position { get => transform.position; set { transform.position = value; Placed(); } }
+        public Quaternion rotation { get => transform.rotation; set { transform.rotation = value; Placed(); } }
+
+        /// <summary>Placed through the body: queries see its colliders there at once.</summary>
+        void Placed()
+        {
+            WakeUp();
+            var cols = new List<Collider>();
+            Colliders(cols);
+            Broad.fresh.AddRange(cols);
+        }
         public Vector3 linearVelocity
         {
             get => _v;

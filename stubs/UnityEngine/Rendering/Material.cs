@@ -82,7 +82,7 @@ namespace UnityEngine
         readonly PropertyTable _props = new PropertyTable();
         readonly HashSet<string> _keywords = new HashSet<string>();
 
-        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Shader shader) { this.shader = shader; }
 
         /// <summary>A copy of the source: shader, values, keywords and queue.</summary>
         public Material(Material source)
