@@ -79,7 +79,7 @@ namespace Swing.UnityPort
                 // Outside the drp band and below the roof, see-through panes are set aside as
                 // shell glass, and only a few listed colours or overflowing boxes get built;
                 // everything else is counted as shelled and dropped.
-                if (!drp(y) && y < roofBaseY)
+                if (!IsWalkedStorey(y) && y < roofBaseY)
                 {
                     int c0 = (int)F(d, "c", 0f);
                     if (opacity < 0.999f && h > 4.842f
@@ -115,7 +115,7 @@ namespace Swing.UnityPort
                 bool visibleLight = F(d, "f", 0f) > 0.5f && h >= 2.9052f;
                 // Glass inside the drp band becomes a real glass piece, and only glass near the
                 // shell edge is also recorded as a pane.
-                bool innerGlass = opacity < 0.999f && drp(y)
+                bool innerGlass = opacity < 0.999f && IsWalkedStorey(y)
                                   && h > 4.842f
                                   && Mathf.Max(w, dd) > 3.6315f;
                 if (innerGlass && (Mathf.Abs(x) + Mathf.Max(w, dd) * 0.5f > shellHalfX - 2.9052f
@@ -162,7 +162,7 @@ namespace Swing.UnityPort
                     SwingBreakable.Mark(piece, mat, st, SwingBreakable.Toughness(sz, st));
                     breakables++;
                 }
-                if (F(d, "f", 0f) > 0.5f && drp(y))
+                if (F(d, "f", 0f) > 0.5f && IsWalkedStorey(y))
                 {
                     furnNow.Add(new ValueTuple<Transform, float, float, float, float, float, float>(piece, x, z, w, dd, y - h * 0.5f, y + h * 0.5f));
                     int c0 = (int)F(d, "c", 0f);
@@ -262,12 +262,12 @@ namespace Swing.UnityPort
                     SwingLightBake.AddEmitter(at, fixtureCol, 520f, 120f, 1.75f);
                     int k = lights.AddFixture(at / U, piece.GetComponent<Renderer>(), null, 0f, 0f);
                     fixtures++;
-                    if (drp(y))
+                    if (IsWalkedStorey(y))
                         fixtureRecs.Add(new ValueTuple<int, Renderer, float, float, float>
                             (k, piece.GetComponent<Renderer>(), x, z,
                              apronTop + Mathf.Floor((y - apronTop - Ft) / story) * story));
                 }
-                else if (opacity < 0.999f && drp(y) && h > 4.842f && boxFlat == null)
+                else if (opacity < 0.999f && IsWalkedStorey(y) && h > 4.842f && boxFlat == null)
                 {
                     float alongPane = Mathf.Max(w, dd);
                     var outward = -new Vector2(x, z);
@@ -291,7 +291,7 @@ namespace Swing.UnityPort
 
                 // Only unrotated solids in the band with no flat are passed on, with boxes 2.9052
                 // tall or less treated as low.
-                if (solid) { solidN++; if (q == null && drp(y) && boxFlat == null) drq(x, y, z, w, h, dd, h <= 2.9052f); }
+                if (solid) { solidN++; if (q == null && IsWalkedStorey(y) && boxFlat == null) drq(x, y, z, w, h, dd, h <= 2.9052f); }
                 else { decoN++; }
             }
 

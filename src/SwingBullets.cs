@@ -717,7 +717,7 @@ namespace Swing.UnityPort
             // A cruiser is a body shape like any other.
             if (cruiserNear)
             {
-                if (SwingCopCars.ShootAboard(a, b, t.v, h, out lightOnly, owner: t.owner)) return true;
+                if (SwingCopCars.ShootAboard(a, b, t.v, h, out lightOnly, by: t.owner)) return true;
                 if (SwingStoreResponders.ShootAboard(a, b, t.v, h, out lightOnly)) return true;
             }
             return false;

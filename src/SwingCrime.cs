@@ -11,7 +11,7 @@ namespace Swing.UnityPort
     // STOP IT = every crook down or held. Stay away long enough and they get
     // away. Being at the scene when it is stopped is what counts as a good deed.
 
-    public sealed class SwingCrime : MonoBehaviour
+    public sealed partial class SwingCrime : MonoBehaviour
     {
         // In the story the crimes only run while the story lets them, and the
         // check is every tick, so a crime in progress ends when the story

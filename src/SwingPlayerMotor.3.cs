@@ -331,7 +331,7 @@ namespace Swing.UnityPort
             normal.Normalize();
 
             if (webs)
-                webs.ReleaseBoth(upward: false);
+                webs.ReleaseBoth(applyReleaseBoost: false);
 
             // Outward speed is raised only up to normalSpeed; an already larger outward speed is
             // kept as it is.

@@ -244,7 +244,7 @@ namespace Swing.UnityPort {
     public void TakeHit(float nx, float nz, float force, float up, float hitCooldown = .25f, float? damage = null) {
       // cd is a per-hit cooldown: hits arriving inside it are dropped entirely, with no sound and
       // no damage.
-      if (cd > 0) return; if (!Takes) return; var hc = (pos + Vector3.up * 9f) / U; SwingSfx.PersonHit(this, hc);
+      if (cd > 0) return; if (!Takes) return; var hc = (pos + Vector3.up * 9f) / U; SwingSfx.PersonHit(this, hc, false, true);
       float len = Mathf.Sqrt(nx*nx + nz*nz); if (len < .0001f) len = 1f; nx /= len; nz /= len;
       if (mode == "ragdoll") { vel.x += nx*force*.22f; vel.z += nz*force*.22f; vel.y = Mathf.Max(vel.y, up*.2f); ragdollT = Mathf.Max(ragdollT, .7f); cd = Mathf.Min(.18f, hitCooldown); return; }
       grounded = false; hitT = Mathf.Max(hitT, .45f + force * .005f);
@@ -389,7 +389,7 @@ namespace Swing.UnityPort {
 
     void Present(float dt) {
       float h = Mathf.Sqrt(vel.x*vel.x + vel.z*vel.z);
-      var stepCad = Mathf.Clamp01((h-15f)/20f), runCad = Mathf.Clamp01((h-36f)/14f);
+      float stepCad = Mathf.Clamp01((h-15f)/20f), runCad = Mathf.Clamp01((h-36f)/14f);
       var cad = .61f - stepCad*.18f - runCad*.12f;
       var stride = Mathf.Min(5.8f, _rig.strideBase + h * _rig.strideCoefficient);
       var phaseSpeed = h * cad / (2f * Mathf.Max(.4f, stride));

@@ -248,7 +248,7 @@ namespace Swing.UnityPort
             public bool Backed = true;
 
             /// <summary>Moves in a few fixed steps rather than sliding.</summary>
-            public bool Stepped => Type != RowType.Slider || Step > 0f && (Max - Min) / Step <= 3.01f;
+            public bool Stepped => Type != RowType.Value || Step > 0f && (Max - Min) / Step <= 3.01f;
 
             /// <summary>
             /// A row shows under its DevTab when one is set, otherwise under its Group.

@@ -399,9 +399,9 @@ namespace Swing.UnityPort
         void ResScan()
         {
             _res.Clear();
-            foreach (Resolution x in Screen.resolutions) Add(x.width, x.height);
-            Add(NativeRes.x, NativeRes.y);
-            Add(Screen.width, Screen.height);
+            foreach (Resolution x in Screen.resolutions) AddResolution(x.width, x.height);
+            AddResolution(NativeRes.x, NativeRes.y);
+            AddResolution(Screen.width, Screen.height);
             // Sorted by width, then height: 1280 × 720, then 1280 × 1024, then 1920 × 1080.
             _res.Sort((a, b) => a.x == b.x ? a.y.CompareTo(b.y) : a.x.CompareTo(b.x));
             if (_rRes == null) return;

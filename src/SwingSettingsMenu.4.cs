@@ -83,7 +83,7 @@ namespace Swing.UnityPort
             // A stepped slider steps up and wraps to Min once it passes Max; the 0.001 allows for
             // float drift. Min 0, Max 1, Step 0.25: 0.75 goes to 1.0, and 1.0 goes to 0. A press
             // on a continuous slider does nothing.
-            if (r.Type == RowType.Slider) { if (r.Stepped) { float nx = r.Get() + r.Step; SetVal(r, nx > r.Max + 0.001f ? r.Min : nx); } return; }
+            if (r.Type == RowType.Value) { if (r.Stepped) { float nx = r.Get() + r.Step; SetVal(r, nx > r.Max + 0.001f ? r.Min : nx); } return; }
             Activate(r);
         }
 
@@ -196,7 +196,7 @@ namespace Swing.UnityPort
             ValueParts(r, box, L.k, out var valueR, out var barR);
             // A slider you can take — anywhere along the bar. A stepped one keeps its small segments: those are
             // presets, and dragging away from one would set something nobody picked.
-            if (r.Type == RowType.Slider && !r.Stepped)
+            if (r.Type == RowType.Value && !r.Stepped)
             {
                 // The grab area runs 8k past each end of the bar and the full row height.
                 var hit = new Rect(barR.x - 8f * L.k, box.y, barR.width + 16f * L.k, box.height);
@@ -472,7 +472,7 @@ namespace Swing.UnityPort
                 return;
             }
             // One continuous value reads as a BAR filling with it; the rest are a value a step at a time.
-            if (r.Type == RowType.Slider && !r.Stepped)
+            if (r.Type == RowType.Value && !r.Stepped)
             {
                 float f = Mathf.Clamp01(Mathf.InverseLerp(r.Min, r.Max, r.Get()));
                 float bh = Mathf.Max(2f, Mathf.Round(4f * k));

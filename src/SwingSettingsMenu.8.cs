@@ -354,26 +354,26 @@ namespace Swing.UnityPort
             // The list is rebuilt from scratch, so places that are gone drop out.
             _places.Clear();
             // The home is a place only when the apartment has a spawn source.
-            if (SwingApartment.SpawnSource != Vector3.zero) alc("LOCATIONS", "HOME", "the apartment", SwingRoomStart.HomeWorld, true, CCyan, null);
-            if (SwingGunRange.Built) alc("LOCATIONS", "GUN RANGE", "range and shoot house", SwingGunRange.Door, true, CRange, null);
-            if (SwingAlleyCourse.BlockBuilt) alc("LOCATIONS", "THE ALLEY", "the free-run course", SwingAlleyCourse.MissionStart, true, CCourse, null);
+            if (SwingApartment.SpawnSource != Vector3.zero) AddPlace("LOCATIONS", "HOME", "the apartment", SwingRoomStart.HomeWorld, true, CCyan, null);
+            if (SwingGunRange.Built) AddPlace("LOCATIONS", "GUN RANGE", "range and shoot house", SwingGunRange.Door, true, CRange, null);
+            if (SwingAlleyCourse.BlockBuilt) AddPlace("LOCATIONS", "THE ALLEY", "the free-run course", SwingAlleyCourse.MissionStart, true, CCourse, null);
             // Times Square is a real square on the overworld, not an exact spot.
-            alc("LOCATIONS", "TIMES SQUARE", "", new Vector3(0, 0, -950f) / U, false, CWaypoint, null);
-            if (SwingBoats.MarinaAt(out Vector3 marinaAt)) alc("LOCATIONS", "MARINA", "boats to take · the ripper", marinaAt, true, CMarina, null);
-            if (SwingCarrier.At(out _, out Vector3 carrierAt)) alc("LOCATIONS", "CARRIER", "USS Swing · F/A-18E and F-35C to fly", carrierAt, true, CCarrier, null);
+            AddPlace("LOCATIONS", "TIMES SQUARE", "", new Vector3(0, 0, -950f) / U, false, CWaypoint, null);
+            if (SwingBoats.MarinaAt(out Vector3 marinaAt)) AddPlace("LOCATIONS", "MARINA", "boats to take · the ripper", marinaAt, true, CMarina, null);
+            if (SwingCarrier.At(out _, out Vector3 carrierAt)) AddPlace("LOCATIONS", "CARRIER", "USS Swing · F/A-18E and F-35C to fly", carrierAt, true, CCarrier, null);
             Color swingHue = SwingAbilityWheel.ColourOf("SWING");
             Vector3? tallest = null;
             // The space ship, 4,200 m up, once it has been found.
-            if (SwingSpace.Active && SwingSpace.Discovered && !NoirMap) alc("LOCATIONS", "SPACE SHIP", "4,200 m up · no gravity", SwingSpace.HangarDeck, true, new Color(0.55f, 0.82f, 1f), null);
+            if (SwingSpace.Active && SwingSpace.Discovered && !NoirMap) AddPlace("LOCATIONS", "SPACE SHIP", "4,200 m up · no gravity", SwingSpace.HangarDeck, true, new Color(0.55f, 0.82f, 1f), null);
             // The warehouse is a place, discovered or not.
-            alc("LOCATIONS", "WAREHOUSE", "armed men inside", SwingWarehouseDistrict.Location / U, false, CWarehouse, null);
+            AddPlace("LOCATIONS", "WAREHOUSE", "armed men inside", SwingWarehouseDistrict.Location / U, false, CWarehouse, null);
             if (SwingRazor.StandBy(out Vector3 razorAt))
-                alc("LOCATIONS", "THE RAZOR", SwingRazor.AtHome ? "250 mph · in the warehouse, armed men round it" : "250 mph · where you left it",
+                AddPlace("LOCATIONS", "THE RAZOR", SwingRazor.AtHome ? "250 mph · in the warehouse, armed men round it" : "250 mph · where you left it",
                     razorAt, true, new Color(1f, 0.32f, 0.05f), null);
-            if (SwingDam.Built) alc("LOCATIONS", "THE DAM", "restricted · the bridge", SwingDam.BridgeCityEnd, true, CDam, null);
+            if (SwingDam.Built) AddPlace("LOCATIONS", "THE DAM", "restricted · the bridge", SwingDam.BridgeCityEnd, true, CDam, null);
             // On foot
             string courseBest = Best("swing.course.bestTime.home", true);
-            if (SwingAlleyCourse.BlockBuilt) alc("ON FOOT", "FREE-RUN COURSE", courseBest, SwingAlleyCourse.MissionStart, true, CCourse, "free-run course");
+            if (SwingAlleyCourse.BlockBuilt) AddPlace("ON FOOT", "FREE-RUN COURSE", courseBest, SwingAlleyCourse.MissionStart, true, CCourse, "free-run course");
             else Missing("ON FOOT", "FREE-RUN COURSE", "no course in this city", CCourse);
             var skyTint = new Color(1f, 0.55f, 0.15f);
             // In the story the skydive waits until stage 5.
@@ -385,32 +385,32 @@ namespace Swing.UnityPort
                 _skyTried = true;   // one attempt each time the map opens
                 SwingSkyStop.Build();
             }
-            if (SwingSkyStop.Ready) alc("ON FOOT", "SKYDIVE", "the tallest tower · land on the target", SwingSkyStop.Circle, true, skyTint, "skydive");
+            if (SwingSkyStop.Ready) AddPlace("ON FOOT", "SKYDIVE", "the tallest tower · land on the target", SwingSkyStop.Circle, true, skyTint, "skydive");
             else if (!skyFree) _places.Add(new Place { group = "ON FOOT", name = "SKYDIVE", note = "", later = true, tint = skyTint, label = "skydive" });
             else Missing("ON FOOT", "SKYDIVE", "no tower to jump from", skyTint);
             // Gunner
             if (SwingGunRange.Built)
             {
-                alc("GUNNER", "SHOOTING LESSON", Best("swing.range.lesson.bestScore", false), SwingGunRange.LessonRing, true, CRange, "shooting lesson");
-                alc("GUNNER", "SHOOT HOUSE", Best("swing.range.house.bestTime", true), SwingGunRange.HouseRing, true, CRange, "shoot house");
+                AddPlace("GUNNER", "SHOOTING LESSON", Best("swing.range.lesson.bestScore", false), SwingGunRange.LessonRing, true, CRange, "shooting lesson");
+                AddPlace("GUNNER", "SHOOT HOUSE", Best("swing.range.house.bestTime", true), SwingGunRange.HouseRing, true, CRange, "shoot house");
             }
             else
             {
                 Missing("GUNNER", "SHOOTING LESSON", "no gun range in this city", CRange);
                 Missing("GUNNER", "SHOOT HOUSE", "no gun range in this city", CRange);
             }
-            if (SwingOverwatch.Nest.HasValue) alc("GUNNER", "SNIPER LESSON", SwingOverwatch.BestText, SwingOverwatch.Nest.Value, true, CRange, "sniper lesson");
+            if (SwingOverwatch.Nest.HasValue) AddPlace("GUNNER", "SNIPER LESSON", SwingOverwatch.BestText, SwingOverwatch.Nest.Value, true, CRange, "sniper lesson");
             else Missing("GUNNER", "SNIPER LESSON", "no roof for it in this city", CRange);
-            if (SwingRooftopRun.Start0.HasValue) alc("SWING", "ROOFTOP RUN", SwingRooftopRun.BestText, SwingRooftopRun.Start0.Value, true, swingHue, "rooftop run");
+            if (SwingRooftopRun.Start0.HasValue) AddPlace("SWING", "ROOFTOP RUN", SwingRooftopRun.BestText, SwingRooftopRun.Start0.Value, true, swingHue, "rooftop run");
             else Missing("SWING", "ROOFTOP RUN", "not laid out in this city", swingHue);
-            if (SwingWebRun.Start0.HasValue) alc("SWING", "LINE RUN", SwingWebRun.BestText, SwingWebRun.Start0.Value, true, swingHue, "line run");
+            if (SwingWebRun.Start0.HasValue) AddPlace("SWING", "LINE RUN", SwingWebRun.BestText, SwingWebRun.Start0.Value, true, swingHue, "line run");
             else Missing("SWING", "LINE RUN", "not laid out in this city", swingHue);
-            if (SwingSwingSchool.Start0.HasValue) alc("SWING", "SWING SCHOOL", SwingSwingSchool.BestText, SwingSwingSchool.Start0.Value, true, swingHue, "swing school");
+            if (SwingSwingSchool.Start0.HasValue) AddPlace("SWING", "SWING SCHOOL", SwingSwingSchool.BestText, SwingSwingSchool.Start0.Value, true, swingHue, "swing school");
             else Missing("SWING", "SWING SCHOOL", "not laid out in this city", swingHue);
             // Every ring run on the gallery, none of them named by hand.
             foreach (var ring in SwingRingRun.All)
-                if (ring.Start0.HasValue) alc("SWING", ring.Title, ring.BestText, ring.Start0.Value, true, swingHue, ring.Title.ToLowerInvariant());
-            if (SwingSpeedRun.Start0.HasValue) alc("SPEED", "SPEED RUN", SwingSpeedRun.BestText, SwingSpeedRun.Start0.Value, true, SwingAbilityWheel.ColourOf("SPEED"), "speed run");
+                if (ring.Start0.HasValue) AddPlace("SWING", ring.Title, ring.BestText, ring.Start0.Value, true, swingHue, ring.Title.ToLowerInvariant());
+            if (SwingSpeedRun.Start0.HasValue) AddPlace("SPEED", "SPEED RUN", SwingSpeedRun.BestText, SwingSpeedRun.Start0.Value, true, SwingAbilityWheel.ColourOf("SPEED"), "speed run");
             else Missing("SPEED", "SPEED RUN", "not laid out in this city", SwingAbilityWheel.ColourOf("SPEED"));
             // The wheel's own slots, in its order -- so a trial added to the wheel
             // turns up here without anyone remembering to add it twice. NONE and
@@ -428,7 +428,7 @@ namespace Swing.UnityPort
             for (int i = 0; i < origins.Count; i++)
             {
                 // A map position, not a way in.
-                alc("SUBWAY", "STATION " + (i + 1), "", new Vector3(origins[i].x, 0, origins[i].z) / U, false, CStation, null);
+                AddPlace("SUBWAY", "STATION " + (i + 1), "", new Vector3(origins[i].x, 0, origins[i].z) / U, false, CStation, null);
             }
         }
 

@@ -48,10 +48,10 @@ namespace Swing.UnityPort
 
             // Only the visible section of the image is drawn (uv.y inverted: texture rows start
             // at the bottom). Noir street art in noir, satellite when dark, else street art.
-            var apertureM = Rect.MinMaxRect(Mathf.Min(ToMap(new Vector2(screen.x, screen.y)).x, ToMap(new Vector2(screen.xMax, screen.yMax)).x), Mathf.Min(ToMap(new Vector2(screen.x, screen.y)).y, ToMap(new Vector2(screen.xMax, screen.yMax)).y), Mathf.Max(ToMap(new Vector2(screen.x, screen.y)).x, ToMap(new Vector2(screen.xMax, screen.yMax)).x), Mathf.Max(ToMap(new Vector2(screen.x, screen.y)).y, ToMap(new Vector2(screen.xMax, screen.yMax)).y));
+            var apertureM = UnityEngine.Rect.MinMaxRect(Mathf.Min(ToMap(new Vector2(screen.x, screen.y)).x, ToMap(new Vector2(screen.xMax, screen.yMax)).x), Mathf.Min(ToMap(new Vector2(screen.x, screen.y)).y, ToMap(new Vector2(screen.xMax, screen.yMax)).y), Mathf.Max(ToMap(new Vector2(screen.x, screen.y)).x, ToMap(new Vector2(screen.xMax, screen.yMax)).x), Mathf.Max(ToMap(new Vector2(screen.x, screen.y)).y, ToMap(new Vector2(screen.xMax, screen.yMax)).y));
             // Drawing is clipped to the part of the image that is both zoomed in and on screen. A
             // large zoom would otherwise submit a huge mostly off-screen quad.
-            var sectionM = Rect.MinMaxRect(Mathf.Max(img.x, apertureM.x), Mathf.Max(img.y, apertureM.y),
+            var sectionM = UnityEngine.Rect.MinMaxRect(Mathf.Max(img.x, apertureM.x), Mathf.Max(img.y, apertureM.y),
                                 Mathf.Min(img.xMax, apertureM.xMax), Mathf.Min(img.yMax, apertureM.yMax));
             // Slivers under 1 px are skipped; an empty overlap would give a zero or negative UV
             // span.

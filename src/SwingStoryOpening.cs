@@ -858,7 +858,7 @@ namespace Swing.UnityPort
             SwingCharacterEditor.WearSaved();
 
             if (_tv != null && SofaFacing(_tv.Centre, out Bounds sofa, out Vector3 toTv, out SwingSeat middle)
-                && _motor.SitOn(middle))
+                && _motor.SitDown(middle))
             {
                 _onSofa = true;
                 _hips = middle.SitPoint;

@@ -27,5 +27,11 @@ namespace Swing.UnityPort
             cam.AddComponent<Camera>();
             cam.AddComponent<AudioListener>();
         }
+
+        /// <summary>Builds the city a room's code names, so every player in the room has the same one.</summary>
+        public void ApplyRoomCode(string code) => throw new System.NotImplementedException("gap");
+
+        /// <summary>Puts back the city the game started in, after a room's.</summary>
+        public void RestoreLaunchCity() => throw new System.NotImplementedException("gap");
     }
 }

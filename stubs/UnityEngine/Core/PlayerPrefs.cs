@@ -28,18 +28,32 @@ namespace UnityEngine
                         var key = Unescape(p[1]);
                         if (p[0] == "i") _values[key] = int.Parse(p[2], CultureInfo.InvariantCulture);
                         else if (p[0] == "f") _values[key] = float.Parse(p[2], CultureInfo.InvariantCulture);
+                        else if (p[0] == "s") _values[key] = Unescape(p[2]);
                     }
                 return _values;
             }
         }
 
-        static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n");
-        static string Unescape(string s) => s.Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\\\", "\\");
+        static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r");
+        static string Unescape(string s)
+        {
+            var sb = new System.Text.StringBuilder(s.Length);
+            for (int i = 0; i < s.Length; i++)
+            {
+                char c = s[i];
+                if (c == '\\' && i + 1 < s.Length) { c = s[++i]; sb.Append(c == 'n' ? '\n' : c == 't' ? '\t' : c == 'r' ? '\r' : c); }
+                else sb.Append(c);
+            }
+            return sb.ToString();
+        }
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
+        public static void SetString(string key, string value) => Values[key] = value ?? "";
+        public static string GetString(string key) => GetString(key, "");
+        public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string t ? t : defaultValue;
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static float GetFloat(string key) => GetFloat(key, 0f);
@@ -50,7 +64,8 @@ namespace UnityEngine
         {
             var lines = new List<string>();
             foreach (var kv in Values)
-                lines.Add((kv.Value is int ? "i" : "f") + "\t" + Escape(kv.Key) + "\t" + ((System.IFormattable)kv.Value).ToString(null, CultureInfo.InvariantCulture));
+                lines.Add(kv.Value is string t ? "s\t" + Escape(kv.Key) + "\t" + Escape(t)
+                    : (kv.Value is int ? "i" : "f") + "\t" + Escape(kv.Key) + "\t" + ((System.IFormattable)kv.Value).ToString(null, CultureInfo.InvariantCulture));
             File.WriteAllLines(FilePath, lines);
         }
     }

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Swing.UnityPort
+{
+    /// <summary>Bodies fading away: how far each one has faded, and putting it back whole.</summary>
+    public static class SwingCorpseFade
+    {
+        static readonly Dictionary<Transform, float> _alpha = new Dictionary<Transform, float>();
+
+        /// <summary>True while the body is fading.</summary>
+        public static bool IsFading(Transform root) => root != null && _alpha.ContainsKey(root);
+
+        /// <summary>How much of the body is still seen, 1 = whole.</summary>
+        public static float AlphaOf(Transform root) => root != null && _alpha.TryGetValue(root, out var a) ? a : 1f;
+
+        /// <summary>Shows the body faded to alpha.</summary>
+        public static void Apply(Transform root, float alpha) => throw new System.NotImplementedException("gap");
+
+        /// <summary>Shows the body whole again and stops its fade.</summary>
+        public static void Release(Transform root) { if (root != null && _alpha.ContainsKey(root)) throw new System.NotImplementedException("gap"); }
+    }
+}

@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Swing.UnityPort
+{
+    /// <summary>
+    /// A button in the dam. A loose one (knocked off its panel) is aimed at from his chest and
+    /// needs no aim cone.
+    /// </summary>
+    public sealed class SwingDamButton : MonoBehaviour, ISwingInteractable
+    {
+        /// <summary>True once it has come off its panel.</summary>
+        public bool loose;
+        /// <summary>The word on its prompt.</summary>
+        public string verb = "PRESS";
+        /// <summary>How far it can be reached, in metres.</summary>
+        public float reach = 2f;
+
+        void OnEnable() => SwingInteract.Register(this);
+        void OnDisable() => SwingInteract.Unregister(this);
+
+        public bool CanInteract => isActiveAndEnabled;
+        public Bounds InteractBounds
+        {
+            get
+            {
+                var r = GetComponentInChildren<Renderer>();
+                return r != null ? r.bounds : new Bounds(transform.position, Vector3.zero);
+            }
+        }
+        public float InteractReach => reach;
+        public Transform InteractRoot => transform;
+        public string InteractVerb => verb;
+        public void InteractRenderers(List<Renderer> into) => SwingInteract.RenderersUnder(transform, into);
+
+        /// <summary>Presses it.</summary>
+        public void Interact() => throw new System.NotImplementedException("gap");
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Swing.UnityPort
+{
+    /// <summary>
+    /// A ring run on the gallery: rings to swing through against the clock.
+    /// </summary>
+    public sealed class SwingRingRun : MonoBehaviour
+    {
+        static readonly List<SwingRingRun> _all = new List<SwingRingRun>();
+
+        /// <summary>Every ring run laid out.</summary>
+        public static IReadOnlyList<SwingRingRun> All => _all;
+        /// <summary>The run going now, or null.</summary>
+        public static SwingRingRun Now { get; private set; }
+        /// <summary>True while a run holds the vertical (it owns his height).</summary>
+        public static bool OwnsY => Now != null;
+
+        /// <summary>Its name.</summary>
+        public string Title = "";
+        /// <summary>Its start, in metres, once laid out.</summary>
+        public Vector3? Start0;
+        /// <summary>His best on it, for the map.</summary>
+        public string BestText => throw new System.NotImplementedException("gap");
+
+        void OnEnable() { _all.Add(this); }
+        void OnDisable() { _all.Remove(this); if (Now == this) Now = null; }
+    }
+}

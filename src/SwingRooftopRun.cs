@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace Swing.UnityPort
+{
+    /// <summary>
+    /// The rooftop run: a course over the roofs against the clock.
+    /// </summary>
+    public static class SwingRooftopRun
+    {
+        /// <summary>True while it runs.</summary>
+        public static bool Running { get; private set; }
+        /// <summary>True while it holds the vertical (it owns his height).</summary>
+        public static bool OwnsY => Running;
+        /// <summary>Its start, in metres, once laid out in this city.</summary>
+        public static Vector3? Start0 { get; private set; }
+        /// <summary>His best on it, for the map.</summary>
+        public static string BestText => throw new System.NotImplementedException("gap");
+    }
+}

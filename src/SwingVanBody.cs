@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Swing.UnityPort
+{
+    /// <summary>
+    /// The van's body model.
+    /// </summary>
+    public static class SwingVanBody
+    {
+        /// <summary>The driver's eye in the body's model, source units (z counted backward).</summary>
+        public static Vector3 DriverEye => throw new System.NotImplementedException("gap");
+    }
+}
