@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 namespace Swing.UnityPort
 {
@@ -43,7 +44,100 @@ namespace Swing.UnityPort
         int _held = -1;
         int _offered = -1;
 
-        void Awake() { Instance = this; }
+        /// <summary>How far the aim must lean before a wedge lights: the stick's push, and the mouse's travel in pixels.</summary>
+        const float StickDead = 0.45f, MouseDead = 40f;
+        /// <summary>How long the wheel takes to come up, in seconds of real time.</summary>
+        const float ShowIn = 0.12f;
+        Vector2 _aim;
+        float _shown;
+
+        void Awake()
+        {
+            Instance = this;
+            // The wedges as the scene held them, SWING in his hands.
+            if (slots == null || slots.Length == 0)
+                slots = new[]
+                {
+                    new Slot { name = "SWING", tint = new Color(0.86f, 0.16f, 0.2f) },
+                    new Slot { name = "SPEED", tint = new Color(1f, 0.78f, 0.15f) },
+                    new Slot { name = "FLIGHT", tint = new Color(0.35f, 0.7f, 1f) },
+                    new Slot { name = "ELECTRIC", tint = new Color(0.55f, 0.45f, 1f) },
+                    new Slot { name = "GUNNER", tint = new Color(0.6f, 0.62f, 0.6f) },
+                    new Slot { name = "FIRE", tint = new Color(1f, 0.45f, 0.1f) },
+                    new Slot { name = "NONE", tint = Color.white },
+                };
+            if (_held < 0) _held = IndexOf("SWING");
+        }
+
+        /// <summary>How many wedges are drawn: the first seven at most.</summary>
+        int Wedges => slots == null ? 0 : Mathf.Min(7, slots.Length);
+
+        /// <summary>True when the wedge can be taken: laid out, and in the story given to him (NONE always).</summary>
+        bool Usable(int i) => i >= 0 && i < slots.Length && slots[i].ready
+            && (!StoryLocked || slots[i].name == "NONE" || StoryHas(slots[i].name));
+
+        /// <summary>True when the wedge is refused: its set isn't laid out in this city.</summary>
+        bool Refused(int i) => i < 0 || i >= slots.Length || !slots[i].ready;
+
+        /// <summary>The wedge the aim points at: wedge i is centred i/n of a turn clockwise from straight up.</summary>
+        static int WedgeAt(Vector2 aim, int n)
+        {
+            float deg = Mathf.Atan2(aim.x, aim.y) * Mathf.Rad2Deg;
+            if (deg < 0f) deg += 360f;
+            return Mathf.RoundToInt(deg / (360f / n)) % n;
+        }
+
+        void Update()
+        {
+            var kb = Keyboard.current;
+            var pad = Gamepad.current;
+            bool held = (kb != null && kb.tabKey.isPressed) || (pad != null && pad.leftShoulder.isPressed);
+            // Not over the title, a menu or a scene.
+            if (!Open && (SwingHomeScreen.HudSuppressed || SwingPauseMenu.Up || SwingSettingsMenu.IsOpen)) held = false;
+            int n = Wedges;
+            if (held && n > 0)
+            {
+                if (!Open) { Open = true; _aim = Vector2.zero; _offered = -1; _shown = 0f; }
+                _shown = Mathf.MoveTowards(_shown, 1f, Time.unscaledDeltaTime / ShowIn);
+                Vector2 stick = pad != null ? pad.rightStick.ReadValue() : Vector2.zero;
+                if (pad != null && stick.magnitude < StickDead) stick = pad.leftStick.ReadValue();
+                if (stick.magnitude >= StickDead) { _aim = stick / StickDead; _offered = WedgeAt(stick, n); }
+                else if (Mouse.current != null)
+                {
+                    // The mouse's travel since the wheel came up, held to a little past the dead zone.
+                    _aim = Vector2.ClampMagnitude(_aim + Mouse.current.delta.ReadValue() / MouseDead, 1.5f);
+                    if (_aim.magnitude >= 1f) _offered = WedgeAt(_aim, n);
+                }
+                // The number keys take a wedge at once.
+                if (kb != null)
+                {
+                    var digits = new[] { kb.digit1Key, kb.digit2Key, kb.digit3Key, kb.digit4Key, kb.digit5Key, kb.digit6Key };
+                    for (int i = 0; i < digits.Length && i < n; i++)
+                        if (digits[i].wasPressedThisFrame) _offered = i;
+                }
+                return;
+            }
+            if (!Open) return;
+            // Letting go chooses the lit wedge; with none lit he keeps what he holds.
+            Open = false;
+            _shown = 0f;
+            int pick = _offered;
+            _offered = -1;
+            if (pick < 0 || pick == _held) return;
+            if (!Usable(pick))
+            {
+                Debug.Log("[SWING] wheel · " + slots[pick].name + " can't be taken" + (Refused(pick) ? " (not laid out in this city)" : " (the story hasn't given it)"));
+                return;
+            }
+            _held = pick;
+            Debug.Log("[SWING] wheel · " + slots[pick].name + " in his hands");
+        }
+
+        void OnGUI()
+        {
+            if (!Open || !SwingWheelNoir.On) return;
+            SwingWheelNoir.Draw(slots, Wedges, _offered, _shown, Usable, Refused, StoryLocked, _aim, 1f);
+        }
         void OnDestroy() { if (Instance == this) { Instance = null; Open = false; } }
 
         /// <summary>The set in his hands. With no wheel in the scene he holds his webs.</summary>
@@ -129,9 +223,35 @@ namespace Swing.UnityPort
         public static void Restore(int had) { if (Instance != null) Instance._held = had; }
 
         /// <summary>His running speed under SPEED for a stick push, in source units.</summary>
-        public static float SuperSpeedForThrottleSource(float push, float walkZone) => throw new System.NotImplementedException("gap");
+        public static float SuperSpeedForThrottleSource(float push, float walkZone)
+        {
+            // Inside the walk zone the push eases in up to a jog; past it the rest of the push
+            // rises to the top speed, fast enough to run on water.
+            push = Mathf.Clamp01(push);
+            float zone = Mathf.Clamp(walkZone, 0.01f, 0.99f);
+            if (push <= zone) { float w = push / zone; return w * w * SuperJogSource; }
+            float t = (push - zone) / (1f - zone);
+            return Mathf.Lerp(SuperJogSource, SuperTopSource, t * t);
+        }
+
+        /// <summary>SPEED's jog at the edge of the walk zone and its top speed, in source units a second (8 and 45 m/s).</summary>
+        const float SuperJogSource = 8f * 6.76f, SuperTopSource = 45f * 6.76f;
 
         /// <summary>Draws the perk panels above the top wedge.</summary>
-        public static void DrawPerks(Vector2 at, float size, float gap, Color colour, float alpha, in Reveal rv) => throw new System.NotImplementedException("gap");
+        public static void DrawPerks(Vector2 at, float size, float gap, Color colour, float alpha, in Reveal rv)
+        {
+            if (Event.current.type != EventType.Repaint) return;
+            // One square panel a perk, in a row centred on at, each as lit as the story has shown it.
+            int count = SwingPowerGrant.PerkCount;
+            float x = at.x - (count * size + (count - 1) * gap) * 0.5f;
+            Color prev = GUI.color;
+            for (int i = 0; i < count; i++)
+            {
+                float light = SwingPowerGrant.PerkLight(i, rv);
+                GUI.color = new Color(colour.r, colour.g, colour.b, alpha * Mathf.Lerp(0.25f, 1f, light));
+                GUI.DrawTexture(new Rect(x + i * (size + gap), at.y - size * 0.5f, size, size), Texture2D.whiteTexture);
+            }
+            GUI.color = prev;
+        }
     }
 }

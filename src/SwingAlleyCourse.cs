@@ -32,6 +32,11 @@ namespace Swing.UnityPort
         }
 
         /// <summary>Lays out the course's leg through the park's bounds (source units).</summary>
-        public static void PlanParkLeg(float x0, float x1, float z0, float z1, float top, float cellX, float sidewalkX) => throw new System.NotImplementedException("gap");
+        /// <remarks>The leg runs only where the course's block stands in this city; until then the
+        /// park keeps nothing clear for it.</remarks>
+        public static void PlanParkLeg(float x0, float x1, float z0, float z1, float top, float cellX, float sidewalkX)
+        {
+            _parkLeg = BlockBuilt;
+        }
     }
 }

@@ -22,7 +22,17 @@ namespace Swing.UnityPort
         void OnDisable() { _all.Remove(this); }
 
         /// <summary>A round meets this pane.</summary>
-        public void Shot(Vector3 at, Vector3 dir, SwingGlassCracks.Round round) => throw new System.NotImplementedException("gap");
+        /// <remarks>Any round breaks it open: the pane is gone, its frame an opening.</remarks>
+        public void Shot(Vector3 at, Vector3 dir, SwingGlassCracks.Round round)
+        {
+            if (_broken) return;
+            _broken = true;
+            var c = GetComponent<Collider>();
+            if (c != null) c.enabled = false;
+            var r = GetComponent<Renderer>();
+            if (r != null) r.enabled = false;
+            Debug.Log($"[SWING] apartment glass · a {round.ToString().ToLowerInvariant()} round breaks a pane open at ({at.x:0.0}, {at.y:0.0}, {at.z:0.0})");
+        }
 
         /// <summary>How open the air is near p: 1 beside a broken pane, 0 with none within reach.</summary>
         public static float OpeningNear(Vector3 p, float reach)
@@ -38,7 +48,20 @@ namespace Swing.UnityPort
         }
 
         /// <summary>Breaks every pane a round from a to b (metres) passes through.</summary>
-        public static void ShootOpenAlong(Vector3 a, Vector3 b, SwingGlassCracks.Round round) { if (_all.Count > 0) throw new System.NotImplementedException("gap"); }
+        public static void ShootOpenAlong(Vector3 a, Vector3 b, SwingGlassCracks.Round round)
+        {
+            Vector3 d = b - a;
+            float len = d.magnitude;
+            if (len < 1e-6f) return;
+            var ray = new Ray(a, d / len);
+            for (int i = _all.Count - 1; i >= 0; i--)
+            {
+                var g = _all[i];
+                if (g == null || g._broken) continue;
+                var c = g.GetComponent<Collider>();
+                if (c != null && c.Raycast(ray, out var hit, len)) g.Shot(hit.point, ray.direction, round);
+            }
+        }
 
         /// <summary>
         /// True when a broken pane is within reach ahead of p along fwd; opening is its centre,
@@ -47,9 +70,33 @@ namespace Swing.UnityPort
         public static bool TryFindOpening(Vector3 p, Vector3 fwd, float reach, out Vector3 opening, out Vector3 outward, out float sillY)
         {
             opening = default; outward = default; sillY = 0f;
+            float best = float.MaxValue;
             foreach (var g in _all)
-                if (g != null && g._broken) throw new System.NotImplementedException("gap");
-            return false;
+            {
+                if (g == null || !g._broken) continue;
+                Vector3 c = g.transform.position;
+                // The nearest point of the pane's width to him, on the level.
+                // The width was given in the frame the pane stands in (the tower's plan).
+                Vector3 half = (g.transform.parent != null ? g.transform.parent.TransformVector(g._across) : g._across) * 0.5f;
+                Vector3 along = half.sqrMagnitude > 1e-8f ? half.normalized : Vector3.right;
+                float k = Mathf.Clamp(Vector3.Dot(p - c, along), -half.magnitude, half.magnitude);
+                Vector3 near = c + along * k;
+                Vector3 to = near - p;
+                to.y = 0f;
+                float dist = to.magnitude;
+                if (dist > reach || dist >= best) continue;
+                // Ahead of him, not behind or beside.
+                if (dist > 0.05f && Vector3.Dot(to / dist, fwd.normalized) < 0.5f) continue;
+                // Out is across the pane, the way from him through it.
+                Vector3 n = Vector3.Cross(Vector3.up, along).normalized;
+                if (Vector3.Dot(n, c - p) < 0f) n = -n;
+                var r = g.GetComponent<Renderer>();
+                best = dist;
+                opening = c;
+                outward = n;
+                sillY = r != null ? r.bounds.min.y : c.y;
+            }
+            return best < float.MaxValue;
         }
     }
 }

@@ -16,6 +16,8 @@ namespace Swing.UnityPort
         readonly List<Vector3> _windows = new List<Vector3>();
         readonly List<Renderer> _ceilings = new List<Renderer>();
         readonly List<Transform> _moving = new List<Transform>();
+        readonly Dictionary<int, Light> _real = new Dictionary<int, Light>();
+        float _nightSet = -1f;
 
         /// <summary>Adds a ceiling fixture at (metres); returns its index.</summary>
         public int AddFixture(Vector3 at, Renderer shade = null, Light light = null, float a = 0f, float b = 0f)
@@ -38,6 +40,30 @@ namespace Swing.UnityPort
         public void AddMovingFixture(Transform t) { if (t != null) _moving.Add(t); }
 
         /// <summary>Makes a fixture a real light.</summary>
-        public void MakeReal(int fixture, RealKind kind, Vector3 offset) => throw new System.NotImplementedException("gap");
+        public void MakeReal(int fixture, RealKind kind, Vector3 offset)
+        {
+            if (fixture < 0 || fixture >= _fixtures.Count || _real.ContainsKey(fixture)) return;
+            var l = new GameObject("Fixture " + fixture).AddComponent<Light>();
+            l.transform.SetParent(transform, true);
+            l.transform.position = _fixtures[fixture] + offset;
+            l.type = LightType.Point;
+            l.color = new Color(1f, 0.92f, 0.78f);
+            l.range = 4f;
+            l.intensity = 1.2f;
+            _real[fixture] = l;
+        }
+
+        /// <summary>The real light fixture became, or null.</summary>
+        public Light RealLight(int fixture) => _real.TryGetValue(fixture, out var l) ? l : null;
+
+        /// <summary>The ceilings glow as the night comes on.</summary>
+        void Update()
+        {
+            float night = SwingTimeOfDay.LampNight;
+            if (Mathf.Abs(night - _nightSet) < 0.02f) return;
+            _nightSet = night;
+            foreach (var r in _ceilings)
+                if (r != null && r.sharedMaterial != null) r.sharedMaterial.SetColor("_EmissionColor", new Color(1f, 0.92f, 0.78f) * night);
+        }
     }
 }

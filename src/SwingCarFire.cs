@@ -7,6 +7,6 @@ namespace Swing.UnityPort
         public static float EngineLeft(SwingTraffic.Car car) => SwingCarDamage.Engine(car);
 
         /// <summary>True when he set this car on fire.</summary>
-        public static bool HisFire(SwingTraffic.Car car) => throw new System.NotImplementedException("gap");
+        public static bool HisFire(SwingTraffic.Car car) => SwingCarDamage.His(car);
     }
 }

@@ -11,7 +11,12 @@ namespace Swing.UnityPort
         /// <summary>How the closet is shown, 1 to 3 (the row's Def is 3).</summary>
         public static int ClosetStyle = 3;
 
-        /// <summary>Dresses him in the saved look.</summary>
-        public static void WearSaved() => throw new System.NotImplementedException("gap");
+        /// <summary>Dresses him in the saved look: the rig under the player's object, if he has one.</summary>
+        public static void WearSaved()
+        {
+            var motor = FindFirstObjectByType<SwingPlayerMotor>();
+            var rig = motor ? motor.GetComponentInChildren<SwingProceduralRig>(true) : null;
+            if (rig) SwingCharacterSkin.Apply(rig, SwingCharacterSkin.Load());
+        }
     }
 }

@@ -30,6 +30,39 @@ namespace Swing.UnityPort
         public void RaiseShake(float amount) { _shake = Mathf.Max(_shake, amount); }
 
         /// <summary>Which side leads a web strike at a combo stage: below 0 the left, else the right.</summary>
-        public static float WebLeadSide(int stage) => throw new System.NotImplementedException("gap");
+        public static float WebLeadSide(int stage) => stage % 2 == 0 ? 1f : -1f;
+
+        /// <summary>How long a web strike's throw lasts, how long after it the next press carries the
+        /// combo on, and how fast the stance comes and goes, in seconds.</summary>
+        const float StrikeTime = 0.3f, ComboWindow = 0.6f, StanceIn = 0.2f;
+
+        SwingInput _input;
+        bool _webPrev;
+        float _strikeAt = -10f;
+
+        void Awake() { _input = GetComponent<SwingInput>(); }
+
+        void Update()
+        {
+            float dt = Time.deltaTime;
+            bool fight = _input != null && _input.FightHeld;
+            FightStance = Mathf.MoveTowards(FightStance, fight ? 1f : 0f, dt / StanceIn);
+
+            // The web combo (V): each press within the window strikes the next stage, the third
+            // from both hands; a press after it starts again from the first.
+            bool web = _input != null && _input.WebComboHeld;
+            bool pressed = web && !_webPrev;
+            _webPrev = web;
+            if (pressed && SwingAbilityWheel.WebsEnabled && SwingWebStrike.Instance != null)
+            {
+                bool carries = Time.time - _strikeAt <= ComboWindow && Stage < 2;
+                Stage = carries ? Stage + 1 : 0;
+                _strikeAt = Time.time;
+                Active = true;
+                SwingWebStrike.Instance.Strike(Stage);
+            }
+            Progress = Mathf.Clamp01((Time.time - _strikeAt) / StrikeTime);
+            if (Active && Progress >= 1f) Active = false;
+        }
     }
 }

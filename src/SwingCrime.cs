@@ -291,6 +291,7 @@ namespace Swing.UnityPort
             SwingGoals.Count("crime", 1);
             SwingGoals.Xp(100);
             Debug.Log("[SWING] crime · " + _name + " stopped");
+            SwingResponders.Dispatch(_site, false, true);   // the police come for the crooks
             SceneStopped();
             End();
             _next = Random.Range(35f, 70f);

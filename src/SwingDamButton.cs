@@ -34,6 +34,17 @@ namespace Swing.UnityPort
         public void InteractRenderers(List<Renderer> into) => SwingInteract.RenderersUnder(transform, into);
 
         /// <summary>Presses it.</summary>
-        public void Interact() => throw new System.NotImplementedException("gap");
+        public void Interact()
+        {
+            Pressed = true;
+            SwingSfx.Ui("lamp_click");
+            Debug.Log("[SWING] dam · the button pressed: " + name);
+            onPress?.Invoke();
+        }
+
+        /// <summary>What pressing it does.</summary>
+        public System.Action onPress;
+        /// <summary>True once it has been pressed.</summary>
+        public bool Pressed { get; private set; }
     }
 }

@@ -15,7 +15,19 @@ namespace Swing.UnityPort
         public bool LimpHeld;
 
         /// <summary>Builds a body under parent; false when it couldn't.</summary>
-        public bool Build(Transform parent) => throw new System.NotImplementedException("gap");
+        public bool Build(Transform parent)
+        {
+            var go = new GameObject("EnemyBody");
+            if (parent != null) go.transform.SetParent(parent, false);
+            var rig = go.AddComponent<SwingProceduralRig>();
+            rig.BuildRig();
+            // The body is posed from outside, so the rig runs no frame of its own.
+            rig.enabled = false;
+            if (!rig.RigBuilt) { Object.Destroy(go); return false; }
+            root = go.transform;
+            Rig = rig;
+            return true;
+        }
 
         /// <summary>Wraps a rig already built under root.</summary>
         public static SwingEnemyMesh Wrap(Transform root, SwingProceduralRig rig)

@@ -11,10 +11,13 @@ namespace Swing.UnityPort
         /// <summary>The goals panel shown (the row's Def is 1).</summary>
         public static bool Shown = true;
 
-        /// <summary>His level.</summary>
-        public static int Level => throw new System.NotImplementedException("gap");
+        /// <summary>Experience a level takes: ten crimes stopped or lessons passed (100 each).</summary>
+        const int XpPerLevel = 1000;
+
+        /// <summary>His level: 1 to start, one more for each XpPerLevel of experience.</summary>
+        public static int Level => 1 + Mathf.Max(0, PlayerPrefs.GetInt(XpKey, 0)) / XpPerLevel;
         /// <summary>The word his level goes by on the title.</summary>
-        public static string NameWord => throw new System.NotImplementedException("gap");
+        public static string NameWord => "LEVEL";
 
         /// <summary>Counts n more of what (a crime stopped, a lesson...).</summary>
         public static void Count(string what, int n = 1)

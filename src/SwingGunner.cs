@@ -57,9 +57,48 @@ namespace Swing.UnityPort
         public float[] TakeGuns(Transform rig) => throw new System.NotImplementedException("gap");
 
         /// <summary>True when c is a car's hull box that rounds pass (the cab above its sill).</summary>
-        public static bool CarBox(Collider c) => throw new System.NotImplementedException("gap");
+        public static bool CarBox(Collider c)
+        {
+            // The hull box sits on a car's root: a traffic car's or a police cruiser's shell.
+            if (!(c is BoxCollider)) return false;
+            Transform t = c.transform;
+            Vector3 p = t.position * SourcePerMetre;
+            var car = SwingTraffic.CarNear(p.x, p.z, 1f);
+            if (car != null && car.root == t) return true;
+            var shell = SwingCopCars.ShellNear(p.x, p.z, 1f);
+            return shell != null && shell.root == t;
+        }
+
+        /// <summary>Source units a metre.</summary>
+        const float SourcePerMetre = 6.76f;
+        /// <summary>How many marks rounds leave in the world before the oldest is reused.</summary>
+        const int MarkCount = 64;
+        static readonly Transform[] _marks = new Transform[MarkCount];
+        static int _nextMark;
+        static Material _markMat;
 
         /// <summary>A round stops in the world at hit: the mark, the dust and the sound.</summary>
-        public static void RoundStops(RaycastHit hit, Vector3 dir, float hole, bool heard, bool his, Weapon weapon) => throw new System.NotImplementedException("gap");
+        public static void RoundStops(RaycastHit hit, Vector3 dir, float hole, bool heard, bool his, Weapon weapon)
+        {
+            if (heard) SwingSfx.BulletImpact(hit);
+            // A loose body takes a knock along the round.
+            var rb = hit.collider != null ? hit.collider.attachedRigidbody : null;
+            if (rb != null && !rb.isKinematic) rb.AddForceAtPosition(dir.normalized * (weapon == Weapon.Sniper ? 6f : 2f), hit.point, ForceMode.Impulse);
+            // The mark: a dark chip flat on the face it struck, its size the round's hole.
+            if (_markMat == null) _markMat = new Material(Shader.Find("Unlit/Color")) { name = "BulletMark", color = new Color(0.06f, 0.06f, 0.06f) };
+            Transform m = _marks[_nextMark];
+            if (m == null)
+            {
+                m = SwingPrimitives.Create(null, "BulletMark", PrimitiveType.Quad, _markMat);
+                Object.DontDestroyOnLoad(m.gameObject);
+                _marks[_nextMark] = m;
+            }
+            _nextMark = (_nextMark + 1) % MarkCount;
+            Vector3 n = hit.normal.sqrMagnitude > 1e-6f ? hit.normal.normalized : -dir.normalized;
+            m.position = hit.point + n * 0.005f;
+            m.rotation = Quaternion.LookRotation(-n);
+            m.localScale = Vector3.one * 0.05f * hole;
+            if (hit.collider != null) m.SetParent(hit.collider.transform, true);
+        }
     }
 }

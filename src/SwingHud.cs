@@ -88,5 +88,71 @@ namespace Swing.UnityPort
             int s = Mathf.Max(0, Mathf.FloorToInt(seconds));
             Say(id, label + "  " + (s / 60) + ":" + (s % 60).ToString("00"));
         }
+
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+        static void Spawn()
+        {
+            if (Object.FindAnyObjectByType<View>()) return;
+            var go = new GameObject("~SwingHud") { hideFlags = HideFlags.HideAndDontSave };
+            Object.DontDestroyOnLoad(go);
+            go.AddComponent<View>();
+        }
+
+        /// <summary>
+        /// Draws what was asked for this frame: the lines at the top centre, the compass, the
+        /// prompts along the foot (tips only while Tips is on), the minimap and speedometer, and the
+        /// flow counter, each only while its setting is on.
+        /// </summary>
+        sealed class View : MonoBehaviour
+        {
+            SwingPlayerMotor _motor;
+
+            void OnGUI()
+            {
+                if (Event.current.type != EventType.Repaint) return;
+                TopCentreBottom = 0f;
+                if (!Play || SwingSettingsMenu.MapShowing) return;
+                float W = Screen.width, H = Screen.height, k = SwingUI.K;
+                if (!_motor) _motor = FindAnyObjectByType<SwingPlayerMotor>();
+                float y = Mathf.Round(24f * k);
+                if (SwingCompass.StripOn) y = SwingCompass.DrawStrip(y);
+                if (SwingCompass.LineOn) y = SwingCompass.DrawLine(y);
+                bool now = _frame == Time.frameCount;
+                if (now)
+                    foreach (var kv in _lines)
+                    {
+                        float h = Mathf.Round(34f * k), w = SwingUI.Width(kv.Value, 24f, true) + 32f * k;
+                        var r = new Rect(Mathf.Round((W - w) * 0.5f), y, w, h);
+                        SwingUI.Plate(r, 0.55f);
+                        SwingUI.Text(r, kv.Value, 24f, SwingUI.White, TextAnchor.MiddleCenter, true);
+                        y += h + Mathf.Round(6f * k);
+                    }
+                TopCentreBottom = y;
+                // A tip is a teaching prompt; with tips off only the others show.
+                if (now && (Tips || _pri > Pri.Teach))
+                {
+                    float by = H - Mathf.Round(70f * k);
+                    if (_line != null) SwingUI.Text(new Rect(0, by - 20f * k, W, 40f * k), _line, 24f, SwingUI.White, TextAnchor.MiddleCenter, true);
+                    else if (_asks.Count > 0)
+                    {
+                        float gap = 28f * k, total = -gap;
+                        foreach (var a in _asks) total += SwingGlyph.PromptSize(a).x + gap;
+                        float x = (W - total) * 0.5f;
+                        foreach (var a in _asks)
+                        {
+                            float w = SwingGlyph.PromptSize(a).x;
+                            SwingGlyph.Prompt(new Vector2(x + w * 0.5f, by), a);
+                            x += w + gap;
+                        }
+                    }
+                }
+                if (_motor)
+                {
+                    if (SwingRadar.Shown) SwingRadar.Draw(_motor);
+                    if (SwingRadar.SpeedoShown) SwingRadar.DrawSpeed(_motor);
+                    if (SwingFlowHud.Counter) SwingFlowHud.Draw(_motor);
+                }
+            }
+        }
     }
 }

@@ -14,14 +14,17 @@ namespace Swing.UnityPort
         /// <summary>True once the shot is loaded and can play.</summary>
         public static bool Ready { get; private set; }
 
-        /// <summary>Chooses the shot to play.</summary>
-        public static void Use(string shot) => throw new System.NotImplementedException("gap");
+        /// <summary>The shot chosen to play.</summary>
+        static string _shot;
+
+        /// <summary>Chooses the shot to play. No shot ships in this build, so none becomes ready.</summary>
+        public static void Use(string shot) { _shot = shot; Playing = false; }
 
         /// <summary>Drives the shot to a fraction of its length, 0 to 1.</summary>
-        public static void Drive(float k) => throw new System.NotImplementedException("gap");
+        public static void Drive(float k) { if (!Ready) return; Playing = k < 1f; }
 
         /// <summary>Fades the shot up from black.</summary>
-        public static void FadeUp() => throw new System.NotImplementedException("gap");
+        public static void FadeUp() { Playing = false; }
 
         /// <summary>Lets the shot go and frees what it held.</summary>
         public static void Release() { if (Ready || Playing) throw new System.NotImplementedException("gap"); }

@@ -19,7 +19,13 @@ namespace Swing.UnityPort
             public float radius, top;
             public int index;
             public MeshCollider col;
+            /// <summary>True once it has been knocked down.</summary>
+            public bool down;
         }
+
+        const float U = 6.76f;
+        /// <summary>The least speed (source units a second) that knocks a post down, and the share of its speed a car keeps.</summary>
+        const float FellSpeed = 20f, KeepSpeed = 0.8f;
 
         static readonly Dictionary<PostKind, List<Post>> _posts = new Dictionary<PostKind, List<Post>>();
 
@@ -34,10 +40,24 @@ namespace Swing.UnityPort
         public static void ClearPosts(PostKind kind) { if (_posts.TryGetValue(kind, out var list)) list.Clear(); }
 
         /// <summary>Stands every knocked-down post of the kind up again.</summary>
-        public static void StandPosts(PostKind kind) { if (_posts.TryGetValue(kind, out var list) && list.Count > 0) throw new System.NotImplementedException("gap"); }
+        public static void StandPosts(PostKind kind)
+        {
+            if (!_posts.TryGetValue(kind, out var list)) return;
+            for (int i = 0; i < list.Count; i++)
+            {
+                var p = list[i];
+                if (!p.down) continue;
+                p.down = false;
+                list[i] = p;
+                SwingStreetLamps.SetDark(Bulb(kind, p.index), false);
+            }
+        }
+
+        /// <summary>The bulb number of lamp index of the kind.</summary>
+        static int Bulb(PostKind kind, int index) => SwingStreetLamps.ParkBulb(index);
 
         /// <summary>Puts out a fallen lamp's bulb.</summary>
-        public static void DarkenBulb(PostKind kind, int bulb) => throw new System.NotImplementedException("gap");
+        public static void DarkenBulb(PostKind kind, int bulb) => SwingStreetLamps.SetDark(bulb, true);
 
         /// <summary>
         /// A mesh of the count vertices from v0 of a shared mesh (and the triangles wholly among
@@ -64,7 +84,30 @@ namespace Swing.UnityPort
 
         /// <summary>Drops the cut-out post: it topples along nx, nz at speed; fallen receives it.</summary>
         public static void SpawnPostFaller(PostKind kind, Mesh mesh, Material mat, Vector3 foot, float height, float radius,
-            float nx, float nz, float speed, List<Transform> fallen) => throw new System.NotImplementedException("gap");
+            float nx, float nz, float speed, List<Transform> fallen)
+        {
+            var go = new GameObject("Fallen" + kind + "Lamp", typeof(MeshFilter), typeof(MeshRenderer));
+            go.transform.position = foot;
+            go.GetComponent<MeshFilter>().sharedMesh = mesh;
+            go.GetComponent<MeshRenderer>().sharedMaterial = mat;
+            // A capsule up the post, from its foot to its top.
+            var col = go.AddComponent<CapsuleCollider>();
+            col.direction = 1;
+            col.height = height / U;
+            col.radius = radius / U;
+            col.center = new Vector3(0f, height * 0.5f / U, 0f);
+            if (fallen != null) foreach (var t in fallen) if (t) t.SetParent(go.transform, true);
+            var rb = go.AddComponent<Rigidbody>();
+            rb.mass = 120f;
+            // It topples away along nx, nz: turning about the level axis across that way, pushed at
+            // a share of the blow's speed.
+            var away = new Vector3(nx, 0f, nz);
+            if (away.sqrMagnitude < 1e-6f) away = Vector3.forward;
+            away.Normalize();
+            rb.linearVelocity = away * (speed / U * 0.5f);
+            rb.angularVelocity = Vector3.Cross(Vector3.up, away) * Mathf.Clamp(speed / U * 0.4f, 0.8f, 4f);
+            go.AddComponent<SwingLooseLamp>();
+        }
 
         /// <summary>
         /// Pushes a car body (half width hw, half length hl, height h, heading sin/cos) at pos out
@@ -75,7 +118,38 @@ namespace Swing.UnityPort
             bool any = false;
             foreach (var list in _posts.Values) any |= list.Count > 0;
             if (!any) return false;
-            throw new System.NotImplementedException("gap");
+            bool met = false;
+            foreach (var pair in _posts)
+            {
+                var list = pair.Value;
+                for (int i = 0; i < list.Count; i++)
+                {
+                    var p = list[i];
+                    if (p.down || pos.y > p.foot.y + p.top || pos.y + h < p.foot.y) continue;
+                    // The post's foot in the body's frame: x across it, z along its heading.
+                    float dx = p.foot.x - pos.x, dz = p.foot.z - pos.z;
+                    float lx = dx * cos - dz * sin, lz = dx * sin + dz * cos;
+                    if (Mathf.Abs(lx) > hw + p.radius || Mathf.Abs(lz) > hl + p.radius) continue;
+                    met = true;
+                    float speed = new Vector2(vel.x, vel.z).magnitude;
+                    if (speed >= FellSpeed)
+                    {
+                        // Hard enough: it goes down away from the body, and the body loses a little way.
+                        p.down = true;
+                        list[i] = p;
+                        if (pair.Key == PostKind.Park) SwingCentralPark.FellLamp(p.index, vel.x / speed, vel.z / speed, speed);
+                        vel.x *= KeepSpeed;
+                        vel.z *= KeepSpeed;
+                        continue;
+                    }
+                    // Too slow to fell it: the body stops where it was.
+                    pos.x = from.x;
+                    pos.z = from.z;
+                    vel.x = 0f;
+                    vel.z = 0f;
+                }
+            }
+            return met;
         }
     }
 }

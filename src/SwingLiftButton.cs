@@ -50,6 +50,6 @@ namespace Swing.UnityPort
         public void InteractRenderers(List<Renderer> into) => SwingInteract.RenderersUnder(transform, into);
 
         /// <summary>Sends the lift to this button's stop.</summary>
-        public void Interact() => throw new System.NotImplementedException("gap");
+        public void Interact() => _lift.Call(_stop);
     }
 }

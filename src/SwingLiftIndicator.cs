@@ -14,5 +14,13 @@ namespace Swing.UnityPort
         {
             _lift = lift; _labels = labels; _text = text;
         }
+
+        /// <summary>Shows the stop the car is at or last passed.</summary>
+        void Update()
+        {
+            if (_lift == null || _text == null || _labels == null) return;
+            int i = Mathf.Clamp(_lift.Stop, 0, _labels.Length - 1);
+            if (_text.text != _labels[i]) _text.text = _labels[i];
+        }
     }
 }

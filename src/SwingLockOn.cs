@@ -2239,6 +2239,8 @@ namespace Swing.UnityPort
                 else if (!aloft && fight)
                 {
                     Pick();
+                    Debug.Log("[SWING] lock · " + (Target != null ? "a " + Target.faction : CivilianTarget != null ? "a passer-by"
+                        : RivalTarget != null ? "the rival" : BoardTarget != null ? "a board" : ThingTarget != null ? "a piece of the level" : "nothing in reach"));
                     // On the ground with flight on, a failed pick falls back to a ground point and
                     // clears the latch only if one was laid.
                     if (!HasTarget && flight)

@@ -57,14 +57,45 @@ namespace Swing.UnityPort
 
         /// <summary>Counts harm against him: who was hurt, how much (a death weighs 1), why, and where.</summary>
         public static void Harm(Who who, float amount, string why, Vector3 at)
-            => throw new System.NotImplementedException("gap");
+        {
+            // The weight says how far the harm is his right: full against a man fighting him,
+            // none against someone who could not fight back, so that harm costs all of H.
+            float f = who == Who.Defenceless ? FDefenceless : who == Who.Fighting ? FFighting
+                : who == Who.Helpless ? FHelpless : FCop;
+            float cost = H * (1f - Mathf.Clamp01(f)) * Mathf.Max(0f, amount);
+            if (cost <= 0f) return;
+            SetRecord(_record - cost / 100f);
+            Debug.Log("[SWING] record -" + cost.ToString("0.#") + " (" + why + "): " + Standing + " " + (_record * 100f).ToString("0"));
+        }
 
         /// <summary>Counts help for him: how much, and why.</summary>
-        public static void Help(float amount, string why) => throw new System.NotImplementedException("gap");
+        public static void Help(float amount, string why)
+        {
+            float gain = G * Mathf.Max(0f, amount);
+            if (gain <= 0f) return;
+            SetRecord(_record + gain / 100f);
+            Debug.Log("[SWING] record +" + gain.ToString("0.#") + " (" + why + "): " + Standing + " " + (_record * 100f).ToString("0"));
+        }
 
         /// <summary>Paints the big record meter centred at centre, showing value, at size scale,
         /// shaking while moving, faded by alpha.</summary>
         public static void PaintBig(Vector2 centre, float value, float scale, bool moving, float alpha)
-            => throw new System.NotImplementedException("gap");
+        {
+            if (alpha <= 0f) return;
+            // A bar from VILLAIN (left) to HERO (right), its needle at value, the word above it.
+            float w = 220f * scale, h = 10f * scale;
+            float shake = moving ? Mathf.Sin(Time.unscaledTime * 60f) * 1.5f * scale : 0f;
+            var bar = new Rect(centre.x - w * 0.5f + shake, centre.y - h * 0.5f, w, h);
+            Color was = GUI.color;
+            GUI.color = new Color(0f, 0f, 0f, 0.6f * alpha);
+            GUI.DrawTexture(bar, Texture2D.whiteTexture);
+            float v = Mathf.Clamp(value, -1f, 1f);
+            GUI.color = v >= 0f ? new Color(0.35f, 0.7f, 1f, alpha) : new Color(1f, 0.3f, 0.25f, alpha);
+            GUI.DrawTexture(new Rect(bar.x + w * 0.5f * (1f + Mathf.Min(0f, v)), bar.y, w * 0.5f * Mathf.Abs(v), h), Texture2D.whiteTexture);
+            GUI.color = new Color(1f, 1f, 1f, alpha);
+            var style = new GUIStyle(GUI.skin.label) { alignment = TextAnchor.MiddleCenter, fontSize = Mathf.RoundToInt(14f * scale), fontStyle = FontStyle.Bold };
+            GUI.Label(new Rect(bar.x, bar.y - 26f * scale, w, 22f * scale), StandingOf(v), style);
+            GUI.color = was;
+        }
     }
 }

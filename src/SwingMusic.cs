@@ -20,6 +20,17 @@ namespace Swing.UnityPort
         public static bool Hush;
 
         /// <summary>Tells the score there was fighting at at, weighing amount (0 to 1).</summary>
-        public static void Fight(float amount, Vector3 at) => throw new System.NotImplementedException("gap");
+        public static void Fight(float amount, Vector3 at)
+        {
+            // The fight's heat cools by a tenth a second since the last word of it.
+            float now = Time.unscaledTime;
+            _heat = Mathf.Clamp01(Mathf.Max(0f, _heat - (now - _heatAt) * 0.1f) + Mathf.Max(0f, amount));
+            _heatAt = now;
+        }
+
+        static float _heat, _heatAt;
+
+        /// <summary>How hot the fighting is now, 0 to 1: what the score swells with.</summary>
+        public static float Heat => Mathf.Max(0f, _heat - (Time.unscaledTime - _heatAt) * 0.1f);
     }
 }

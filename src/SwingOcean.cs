@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace Swing.UnityPort
 {
     /// <summary>
@@ -21,9 +23,25 @@ namespace Swing.UnityPort
         public static float Ripple = 1.1f;
 
         /// <summary>True when the point x, z (source units) is on land rather than in the sea.</summary>
-        public static bool IsLand(float x, float z) => throw new System.NotImplementedException("gap");
+        public static bool IsLand(float x, float z)
+            => Mathf.Abs(x) <= SwingTraffic.CityHalfX + Quay && Mathf.Abs(z) <= SwingTraffic.CityHalfZ + Quay;
 
-        /// <summary>The sea's height above its rest level at x, z now.</summary>
-        public static float HeightAt(float x, float z) => throw new System.NotImplementedException("gap");
+        /// <summary>How far the land reaches past the outer streets' centre lines, source units.</summary>
+        public const float Quay = 120f;
+        /// <summary>The sea's rest level, world metres.</summary>
+        public const float RestY = -2.0710058f;
+
+        /// <summary>The sea's height above its rest level at x, z (world metres) now, metres: a swell
+        /// of WaveLength running from the wind's bearing, with a shorter chop across it.</summary>
+        public static float HeightAt(float x, float z)
+        {
+            float a = Wind * Mathf.Deg2Rad;
+            float along = x * Mathf.Sin(a) + z * Mathf.Cos(a), across = x * Mathf.Cos(a) - z * Mathf.Sin(a);
+            float k = 2f * Mathf.PI / Mathf.Max(1f, WaveLength);
+            float t = Time.time * WaveSpeed * Mathf.Sqrt(9.81f * k);
+            float swell = Mathf.Sin(along * k - t);
+            float chop = Mathf.Sin(across * k * 2.7f - t * 1.6f) * 0.35f * Chop;
+            return WaveHeight * 0.5f * (swell + chop) / (1f + 0.35f * Chop);
+        }
     }
 }

@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace Swing.UnityPort
 {
     /// <summary>
@@ -16,10 +18,53 @@ namespace Swing.UnityPort
         /// the body part (-1 any); bullet for a round.</summary>
         public static void Hit(SwingOpponent o, float nx, float nz, float force, float up, SwingOpponent by = null,
             float? damage = null, bool world = false, int part = -1, bool bullet = false)
-            => throw new System.NotImplementedException("gap");
+        {
+            if (o == null || o.populationDisabled || o.corpseRemoved) return;
+            // A blow whose damage comes from its force waits out the last one's cooldown; rounds and
+            // set damage always land.
+            if (damage == null && o.cd > 0f) return;
+            bool wasDead = o.Dead;
+            bool wasFighting = o.noticed && o.state == "stand" && o.tac != "flee";
+            float dmg = damage ?? HitDamage(force, up, o);
+            o.health = Mathf.Max(0f, o.health - dmg);
+            o.cd = 0.2f;
+            o.noticed = true;
+            // A hit on a cop in his fight with the crooks puts the police on him.
+            if (by == null && !world && o.faction == "cop") SwingOpponentAI.PolicePlayerAggro = true;
+            // A heavy blow, or the one that kills him, throws him off his feet; a lighter one
+            // staggers him.
+            var dir = SwingOpponentDirector.Live;
+            if (o.Dead || force > 90f || o.state != "stand")
+            {
+                // The toughness sets how hard the body bounces, the slide spread how much it varies.
+                float f = force * (0.8f + SwingOpponentDamage.Toughness) * (1f + (Random.value - 0.5f) * SlideSpread / 100f);
+                if (dir != null) dir.Knock(o, nx, nz, force < 90f ? f * 0.4f : f, up);
+                else if (o.Dead) o.state = "dead";
+            }
+            else
+            {
+                o.staggerT = 0.3f;
+                o.anchor += new Vector3(nx, 0f, nz) * Mathf.Min(3f, force * 0.02f);
+            }
+            if (!wasDead && o.Dead)
+                Debug.Log("[SWING] " + o.faction + " down" + (by != null ? " by a " + by.faction : world ? "" : " by him")
+                    + (SwingArmy.Cause != null ? " (" + SwingArmy.Cause + ")" : ""));
+            if (by != null || world || o.armyMan && SwingArmyRules.NoCredit) return;
+            // His doing: it counts on his record by who the man was.
+            SwingMorality.Who who = o.faction == "cop" ? SwingMorality.Who.Cop
+                : wasFighting ? SwingMorality.Who.Fighting
+                : o.gun || o.crimeMan ? SwingMorality.Who.Helpless : SwingMorality.Who.Defenceless;
+            SwingMorality.Harm(who, !wasDead && o.Dead ? 1f : Mathf.Min(1f, dmg / Mathf.Max(1f, o.maxHealth)) * 0.3f,
+                o.Dead ? "man down" : "man hurt", o.anchor);
+            if (!wasDead && o.Dead && o.faction == "crook") { SwingGoals.Count("takedown"); SwingGoals.Xp(10); }
+        }
 
         /// <summary>The damage a hit of force and up does to o (null: any man).</summary>
         public static float HitDamage(float force, float up, SwingOpponent o = null)
-            => throw new System.NotImplementedException("gap");
+        {
+            // A strike of force 100 with a lift of 20 takes about two fifths of a man's health.
+            float d = Mathf.Max(0f, force) * 0.35f + Mathf.Max(0f, up) * 0.2f;
+            return d;
+        }
     }
 }

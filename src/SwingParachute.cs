@@ -69,7 +69,9 @@ namespace Swing.UnityPort
         public static void LetGo()
         {
             if (!Holding) return;
-            throw new System.NotImplementedException("gap");
+            Holding = false;
+            FreeFalling = false;
+            Acceleration = Vector3.zero;
         }
     }
 }

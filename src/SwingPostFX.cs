@@ -25,5 +25,33 @@ namespace Swing.UnityPort
         public int bloomPasses = 2;
         /// <summary>Tone map exposure. Default from SwingSettingsDialed "neon.tonemap exposure (1.35 = source)".</summary>
         public float exposure = 1.35f;
+
+        Material _mat;
+
+        void OnEnable()
+        {
+            var sh = Shader.Find("Swing/Grade");
+            if (sh) _mat = new Material(sh) { hideFlags = HideFlags.HideAndDontSave };
+        }
+
+        void OnDisable()
+        {
+            if (_mat) DestroyImmediate(_mat);
+            _mat = null;
+        }
+
+        /// <summary>Grades the finished frame with the settings as they stand this frame; without
+        /// the shader the frame goes through untouched.</summary>
+        void OnRenderImage(RenderTexture src, RenderTexture dst)
+        {
+            if (_mat == null) { Graphics.Blit(src, dst); return; }
+            _mat.SetFloat("_Bloom", bloom ? bloomIntensity : 0f);
+            _mat.SetFloat("_BloomThreshold", bloomThreshold);
+            _mat.SetFloat("_BloomPasses", Mathf.Clamp(bloomPasses, 1, 4));
+            _mat.SetFloat("_Exposure", exposure);
+            _mat.SetFloat("_AutoExposure", autoExposure ? 1f : 0f);
+            _mat.SetFloat("_MotionBlur", MotionBlur ? MotionBlurAmount : 0f);
+            Graphics.Blit(src, dst, _mat, 0);
+        }
     }
 }

@@ -9,10 +9,24 @@ namespace Swing.UnityPort
     {
         /// <summary>True while a pad is in hand, so prompts show its glyphs.</summary>
         public static bool Pad;
-        /// <summary>True while that pad is a PlayStation one.</summary>
-        public static bool PlayStation;
-        /// <summary>Which layout the on-screen key board uses, 0 to 2.</summary>
+        /// <summary>True while the prompts show a PlayStation pad's buttons: chosen so in the
+        /// settings' button style (2), or, on auto (0), while the pad in hand is one.</summary>
+        public static bool PlayStation => ButtonsRow == 2 || ButtonsRow == 0 && PadIsPlayStation;
+        /// <summary>The button style: 0 auto, 1 Xbox, 2 PlayStation.</summary>
         public static int ButtonsRow = 0;
+
+        /// <summary>True when the pad connected names itself a PlayStation one.</summary>
+        static bool PadIsPlayStation
+        {
+            get
+            {
+                var pad = UnityEngine.InputSystem.Gamepad.current;
+                string n = pad != null ? pad.displayName ?? "" : "";
+                return n.IndexOf("PlayStation", System.StringComparison.OrdinalIgnoreCase) >= 0
+                    || n.IndexOf("DualShock", System.StringComparison.OrdinalIgnoreCase) >= 0
+                    || n.IndexOf("DualSense", System.StringComparison.OrdinalIgnoreCase) >= 0;
+            }
+        }
 
         /// <summary>The right trigger's glyph.</summary>
         public const string RT = "RT";

@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace Swing.UnityPort
 {
     /// <summary>
@@ -13,7 +15,23 @@ namespace Swing.UnityPort
         /// <summary>True while the fog is drawn as a pass after the scene.</summary>
         public static bool FogIsPostPass => true;
 
+        static float _sentScale = -1f, _sentShadow = -1f;
+
         /// <summary>Puts back the quality settings' floors that the game relies on.</summary>
-        public static void ReassertQualityFloors() => throw new System.NotImplementedException("gap");
+        public static void ReassertQualityFloors()
+        {
+            // A quality level brings its own shadow distance; the game's setting is put over it.
+            QualitySettings.shadowDistance = Mathf.Max(0f, ShadowFar);
+            ScalableBufferManager.ResizeBuffers(RenderScale, RenderScale);
+            _sentScale = RenderScale;
+            _sentShadow = ShadowFar;
+        }
+
+        /// <summary>Each frame: hands the render scale and shadow distance to the engine when they changed.</summary>
+        public static void Sync()
+        {
+            if (Mathf.Approximately(_sentScale, RenderScale) && Mathf.Approximately(_sentShadow, ShadowFar)) return;
+            ReassertQualityFloors();
+        }
     }
 }

@@ -21,8 +21,18 @@ namespace Swing.UnityPort
         public string Title = "";
         /// <summary>Its start, in metres, once laid out.</summary>
         public Vector3? Start0;
-        /// <summary>His best on it, for the map.</summary>
-        public string BestText => throw new System.NotImplementedException("gap");
+        /// <summary>His best on it, for the map: its best time saved under its title.</summary>
+        public string BestText => BestOf("swing.ringrun." + Title.ToLowerInvariant() + ".bestTime");
+
+        /// <summary>A best time saved under key, as the map shows it: "not run yet" before the
+        /// first run, else "best m:ss.t".</summary>
+        public static string BestOf(string key)
+        {
+            float v = PlayerPrefs.GetFloat(key, 0f);
+            if (v <= 0f) return "not run yet";
+            int t = Mathf.FloorToInt(v * 10f);
+            return "best " + (t / 600) + ":" + ((t % 600) / 10).ToString("00") + "." + (t % 10);
+        }
 
         void OnEnable() { _all.Add(this); }
         void OnDisable() { _all.Remove(this); if (Now == this) Now = null; }

@@ -13,7 +13,9 @@ namespace Swing.UnityPort
         public static bool OwnsY => Running;
         /// <summary>Its start, in metres, once laid out in this city.</summary>
         public static Vector3? Start0 { get; private set; }
-        /// <summary>His best on it, for the map.</summary>
-        public static string BestText => throw new System.NotImplementedException("gap");
+        /// <summary>His best on it, for the map: its best time saved under BestKey.</summary>
+        public static string BestText => SwingRingRun.BestOf(BestKey);
+        /// <summary>The saved key of its best time, seconds.</summary>
+        public const string BestKey = "swing.rooftop.bestTime";
     }
 }

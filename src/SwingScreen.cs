@@ -21,7 +21,11 @@ namespace Swing.UnityPort
         public Vector3 Centre => InteractBounds.center;
 
         /// <summary>Puts a programme on air on every set.</summary>
-        public static void Air(string programme) => throw new System.NotImplementedException("gap");
+        public static void Air(string programme)
+        {
+            Programme = programme ?? "";
+            Debug.Log("[SWING] tv · on air: " + (Programme.Length > 0 ? Programme : "nothing"));
+        }
 
         /// <summary>Switches every set off and takes the programme off the air.</summary>
         public static void StandDownAll()
@@ -44,13 +48,31 @@ namespace Swing.UnityPort
         }
 
         /// <summary>True when a set is in reach in front of him at p, facing fwd.</summary>
-        public static bool AnyInAim(Vector3 p, Vector3 fwd) => throw new System.NotImplementedException("gap");
+        public static bool AnyInAim(Vector3 p, Vector3 fwd)
+        {
+            foreach (SwingScreen s in _all)
+            {
+                if (!s.CanInteract) continue;
+                Vector3 to = s.Centre - p;
+                to.y = 0f;
+                float d = to.magnitude;
+                // In reach and no more than 45 degrees off his facing.
+                if (d <= s.InteractReach && (d < 0.01f || Vector3.Dot(to / d, fwd.normalized) > 0.7071f)) return true;
+            }
+            return false;
+        }
+
+        bool _lockOff;
 
         /// <summary>Switches it on, seen from from.</summary>
-        public void SwitchOn(Vector3 from) => throw new System.NotImplementedException("gap");
+        public void SwitchOn(Vector3 from)
+        {
+            _on = true;
+            Debug.Log($"[SWING] tv · '{name}' switched on from {Vector3.Distance(from, Centre):0.0} m · showing {(Programme.Length > 0 ? Programme : "nothing")}");
+        }
 
         /// <summary>Keeps it from being switched off until the broadcast on it ends.</summary>
-        public void LockOffForOneBroadcast() => throw new System.NotImplementedException("gap");
+        public void LockOffForOneBroadcast() { _lockOff = true; }
 
         void OnEnable() { _all.Add(this); SwingInteract.Register(this); }
         void OnDisable() { _all.Remove(this); SwingInteract.Unregister(this); }
@@ -70,6 +92,12 @@ namespace Swing.UnityPort
         public void InteractRenderers(List<Renderer> into) => SwingInteract.RenderersUnder(transform, into);
 
         /// <summary>Switches it on or off.</summary>
-        public void Interact() => throw new System.NotImplementedException("gap");
+        public void Interact()
+        {
+            // The lock holds only while the broadcast it was set for is still on air.
+            if (_lockOff && Broadcasting) return;
+            _lockOff = false;
+            _on = !_on;
+        }
     }
 }

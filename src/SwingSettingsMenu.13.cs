@@ -1019,14 +1019,21 @@ namespace Swing.UnityPort
                 return v < 0.01f ? "clean" : Mathf.Round(v * 100f) + "%";
             }
 
+            /// <summary>
+            /// The render tab's street reflections are the camera's own capture of the frame for
+            /// them (its fog pass's wet flag), apart from the weather's wet streets. With no such
+            /// pass in the scene it reads off and a change goes nowhere.
+            /// </summary>
             internal bool RenderReflectionsOn()
             {
-                return SwingWetStreets.On;
+                var fog = Object.FindAnyObjectByType<SwingDeferredFog>();
+                return fog != null && fog.wet;
             }
 
             internal void SetRenderReflectionsOn(bool v)
             {
-                SwingWetStreets.On = v;
+                var fog = Object.FindAnyObjectByType<SwingDeferredFog>();
+                if (fog != null) fog.wet = v;
             }
 
             internal float FarLamps()

@@ -142,8 +142,22 @@ namespace Swing.UnityPort
         }
 
         private void OpenCharacterEditor() => throw new NotImplementedException("gap");
-        private void FilmLastRecording() => throw new NotImplementedException("gap");
-        private void ExportLastRecording() => throw new NotImplementedException("gap");
+        /// <summary>Shuts the settings and plays the last take (the newest saved one when none was
+        /// taken this run) through its camera.</summary>
+        private void FilmLastRecording()
+        {
+            string take = SwingDirector.Newest();
+            if (take == null) { Toast("nothing recorded yet"); return; }
+            SetOpen(false);
+            SwingDirector.OpenTake(take, fromMenu: true);
+        }
+
+        /// <summary>Writes the last take (or the newest saved one) to ~/Movies/SWING.</summary>
+        private void ExportLastRecording()
+        {
+            string to = SwingDirector.Export(SwingDirector.Newest());
+            Toast(to != null ? "exported · " + System.IO.Path.GetFileName(to) : "nothing recorded yet");
+        }
         private void SpawnRipper() => throw new NotImplementedException("gap");
         private void SpawnRazor() => throw new NotImplementedException("gap");
         private void DieNow() => throw new NotImplementedException("gap");

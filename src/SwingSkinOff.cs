@@ -6,6 +6,9 @@ namespace Swing.UnityPort
     public static class SwingSkinOff
     {
         /// <summary>Pushes every such body's pose to its mesh now.</summary>
-        public static void PushEvery() => throw new System.NotImplementedException("gap");
+        /// <remarks>No body here is skinned off the engine: every skinned body is drawn by the
+        /// engine's own skinning, which follows its bones each frame by itself, so there is nothing
+        /// to push.</remarks>
+        public static void PushEvery() { }
     }
 }

@@ -6,6 +6,6 @@ namespace Swing.UnityPort
     public static class SwingSlowMix
     {
         /// <summary>How deep into slow motion the mix is, 0 (none) to 1 (all the way).</summary>
-        public static float Depth { get; private set; }
+        public static float Depth => UnityEngine.Time.timeScale > 0f ? UnityEngine.Mathf.Clamp01(1f - UnityEngine.Time.timeScale) : 0f;
     }
 }

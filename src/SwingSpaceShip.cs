@@ -7,7 +7,10 @@ namespace Swing.UnityPort
     /// </summary>
     public static class SwingSpaceShip
     {
+        /// <summary>The ship's zone, metres; empty until the ship is built (SwingSpace).</summary>
+        public static Bounds Zone { get; internal set; }
+
         /// <summary>True when p is inside the ship's zone.</summary>
-        public static bool InZone(Vector3 p) => throw new System.NotImplementedException("gap");
+        public static bool InZone(Vector3 p) => Zone.size != Vector3.zero && Zone.Contains(p);
     }
 }

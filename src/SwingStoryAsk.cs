@@ -15,10 +15,14 @@ namespace Swing.UnityPort
         /// <summary>The words for a delay of v seconds.</summary>
         public static string DelayName(float v) => v.ToString("0.0") + " s";
 
-        /// <summary>True when answering kind with side offers a way back.</summary>
-        public static bool OffersWayBack(int kind, int side) => throw new System.NotImplementedException("gap");
+        /// <summary>The side he took in the opening: SwingStoryOpening.Hero or .Villain, 0 before.</summary>
+        public static int Side { get; private set; }
+
+        /// <summary>True when answering kind with side offers a way back: he still sees himself as
+        /// the hero after he killed (1) or hurt (2) someone.</summary>
+        public static bool OffersWayBack(int kind, int side) => side == SwingStoryOpening.Hero && (kind == 1 || kind == 2);
 
         /// <summary>Sets his side from the opening's answer.</summary>
-        public static void Opening(int side) => throw new System.NotImplementedException("gap");
+        public static void Opening(int side) { Side = side; }
     }
 }

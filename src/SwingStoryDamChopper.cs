@@ -10,6 +10,9 @@ namespace Swing.UnityPort
         /// <summary>What it means to do.</summary>
         public enum Plan { Hover, Escape }
 
+        /// <summary>How far it flies off before it is gone from the chapter, m.</summary>
+        const float GoneAt = 900f;
+
         /// <summary>What it means to do now.</summary>
         public Plan plan;
         /// <summary>True while he can take it with his line.</summary>
@@ -19,16 +22,46 @@ namespace Swing.UnityPort
         /// <summary>Its top speed.</summary>
         public float topSpeed;
         /// <summary>Its rig.</summary>
-        public SwingHeliDamage.Rig Rig => throw new System.NotImplementedException("gap");
+        public SwingHeliDamage.Rig Rig
+        {
+            get
+            {
+                var d = GetComponentInChildren<SwingHeliDamage>();
+                return d != null ? d.rig : null;
+            }
+        }
         /// <summary>Where it is.</summary>
         public Vector3 Position => transform.position;
 
+        Vector3 _away, _from;
+        float _speed;
+
         /// <summary>Flies off along away, out of the chapter.</summary>
-        public void Escape(Vector3 away) => throw new System.NotImplementedException("gap");
+        public void Escape(Vector3 away)
+        {
+            away.y = 0f;
+            _away = away.sqrMagnitude > 1e-4f ? away.normalized : transform.forward;
+            _from = transform.position;
+            plan = Plan.Escape;
+            takeable = false;
+            Debug.Log("[SWING] dam · a chopper escapes");
+        }
 
         /// <summary>True once it is down.</summary>
         public bool Down { get; private set; }
         /// <summary>True once it is gone from the chapter.</summary>
         public bool Gone { get; private set; }
+
+        void Update()
+        {
+            var d = GetComponentInChildren<SwingHeliDamage>();
+            if (!Down && d != null && d.Down) { Down = true; takeable = false; }
+            if (plan != Plan.Escape || Down || Gone) return;
+            // It speeds up to its top speed and climbs a little as it goes.
+            _speed = Mathf.MoveTowards(_speed, Mathf.Max(10f, topSpeed), 8f * Time.deltaTime);
+            transform.position += (_away + Vector3.up * 0.12f) * _speed * Time.deltaTime;
+            transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(_away), 1f - Mathf.Exp(-2f * Time.deltaTime));
+            if ((transform.position - _from).sqrMagnitude > GoneAt * GoneAt) { Gone = true; Debug.Log("[SWING] dam · the chopper is gone"); }
+        }
     }
 }

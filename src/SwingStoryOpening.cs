@@ -667,7 +667,8 @@ namespace Swing.UnityPort
                     if (_pt >= DarkHold) { Go(Phase.Wake); }
                     break;
                 case Phase.Wake:
-                    if (_pt >= WakeFade) { Rise(); }
+                    // On the sofa he rises when he gets up (the GET UP prompt); on his feet, once the fade is done.
+                    if (_pt >= WakeFade && !(_onSofa && _motor != null && _motor.Seated)) { Rise(); }
                     break;
                 case Phase.Rising:
                     if (_pt >= BlendBack)
@@ -1040,7 +1041,7 @@ namespace Swing.UnityPort
         void Rise()
         {
             SwingHomeScreen.HideHud(false);
-            End();
+            Go(Phase.Rising);
             SwingStoryGuide.Begin(_tv);
         }
 

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Swing.UnityPort
 {
     /// <summary>
@@ -5,7 +7,16 @@ namespace Swing.UnityPort
     /// </summary>
     public static class SwingStreetPropsDriver
     {
+        static readonly Dictionary<SwingTraffic.Car, SwingStreetProps.Prop> _blocking = new Dictionary<SwingTraffic.Car, SwingStreetProps.Prop>();
+
+        /// <summary>Keeps the prop that holds car up (null: none).</summary>
+        public static void Note(SwingTraffic.Car car, SwingStreetProps.Prop prop)
+        {
+            if (prop == null) _blocking.Remove(car);
+            else _blocking[car] = prop;
+        }
+
         /// <summary>Forgets what it kept about car.</summary>
-        public static void Forget(SwingTraffic.Car car) => throw new System.NotImplementedException("gap");
+        public static void Forget(SwingTraffic.Car car) => _blocking.Remove(car);
     }
 }

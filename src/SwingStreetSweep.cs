@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace Swing.UnityPort
 {
     /// <summary>
@@ -5,7 +7,15 @@ namespace Swing.UnityPort
     /// </summary>
     public static class SwingStreetSweep
     {
-        /// <summary>Sweeps the street.</summary>
-        public static void Sweep() => throw new System.NotImplementedException("gap");
+        /// <summary>Sweeps the street: every piece of flying wreckage and every drop still lying about goes.</summary>
+        public static void Sweep()
+        {
+            int swept = 0;
+            foreach (var d in Object.FindObjectsByType<SwingDebris>(FindObjectsSortMode.None))
+                if (d) { Object.Destroy(d.gameObject); swept++; }
+            foreach (var d in Object.FindObjectsByType<SwingDrop>(FindObjectsSortMode.None))
+                if (d && !d.GetComponent<SwingDebris>()) { Object.Destroy(d.gameObject); swept++; }
+            if (swept > 0) Debug.Log("[SWING] street · swept " + swept + " pieces of wreckage");
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace Swing.UnityPort
         public bool initialized;
         /// <summary>Its root in the scene.</summary>
         public Transform root;
-        /// <summary>Where it is, its heading (degrees) and speed.</summary>
+        /// <summary>Where it is, its heading (radians) and speed.</summary>
         public Vector3 pos;
         public float yaw, speed;
         /// <summary>On the road: along z or x, and the way it goes (+1 or -1).</summary>
@@ -36,9 +36,32 @@ namespace Swing.UnityPort
         public bool army, driven, taken, loose, noDriver, wrecked;
 
         /// <summary>Shows the cab's glass, or hides it for the driver's eye.</summary>
-        public void SetCabGlass(bool shown) => throw new System.NotImplementedException("gap");
+        public void SetCabGlass(bool shown)
+        {
+            if (root == null) return;
+            foreach (Renderer r in root.GetComponentsInChildren<Renderer>(true))
+                if (r.name.IndexOf("glass", System.StringComparison.OrdinalIgnoreCase) >= 0) r.enabled = shown;
+        }
+
+        /// <summary>True when x, z (source units) lies within its box grown by pad, turned to its heading.</summary>
+        public bool Holds(float x, float z, float pad)
+        {
+            float dx = x - pos.x, dz = z - pos.z;
+            float s = Mathf.Sin(yaw), c = Mathf.Cos(yaw);
+            float along = dx * s + dz * c, across = dx * c - dz * s;
+            return Mathf.Abs(along) < BoxHalfL + pad && Mathf.Abs(across) < BoxHalfW + pad;
+        }
 
         /// <summary>True when a van stands within pad of x, z.</summary>
-        public static bool PointBlocked(float x, float z, float pad) => throw new System.NotImplementedException("gap");
+        public static bool PointBlocked(float x, float z, float pad)
+        {
+            var vans = SwingVanController.AllVans;
+            for (int i = 0; i < vans.Count; i++)
+            {
+                SwingVan v = vans[i];
+                if (v != null && v.initialized && v.root != null && v.Holds(x, z, pad)) return true;
+            }
+            return false;
+        }
     }
 }

@@ -1096,6 +1096,7 @@ namespace Swing.UnityPort
             _caught++;
             hand.takenIn = 0f;
             hand.ropeLength = Vector3.Distance(_rb.position, hand.anchor);
+            Debug.Log("[SWING] web · " + (hand.left ? "left" : "right") + " line caught at " + hand.anchor + ", " + hand.ropeLength.ToString("0.0") + " m of line");
             SwingRumble.WebCatch(hand.left);
             SwingSfx.WebCatch(transform.position + Vector3.up * PumpMax);
 

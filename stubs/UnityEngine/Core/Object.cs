@@ -32,7 +32,12 @@ namespace UnityEngine
             return o;
         }
 
-        public string name { get => _name; set => _name = value ?? ""; }
+        /// <summary>A component's name is its GameObject's, as in Unity.</summary>
+        public string name
+        {
+            get => this is Component c && c.gameObject != null ? c.gameObject.name : _name;
+            set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value ?? ""; }
+        }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => _id;
         public override string ToString() => name + " (" + GetType().Name + ")";

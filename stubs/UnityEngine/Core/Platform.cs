@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (headless): Application, Screen, Display, Cursor, QualitySettings, SystemInfo, Debug.
+// Stand-in for the Unity engine (headless): Application, Screen, Display, Cursor, QualitySettings, ScalableBufferManager,
+// SystemInfo, Debug.
 using System;
 using System.IO;
 using UnityEngine.Headless;
@@ -71,8 +72,27 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
         public static ColorSpace activeColorSpace => ColorSpace.Linear;
         public static int GetQualityLevel() => _level;
-        public static void SetQualityLevel(int index) => _level = Mathf.Clamp(index, 0, names.Length - 1);
+        /// <summary>Each level's own shadow distance, which switching to the level puts back.</summary>
+        static readonly float[] LevelShadowDistance = { 20f, 40f, 150f };
+        public static float shadowDistance { get; set; } = 150f;
+        public static void SetQualityLevel(int index)
+        {
+            _level = Mathf.Clamp(index, 0, names.Length - 1);
+            shadowDistance = LevelShadowDistance[_level];
+        }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => SetQualityLevel(index);
+    }
+
+    /// <summary>Dynamic resolution: the scale the render buffers are drawn at.</summary>
+    public static class ScalableBufferManager
+    {
+        public static float widthScaleFactor { get; private set; } = 1f;
+        public static float heightScaleFactor { get; private set; } = 1f;
+        public static void ResizeBuffers(float widthScale, float heightScale)
+        {
+            widthScaleFactor = Mathf.Clamp01(widthScale);
+            heightScaleFactor = Mathf.Clamp01(heightScale);
+        }
     }
 
     public static class SystemInfo

@@ -97,6 +97,10 @@ namespace UnityEngine.InputSystem
         public KeyControl digit1Key => _keys[Key.Digit1];
         public KeyControl digit2Key => _keys[Key.Digit2];
         public KeyControl digit3Key => _keys[Key.Digit3];
+        public KeyControl digit4Key => _keys[Key.Digit4];
+        public KeyControl digit5Key => _keys[Key.Digit5];
+        public KeyControl digit6Key => _keys[Key.Digit6];
+        public KeyControl tabKey => _keys[Key.Tab];
         public KeyControl leftShiftKey => _keys[Key.LeftShift];
         public KeyControl rightShiftKey => _keys[Key.RightShift];
         public KeyControl leftAltKey => _keys[Key.LeftAlt];

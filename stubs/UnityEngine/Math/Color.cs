@@ -87,5 +87,19 @@ namespace UnityEngine
             Color32 k = c;
             return k.r.ToString("X2") + k.g.ToString("X2") + k.b.ToString("X2");
         }
+
+        /// <summary>Reads "#RGB", "#RRGGBB" or "#RRGGBBAA"; false, with clear black, when it is none of them.</summary>
+        public static bool TryParseHtmlString(string html, out Color color)
+        {
+            color = new Color(0f, 0f, 0f, 0f);
+            if (string.IsNullOrEmpty(html) || html[0] != '#') return false;
+            string h = html.Substring(1);
+            if (h.Length == 3) h = new string(new[] { h[0], h[0], h[1], h[1], h[2], h[2] });
+            if (h.Length != 6 && h.Length != 8) return false;
+            if (!uint.TryParse(h, System.Globalization.NumberStyles.HexNumber, null, out uint v)) return false;
+            if (h.Length == 6) v = v << 8 | 0xFF;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
     }
 }

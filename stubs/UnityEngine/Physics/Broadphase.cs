@@ -124,6 +124,8 @@ namespace UnityEngine
             {
                 if (_cells.TryGetValue(Key(x, z), out var list)) foreach (var c in list) Take(c, into);
                 if (x == ex && z == ez) break;
+                // A straight up or down ray stays in its one column.
+                if (float.IsPositiveInfinity(nx) && float.IsPositiveInfinity(nz)) break;
                 if (nx < nz) { if (nx > t1) break; x += sx; nx += stepX; }
                 else { if (nz > t1) break; z += sz; nz += stepZ; }
             }

@@ -19,6 +19,39 @@ namespace UnityEngine
         public Matrix4x4 m, inv;       // mesh only: local to world and back
     }
 
+    public enum PhysicsMaterialCombine { Average = 0, Minimum = 2, Multiply = 1, Maximum = 3 }
+
+    /// <summary>A collider's surface: its friction and how it combines with the other's.</summary>
+    public class PhysicsMaterial : Object
+    {
+        public float dynamicFriction { get; set; } = 0.6f;
+        public float staticFriction { get; set; } = 0.6f;
+        public float bounciness { get; set; }
+        public PhysicsMaterialCombine frictionCombine { get; set; }
+        public PhysicsMaterial() { }
+        public PhysicsMaterial(string name) { this.name = name; }
+
+        /// <summary>The sliding friction between two colliders' surfaces, Unity's way: the higher-ranked
+        /// combine mode (Maximum, Multiply, Minimum, Average) of the two wins.</summary>
+        internal static float Between(Collider a, Collider b)
+        {
+            var ma = a.sharedMaterial; var mb = b.sharedMaterial;
+            float fa = ma != null ? ma.dynamicFriction : 0.6f, fb = mb != null ? mb.dynamicFriction : 0.6f;
+            var ca = ma != null ? ma.frictionCombine : PhysicsMaterialCombine.Average;
+            var cb = mb != null ? mb.frictionCombine : PhysicsMaterialCombine.Average;
+            switch (Rank(ca) >= Rank(cb) ? ca : cb)
+            {
+                case PhysicsMaterialCombine.Minimum: return Math.Min(fa, fb);
+                case PhysicsMaterialCombine.Multiply: return fa * fb;
+                case PhysicsMaterialCombine.Maximum: return Math.Max(fa, fb);
+                default: return (fa + fb) * 0.5f;
+            }
+        }
+
+        static int Rank(PhysicsMaterialCombine c) =>
+            c == PhysicsMaterialCombine.Maximum ? 3 : c == PhysicsMaterialCombine.Multiply ? 2 : c == PhysicsMaterialCombine.Minimum ? 1 : 0;
+    }
+
     public class Collider : Component
     {
         /// <summary>Every collider that is attached, live or not.</summary>
@@ -43,6 +76,9 @@ namespace UnityEngine
             set { if (_enabled == value) return; _enabled = value; Relive(); }
         }
         public bool isTrigger { get; set; }
+        /// <summary>Its surface: the friction a body sliding on it meets; none set is the default.</summary>
+        public PhysicsMaterial sharedMaterial { get; set; }
+        public PhysicsMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
 
         /// <summary>The nearest Rigidbody on this object or above it.</summary>
         public Rigidbody attachedRigidbody

@@ -63,7 +63,6 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
 
         const float Far = 1e6f;          // stands for an endless query where a length is needed
-        const float Friction = 0.6f;
         const float AngularDrag = 0.05f, MaxAngularSpeed = 7f, SleepAfter = 0.4f;
 
         // ------------------------------------------------------------------ queries
@@ -505,7 +504,7 @@ namespace UnityEngine
                                 v -= n * into;
                                 // Friction takes off sliding speed in step with the push.
                                 var slide = v - n * Vector3.Dot(v, n);
-                                float sl = slide.magnitude, cut = Friction * -into;
+                                float sl = slide.magnitude, cut = PhysicsMaterial.Between(A, C) * -into;
                                 v -= sl <= cut ? slide : slide * (cut / sl);
                             }
                             w *= Math.Max(0f, 1f - 10f * h);

@@ -58,6 +58,7 @@ namespace UnityEngine
         public static void SetGlobalVector(int nameID, Vector4 value) => _globals[nameID] = value;
         public static void SetGlobalVectorArray(string name, Vector4[] values) => _globals[PropertyToID(name)] = (Vector4[])values.Clone();
         public static void SetGlobalVectorArray(string name, List<Vector4> values) => _globals[PropertyToID(name)] = values.ToArray();
+        public static void SetGlobalTexture(string name, Texture value) => _globals[PropertyToID(name)] = value;
     }
 
     /// <summary>Values by property id; shared by Material and MaterialPropertyBlock.</summary>

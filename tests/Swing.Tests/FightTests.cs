@@ -1,0 +1,236 @@
+using System.Collections.Generic;
+using System.Linq;
+using Swing.UnityPort;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+
+namespace Swing.Tests
+{
+    public class FightTests : Scene
+    {
+        const float U = 6.76f;
+
+        /// <summary>Boots the start with the given crooks and no police, the hero held still.</summary>
+        static (SwingOpponentDirector dir, GameObject hero) Boot(int crooks)
+        {
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            var dir = Object.FindFirstObjectByType<SwingOpponentDirector>();
+            var hero = Object.FindFirstObjectByType<SwingPlayerCombatState>().gameObject;
+            hero.GetComponent<SwingPlayerMotor>().enabled = false;
+            Frames(1);
+            // The saved settings are put on the director on the first frame; the test's counts after.
+            dir.enemyPopulation = crooks;
+            dir.policeEnabled = false;
+            Object.FindFirstObjectByType<SwingBystanders>().cameos = 0;
+            Frames(1);
+            return (dir, hero);
+        }
+
+        /// <summary>Stands the first crook on a free spot near the hero with a clear line to him.</summary>
+        static SwingOpponent CrookInSight(SwingOpponentDirector dir, GameObject hero, float range)
+        {
+            var o = dir.Opponents.First(q => !SwingOpponentDirector.Off(q));
+            Vector3 h = hero.transform.position * U;
+            for (int b = 0; b < 16; b++)
+            {
+                float a = b * Mathf.PI / 8f;
+                var spot = new Vector3(h.x + Mathf.Cos(a) * range, 0f, h.z + Mathf.Sin(a) * range);
+                if (!SwingOpponentAI.FreeStandingSpot(ref spot)) continue;
+                o.anchor = spot;
+                o.sx = spot.x; o.sz = spot.z;
+                SwingOpponentPose.PrepareStanding(o, "idle");
+                if (SwingBullets.GunnerLOS(o, h, true)) return o;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void ACrookOnTheStreetSeesHimAndHisRoundsHitHim()
+        {
+            var (dir, hero) = Boot(1);
+            Assert.Single(dir.Opponents, q => !SwingOpponentDirector.Off(q) && q.faction == "crook");
+            var o = CrookInSight(dir, hero, 90f);
+            Assert.NotNull(o);
+            Assert.True(dir.Shows(o));
+            var health = hero.GetComponent<SwingPlayerDamage>();
+            for (int i = 0; i < 240 && health.Taken == 0f; i++) Frames(1);
+            Assert.True(o.noticed);
+            Assert.True(health.Taken > 0f);
+        }
+
+        [Fact]
+        public void HisBlowsAndRoundsPutACrookDownForGood()
+        {
+            var (dir, hero) = Boot(1);
+            var o = CrookInSight(dir, hero, 60f);
+            float record = SwingMorality.Record;
+            // His round takes some health and staggers him on his feet.
+            Vector3 his = hero.transform.position * U + Vector3.up * 8f;
+            his += (o.N[1].pos - his).normalized * 20f;   // out past his own body
+            SwingBullets.Instance.FireFrom(his, o.N[1].pos - his, 80f, 0f);
+            Frames(10);
+            Assert.True(o.health < o.maxHealth);
+            Assert.Equal("stand", o.state);
+            // His strikes stagger him; the one that kills him throws him and the body settles.
+            for (int i = 0; i < 4 && !o.Dead; i++) { o.cd = 0f; SwingOpponentDamage.Hit(o, 1f, 0f, 80f, 26f); Assert.True(o.Dead || o.state == "stand"); }
+            Assert.True(o.Dead);
+            Assert.Equal("ragdoll", o.state);
+            Assert.Equal(record, SwingMorality.Record);   // a crook fighting him costs his record nothing
+            for (int i = 0; i < 300 && o.state != "dead"; i++) Frames(1);
+            Assert.Equal("dead", o.state);
+        }
+
+        [Fact]
+        public void AGangCrookUnderFireTakesCoverBehindAWall()
+        {
+            var (dir, hero) = Boot(1);
+            // Open ground past the city's edge, with one wall between him and the hero.
+            var p = new Vector3(20200f, 0f, 0f);
+            hero.transform.position = p / U;
+            Frames(1);
+            SwingCityBoxes.Boxes.Add(new SwingCityBoxes.Box { x = 20040f, z = 0f, w = 10f, d = 40f, top = 40f });
+            try
+            {
+                var o = dir.Opponents.First(q => !SwingOpponentDirector.Off(q));
+                o.anchor = new Vector3(20000f, 0f, 12f);
+                o.sx = o.anchor.x; o.sz = o.anchor.z;
+                o.health = 80f;   // already hurt: he knows there is a fight
+                Assert.True(SwingTactics.Uses(o));
+                for (int i = 0; i < 300 && !(o.hasCover && (o.coverPos - o.anchor).magnitude < 4f); i++) Frames(1);
+                Assert.True(o.hasCover);
+                Assert.NotEqual(0, SwingTactics.Shielded(o.coverPos, p));
+                Assert.True((o.coverPos - o.anchor).magnitude < 4f);
+            }
+            finally { SwingCityBoxes.Boxes.RemoveAt(SwingCityBoxes.Boxes.Count - 1); }
+        }
+
+        [Fact]
+        public void OnlyTwoCrooksOrThreeCopsFireAtOnce()
+        {
+            SwingOpponent Man(string side, string mode) => new SwingOpponent { faction = side, aiMode = mode };
+            var crooks = new List<SwingOpponent> { Man("crook", "aim"), Man("crook", "burst"), Man("crook", "chase") };
+            Assert.True(SwingTactics.FireToken(crooks[2], new List<SwingOpponent> { crooks[0], crooks[2] }));
+            Assert.False(SwingTactics.FireToken(crooks[2], crooks));
+            var cops = new List<SwingOpponent> { Man("cop", "aim"), Man("cop", "burst"), Man("cop", "") };
+            Assert.True(SwingTactics.FireToken(cops[2], cops));
+            cops.Insert(0, Man("cop", "aim"));
+            Assert.False(SwingTactics.FireToken(cops[3], cops));
+        }
+
+        [Fact]
+        public void HeGoesDownAfterHisRoundsAndComesBackWhole()
+        {
+            var (_, hero) = Boot(0);
+            var health = hero.GetComponent<SwingPlayerDamage>();
+            SwingPlayerDamage.SuperLife = true;
+            for (int i = 0; i < 10; i++) health.Round(true);
+            Assert.False(SwingPlayerDamage.Dead);     // with his powers he can't die
+            SwingPlayerDamage.SuperLife = false;
+            health.Round(false);
+            Assert.True(SwingPlayerDamage.Dead);
+            Assert.True(hero.GetComponent<SwingPlayerCombatState>().TakeBullet(1f, 0f, true));   // rounds fly on over him
+            Frames(250);
+            Assert.False(SwingPlayerDamage.Dead);
+            Assert.Equal(0f, health.Taken);
+        }
+
+        [Fact]
+        public void HarmCostsHisRecordByWhoItWas()
+        {
+            SwingMorality.SetRecord(0f);
+            SwingMorality.Harm(SwingMorality.Who.Fighting, 1f, "test", Vector3.zero);
+            Assert.Equal(0f, SwingMorality.Record);
+            SwingMorality.Harm(SwingMorality.Who.Defenceless, 1f, "test", Vector3.zero);
+            Assert.Equal(-SwingMorality.H / 100f, SwingMorality.Record, 4);
+            SwingMorality.Harm(SwingMorality.Who.Cop, 1f, "test", Vector3.zero);
+            Assert.Equal(-(SwingMorality.H + SwingMorality.H * (1f - SwingMorality.FCop)) / 100f, SwingMorality.Record, 4);
+            SwingMorality.Help(1f, "test");
+            Assert.Equal("UNKNOWN", SwingMorality.Standing);
+            SwingMorality.SetRecord(0f);
+        }
+
+        [Fact]
+        public void ARoundPutsOutTheStreetLampItPasses()
+        {
+            Boot(0);
+            Assert.True(SwingStreetLamps.BulbCount > 0);
+            Vector3 bulb = SwingStreetLamps.BulbAt(0);
+            Vector3 from = bulb + new Vector3(-30f, 0f, 0f);
+            SwingBullets.Instance.FireFrom(from, bulb - from, 60f, 0f);
+            Frames(4);
+            Assert.False(SwingStreetLamps.Lit(0));
+            Assert.True(SwingStreetLamps.Lit(1));
+        }
+
+        [Fact]
+        public void TheRivalClosesInGoesDownUnderHisBlowsAndGetsUp()
+        {
+            var (_, hero) = Boot(0);
+            var rival = Object.FindFirstObjectByType<SwingRival>();
+            Assert.NotNull(rival);
+            hero.transform.position = new Vector3(20200f, 0f, 0f) / U;
+            rival.pos = new Vector3(20240f, 0f, 0f);
+            Frames(30);
+            Assert.True(rival.pos.x < 20235f);        // he comes at him
+            Assert.Equal("approach", rival.mode);
+            rival.TakeHit(1f, 0f, 104f, 20f);
+            Assert.Equal("ragdoll", rival.mode);
+            Assert.True(rival.health < SwingRival.MaxHealth);
+            Assert.True(rival.Rag.N[1].pos.y > 0f);
+            for (int i = 0; i < 400 && rival.mode == "ragdoll"; i++) Frames(1);
+            Assert.NotEqual("ragdoll", rival.mode);   // back on his feet
+            rival.cd = 0f;
+            rival.TakeHit(1f, 0f, 104f, 20f, 0.25f, 1000f);
+            Assert.True(rival.Defeated);
+        }
+
+        [Fact]
+        public void ARoundDropsABystanderAndTheOthersNearRun()
+        {
+            Boot(0);
+            var crowd = Object.FindFirstObjectByType<SwingBystanders>();
+            crowd.cameos = 4;
+            Frames(2);
+            var c = crowd.Civs.First(q => q.routeActive && q.state == "stand");
+            Vector3 from = c.chest + new Vector3(0f, 0f, 30f);
+            SwingBullets.Instance.FireFrom(from, c.chest - from, 60f, 0f);
+            Frames(8);
+            Assert.True(c.isDead);
+            Assert.Equal("ragdoll", c.state);
+            var near = crowd.Civs.Where(q => q != c && q.routeActive && !q.isDead && (q.pos - c.pos).magnitude < 250f).ToList();
+            Assert.All(near, q => Assert.True(q.panicT > 0f));
+            float chest = c.chest.y;
+            Frames(60);
+            Assert.True(c.chest.y < chest);           // the body falls
+        }
+
+        [Fact]
+        public void HeTakesLowCoverHoldsItAndLeaves()
+        {
+            // Into play from the title screen, as a player would.
+            ScriptedInput.Add(5, "key press Enter");
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            var hero = Object.FindFirstObjectByType<SwingCover>();
+            Frames(10);
+            for (int i = 0; i < 400 && hero.GetComponent<SwingInput>().SettingsOpen; i++) Frames(1);
+            Assert.NotNull(hero);
+            SwingAbilityWheel.Reselect("GUNNER");
+            // A low wall a metre and a half ahead of him, the way the camera looks.
+            Vector3 look = Camera.main.transform.forward; look.y = 0f; look.Normalize();
+            var wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            wall.transform.position = hero.transform.position + look * 1.6f + Vector3.up * 0.5f;
+            wall.transform.rotation = Quaternion.LookRotation(look);
+            wall.transform.localScale = new Vector3(3f, 1f, 0.4f);
+            Frames(2);
+            Assert.True(SwingCover.TakesPress());
+            for (int i = 0; i < 120 && !SwingCover.Holding; i++) Frames(1);
+            Assert.True(SwingCover.Holding);
+            Assert.True(SwingCover.Low);
+            Assert.True(SwingCover.HitTop(9f) < 9f);   // down behind it, his body is harder to hit
+            Assert.True(SwingCover.TakesPress());
+            Frames(3);
+            Assert.False(SwingCover.Active);
+        }
+    }
+}

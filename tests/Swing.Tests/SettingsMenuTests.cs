@@ -1,0 +1,217 @@
+using System;
+using System.IO;
+using Swing.UnityPort;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+
+namespace Swing.Tests
+{
+    /// <summary>The settings screen, the map and the pause menu, driven by scripted input from the start.</summary>
+    public class SettingsMenuTests : Scene
+    {
+        /// <summary>The saves these tests make, taken away again after each so no other test sees them.</summary>
+        static readonly string[] Saved =
+        {
+            "real.mouse sensitivity", "real.vibration", "real.quality", "game.render scale · 1.0 = full",
+            "perf.shadow distance", "real.screen mode", "real.resolution w", "real.resolution h", "display.speedometer",
+            "weather.day length",
+        };
+
+        /// <summary>Runs the test, then puts back the statics and saves it touched.</summary>
+        static void Restoring(Action body)
+        {
+            try { body(); }
+            finally
+            {
+                Host.Reset();
+                SwingPauseMenu.Resume();
+                foreach (var k in Saved) PlayerPrefs.DeleteKey("swingCfg." + k);
+                PlayerPrefs.Save();
+                SwingInput.MouseScale = 1f;
+                SwingRumble.Enabled = true;
+                SwingRadar.SpeedoShown = true;
+                SwingRenderPath.RenderScale = 1f;
+                SwingRenderPath.ShadowFar = 500f;
+                Screen.SetResolution(1280, 720, FullScreenMode.Windowed);
+            }
+        }
+
+        static void Boot() { Host.Boot(typeof(SwingWorldSession).Assembly); Frames(2); }
+
+        /// <summary>Presses each key on its own frame, one after the other, then runs two more frames.</summary>
+        static void Keys(params string[] keys)
+        {
+            int f = Host.Frame + 1;
+            foreach (var k in keys) { ScriptedInput.Add(f, "key press " + k); f += 2; }
+            Frames(keys.Length * 2 + 2);
+        }
+
+        [Fact]
+        public void EscapeOpensItAChangeIsSavedAndAppliedAtTheNextStart()
+        {
+            Restoring(() =>
+            {
+                SwingInput.MouseScale = 1f;
+                Boot();
+                Keys("Escape");
+                Assert.True(SwingSettingsMenu.IsOpen);
+                // Down to CONTROLS, into its rows: mouse sensitivity is the first.
+                Keys("DownArrow", "Enter", "RightArrow");
+                Assert.Equal(1.05f, SwingInput.MouseScale, 3);
+                Assert.Equal(105f, PlayerPrefs.GetFloat("swingCfg.real.mouse sensitivity"));
+                // Back leaves the rows first, then closes.
+                Keys("Backspace");
+                Assert.True(SwingSettingsMenu.IsOpen);
+                Keys("Backspace");
+                Assert.False(SwingSettingsMenu.IsOpen);
+
+                // It is in the saves' file, and a new start (the static back at its default) applies it.
+                Host.Shutdown();
+                Assert.Contains("swingCfg.real.mouse sensitivity\t105",
+                    File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt")));
+                Host.Reset();
+                SwingInput.MouseScale = 1f;
+                Boot();
+                Assert.Equal(1.05f, SwingInput.MouseScale, 3);
+            });
+        }
+
+        [Fact]
+        public void StartOpensItAndThePadMovesThroughTabsAndRows()
+        {
+            Restoring(() =>
+            {
+                Boot();
+                int f = Host.Frame + 1;
+                ScriptedInput.Add(f, "pad button start press");
+                Frames(2);
+                Assert.True(SwingSettingsMenu.IsOpen);
+                // RB steps to the next tab (CONTROLS), A goes into its rows, right on the pad turns vibration...
+                f = Host.Frame + 1;
+                ScriptedInput.Add(f, "pad button rightshoulder press");
+                ScriptedInput.Add(f + 2, "pad button south press");
+                // ... down three rows to vibration, then left turns it off.
+                ScriptedInput.Add(f + 4, "pad button dpaddown press");
+                ScriptedInput.Add(f + 6, "pad button dpaddown press");
+                ScriptedInput.Add(f + 8, "pad button dpaddown press");
+                ScriptedInput.Add(f + 10, "pad button dpadleft press");
+                Frames(14);
+                Assert.False(SwingRumble.Enabled);
+                Assert.Equal(0f, PlayerPrefs.GetFloat("swingCfg.real.vibration", 1f));
+            });
+        }
+
+        [Fact]
+        public void TheQualityAndResolutionRowsReachTheEngine()
+        {
+            Restoring(() =>
+            {
+                Boot();
+                // GRAPHICS: screen mode, resolution, brightness, vsync, frame limit, quality.
+                Keys("Escape", "DownArrow", "DownArrow", "Enter");
+                Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "LeftArrow");
+                // High to Medium: render scale 0.85 and shadows to 250 m, handed to the engine.
+                Assert.Equal(0.85f, ScalableBufferManager.widthScaleFactor, 3);
+                Assert.Equal(250f, QualitySettings.shadowDistance, 1);
+
+                // The resolution row waits for its press, then asks whether to keep the new size.
+                Keys("UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow");
+                Assert.Equal(1280, Screen.width);
+                Keys("Enter");
+                Assert.Equal(1920, Screen.width);
+                Keys("Enter");
+                Assert.Equal(1920, PlayerPrefs.GetInt("swingCfg.real.resolution w"));
+            });
+        }
+
+        [Fact]
+        public void TheMapPinsAWaypointRoutesToItAndFastTravelsThere()
+        {
+            Restoring(() =>
+            {
+                SwingWaypoint.Clear();
+                Boot();
+                Keys("M");
+                Assert.True(SwingSettingsMenu.MapShowing);
+                // The subway the city laid: its stations in the legend, and the sidewalk open over each entrance.
+                Assert.True(SwingSubway.Origins.Count > 1);
+                Assert.Contains(Host.Drawn, d => d.text == "TRANSIT  /  " + SwingSubway.Origins.Count + " STATIONS");
+                var hole = SwingSubway.Holes[0];
+                Assert.True(Physics.Raycast(new Vector3((hole.x0 + hole.x1) * 0.5f, 20f, (hole.z0 + hole.z1) * 0.5f) / 6.76f, Vector3.down, out var hit));
+                Assert.True(hit.point.y < SwingCityBoxes.SidewalkTop / 6.76f - 0.1f);
+                // LOCATIONS, then its first place: pinned, with a route to it.
+                int f = Host.Frame + 1;
+                ScriptedInput.Add(f, "mouse move 700 40");
+                ScriptedInput.Add(f + 1, "mouse click 700 40");
+                ScriptedInput.Add(f + 4, "mouse move 700 130");
+                ScriptedInput.Add(f + 5, "mouse click 700 130");
+                Frames(10);
+                Assert.True(SwingWaypoint.Active);
+                Vector2 pin = SwingWaypoint.Target / 6.76f;
+                Assert.True(SwingRoute.Count > 1);
+                // The travel key puts him there and shuts the map.
+                Keys("Enter");
+                var motor = UnityEngine.Object.FindAnyObjectByType<SwingPlayerMotor>();
+                Assert.Equal(pin.x, motor.transform.position.x, 0);
+                Assert.Equal(pin.y, motor.transform.position.z, 0);
+                Assert.False(SwingSettingsMenu.MapShowing);
+                Assert.False(SwingWaypoint.Active);
+                // Refused, with the reason, on the water and with nobody to move.
+                Assert.False(SwingFastTravel.To(motor, 0f, 1e6f, out string why));
+                Assert.Equal("that's the water", why);
+                Assert.False(SwingFastTravel.ToSpot(null, Vector3.zero, out why));
+                Assert.Equal("nobody to move", why);
+            });
+        }
+
+        [Fact]
+        public void InPlayTheHudRowHidesTheSpeedometerAndResetGoesToDialedDefaults()
+        {
+            Restoring(() =>
+            {
+                Boot();
+                ScriptedInput.Add(10, "mouse click 100 255");   // SANDBOX
+                Frames(200);
+                Assert.Contains(Host.Drawn, d => d.text.EndsWith("KM/H"));
+                // HUD is the fifth tab in play; the speedometer its eighth row.
+                Keys("Escape", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Enter");
+                Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "LeftArrow");
+                Keys("Backspace", "Backspace");
+                Assert.False(SwingSettingsMenu.IsOpen);
+                Assert.False(SwingRadar.SpeedoShown);
+                Assert.DoesNotContain(Host.Drawn, d => d.text.EndsWith("KM/H"));
+
+                // SANDBOX's day length moved, then R and Yes: back on its dialed default (52, not
+                // the row's own 24), and nothing saved for it.
+                Keys("Escape", "DownArrow", "Enter", "DownArrow", "RightArrow");
+                Assert.Equal(53f, SwingWeather.DayMinutes);
+                Keys("R", "LeftArrow", "Enter");
+                Assert.Equal(52f, SwingWeather.DayMinutes);
+                Assert.False(PlayerPrefs.HasKey("swingCfg.weather.day length"));
+            });
+        }
+
+        [Fact]
+        public void ThePauseMenuStopsTimeAndEscapeStepsBackOutOfIt()
+        {
+            Restoring(() =>
+            {
+                Boot();
+                // Into play: SANDBOX from the title screen.
+                Keys("Enter");
+                Assert.False(SwingPauseMenu.TakesEscape);
+                SwingPauseMenu.Escape();
+                Assert.True(SwingPauseMenu.Up);
+                Assert.Equal(0f, Time.timeScale);
+                // While it is up, Escape is its own and closes it.
+                Keys("Escape");
+                Assert.False(SwingPauseMenu.Up);
+                Assert.False(SwingSettingsMenu.IsOpen);
+                Assert.Equal(1f, Time.timeScale);
+                Assert.False(SwingMissionMenu.Retry(out _, out string why));
+                Assert.NotEqual("", why);
+            });
+        }
+    }
+}

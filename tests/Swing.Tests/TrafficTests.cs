@@ -1,0 +1,249 @@
+using System.Linq;
+using Swing.UnityPort;
+using UnityEngine;
+using UnityEngine.Headless;
+using Xunit;
+
+namespace Swing.Tests
+{
+    /// <summary>The street traffic as the start joins it: cars on the city's lanes, loose bodies
+    /// knocked out of them, and him at the wheel.</summary>
+    public class TrafficTests : Scene
+    {
+        const float U = 6.76f;
+
+        static SwingTraffic Boot()
+        {
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            Frames(3);
+            var traffic = SwingTraffic.Instance;
+            Assert.NotNull(traffic);
+            return traffic;
+        }
+
+        /// <summary>The moving lane car nearest him (he starts at the middle of the city).</summary>
+        static SwingTraffic.Car Flowing(SwingTraffic traffic) =>
+            traffic.Cars.Where(c => !c.loose && !c.parked && c.turn == null && c.speed > 20f).OrderBy(c => c.root.position.sqrMagnitude).First();
+
+        [Fact]
+        public void TrafficRunsBothWaysOnTheLanesAndTurnsAtJunctions()
+        {
+            var traffic = Boot();
+            Assert.Equal(SwingTraffic.SourceCarCount, traffic.Cars.Count);
+            // Both ways on both axes, each car on a lane of its road.
+            Assert.Contains(traffic.Cars, c => c.dir > 0f);
+            Assert.Contains(traffic.Cars, c => c.dir < 0f);
+            foreach (var c in traffic.Cars.Where(c => c.turn == null))
+            {
+                float cell = c.alongZ ? SwingCityBoxes.CellX : SwingCityBoxes.CellZ;
+                float road = (Mathf.Round(c.lane / cell - 0.5f) + 0.5f) * cell;
+                Assert.Equal(SwingRoads.LaneAt(c.alongZ, road, c.dir, c.laneIdx), c.laneGoal, 2);
+            }
+            // The work trucks drive among them as long bodies.
+            Assert.Equal(SwingWorkTrucks.DeliveryCount + SwingWorkTrucks.EngineCount + SwingWorkTrucks.AmbulanceCount, traffic.Rails.Count);
+            var truckAt = traffic.Rails.ToDictionary(c => c, c => c.root.position);
+            var axis = traffic.Cars.ToDictionary(c => c, c => c.alongZ);
+            var at = traffic.Cars.ToDictionary(c => c, c => c.pos);
+            Frames(360);
+            // Cars moved along their lanes and some turned onto the other axis at a junction.
+            Assert.Contains(traffic.Cars, c => axis.ContainsKey(c) && axis[c] == c.alongZ && Mathf.Abs(c.pos - at[c]) > 200f);
+            Assert.Contains(traffic.Cars, c => axis.ContainsKey(c) && axis[c] != c.alongZ);
+            Assert.All(traffic.Cars, c => Assert.True(c.root.position.y * U > -1f));
+            Assert.Contains(traffic.Rails, r => Vector3.Distance(truckAt[r], r.root.position) > 20f);
+        }
+
+        [Fact]
+        public void ACarKnockedLooseSlidesToRestAndGoesBackWhenSunk()
+        {
+            var traffic = Boot();
+            var car = Flowing(traffic);
+            Vector3 from = car.root.position;
+            traffic.MakeDriverless(car);
+            Assert.True(car.loose && SwingLooseCars.Holds(car));
+            SwingLooseCars.AddLift(car, 120f);
+            Frames(20);
+            Assert.True(car.root.position.y > from.y + 0.5f);   // thrown up
+            SwingLooseCars.ReadState(car, out Vector3 lv, out _);
+            SwingLooseCars.SetContactVelocity(car, lv.x * 0.25f, lv.z * 0.25f, 0f, 40f);
+            for (int i = 0; i < 900 && !SwingLooseCars.Resting(car, 0.5f); i++) Frames(1);
+            Assert.True(SwingLooseCars.Resting(car, 0.5f));     // down, rolled to a stop
+            Assert.True((car.root.position - from).magnitude > 1f);
+            Assert.True(car.loose);                            // in sight: not taken back yet
+
+            // Dropped over the sea it sinks, and is put back in the traffic.
+            SwingLooseCars.Displace(car, SwingTraffic.CityHalfX * 3f - car.root.position.x * U, 0f);
+            SwingLooseCars.GoLoose(car, 1f, 0f);
+            for (int i = 0; i < 900 && car.loose; i++) Frames(1);
+            Assert.False(car.loose);
+            Assert.Contains(car, traffic.Cars);
+        }
+
+        [Fact]
+        public void ALooseBodyStopsAtABuildingAndKnocksALaneCarOutOfItsLane()
+        {
+            // A car rectangle driven into a box is pushed out and loses its way in.
+            var box = new SwingCityBoxes.Box { x = 0f, z = 0f, w = 100f, d = 100f, top = 200f };
+            var pos = new Vector3(-55f, 0f, 0f);
+            var lv = new Vector3(150f, 0f, 0f);
+            float spin = 0f;
+            Assert.True(SwingLooseCars.BuildingContact(box, ref pos, Mathf.PI * 0.5f, 9f, 22f, 1500f, 0f, ref lv, ref spin, out float slam));
+            Assert.True(pos.x <= -72f + 0.01f && lv.x <= 0f && slam > 100f);
+
+            var traffic = Boot();
+            var lane = Flowing(traffic);
+            // One on the other axis, so it lies across the lane car's way and meets it at once.
+            var thrown = traffic.Cars.First(c => c != lane && !c.loose && c.turn == null && c.alongZ != lane.alongZ);
+            traffic.MakeDriverless(thrown);
+            Vector3 at = lane.root.position * U;
+            SwingLooseCars.Displace(thrown, at.x - thrown.root.position.x * U - 30f, at.z - thrown.root.position.z * U);
+            SwingLooseCars.SetContactVelocity(thrown, 250f, 0f, 0f, 300f);
+            Frames(3);
+            Assert.True(lane.loose);
+        }
+
+        [Fact]
+        public void HeTakesACarDrivesItAndGetsOut()
+        {
+            var traffic = Boot();
+            ScriptedInput.Add(Host.Frame + 1, "key press Enter");
+            Frames(30);
+            Assert.False(SwingHomeScreen.Active);
+            var car = Flowing(traffic);
+            traffic.MakeDriverless(car);
+            SwingLooseCars.SetContactVelocity(car, 0f, 0f, 0f, 0f);
+            var motor = Object.FindFirstObjectByType<SwingPlayerMotor>();
+            motor.GetComponent<Rigidbody>().position = car.root.position - car.root.right * 2.2f;
+            ScriptedInput.Add(Host.Frame + 2, "key press T");
+            Frames(60);
+            Assert.True(SwingDriver.Active);
+            Assert.Same(car, SwingDriver.Instance.Car);
+            Vector3 from = car.root.position;
+            ScriptedInput.Add(Host.Frame + 1, "key down W");
+            Frames(120);
+            Assert.True(SwingDriver.Mph > 10f && SwingDriver.Throttle == 1f);
+            Assert.True((car.root.position - from).magnitude > 5f);
+            Assert.True((motor.transform.position - car.root.position).magnitude < 3f);   // in his seat
+            Assert.True(SwingCabinMuffle.K > 0.9f);                                       // the cab muffles the world
+            Assert.NotNull(Object.FindFirstObjectByType<SwingCarSynth>());                // and the engine is heard
+            ScriptedInput.Add(Host.Frame + 1, "key up W");
+            ScriptedInput.Add(Host.Frame + 2, "key down S");
+            Frames(120);
+            ScriptedInput.Add(Host.Frame + 1, "key up S");
+            ScriptedInput.Add(Host.Frame + 2, "key press T");
+            Frames(60);
+            Assert.False(SwingDriver.Active || SwingDriver.Transitioning);
+            Assert.True(car.loose && SwingLooseCars.Holds(car));   // left standing as a loose body
+            Assert.True((motor.transform.position - car.root.position).magnitude < 4f);
+        }
+
+        [Fact]
+        public void CruisersPatrolWithTheirCrewsWhoDieInTheirSeats()
+        {
+            Boot();
+            // No street crooks for the crews to leave their seats for (the saved settings are in by now).
+            Object.FindFirstObjectByType<SwingOpponentDirector>().enemiesEnabled = false;
+            ScriptedInput.Add(Host.Frame + 1, "key press Enter");
+            Frames(60);
+            var cruisers = SwingCopCars.AllCruisers;
+            Assert.Equal(SwingCopCars.CopCarCount, cruisers.Count);
+            var from = cruisers.ToDictionary(k => k, k => k.pos);
+            Frames(60);
+            Assert.Contains(cruisers, k => k.root.gameObject.activeSelf && Vector3.Distance(from[k], k.pos) > 20f);   // on their beat
+            var c = cruisers.First(k => k.root.gameObject.activeSelf && !k.loose && k.responders.Count(o => o.vanPassenger && !o.Dead) == 2);
+            // A blast at the car kills both in their seats; the driver gone, it rolls on loose.
+            var blast = new SwingBystanders.SeatBlow { at = c.root.position, reach = 4f, force = 300f, harm = SwingBystanders.Harm.Blast };
+            Assert.True(SwingBystanders.HitSeated(blast) >= 2);
+            Assert.All(c.responders, o => Assert.True(o.Dead));
+            Assert.NotNull(c.seatBody[0]);
+            Assert.True(c.loose);
+            // A burning car throws its dead out onto the street.
+            var body = c.seatBody[0];
+            body.Eject(SwingTrafficOccupants.OutOfTheSeat(c.shell, body, c.root.right), Vector3.zero, c.root.right, 20f, 7f);
+            Assert.True(body.Over && body.Root.parent == null);
+            Assert.True(Vector3.Distance(body.Root.position, c.root.position) > 1f);
+        }
+
+        [Fact]
+        public void ACrimeIsMarkedAndStoppingItIsAGoodDeed()
+        {
+            Boot();
+            ScriptedInput.Add(Host.Frame + 1, "key press Enter");
+            Frames(30);
+            Assert.True(SwingCrime.CallIn(300f, 900f));
+            Assert.True(SwingCrime.Active);
+            var director = Object.FindFirstObjectByType<SwingOpponentDirector>();
+            var crew = director.Opponents.Where(o => o.crimeMan).ToList();
+            Assert.True(crew.Count >= 2);
+            Frames(30);
+            float before = SwingMorality.Record;
+            foreach (var o in crew) SwingOpponentDamage.Hit(o, 1f, 0f, 74f, 14f, null, 9999f, false, -1, false);
+            float harm = SwingMorality.Record - before;    // taking men down costs a little
+            Frames(3);
+            Assert.False(SwingCrime.Active);
+            Assert.True(SwingMorality.Record - before > harm);   // and stopping the crime pays it back
+        }
+
+        [Fact]
+        public void TheEngineNoteFollowsTheRevsAndTheCabMuffleCutsTheTop()
+        {
+            var core = new SwingCarSynthCore(48000);
+            var idle = new float[4800];
+            var high = new float[4800];
+            core.Set(new SwingCarSoundState { rpm = 800f, health = 1f, gain = 1f });
+            core.Render(new float[96000], 2);
+            core.Render(idle, 2);
+            core.Set(new SwingCarSoundState { rpm = 6000f, load = 1f, health = 1f, gain = 1f });
+            core.Render(new float[96000], 2);
+            core.Render(high, 2);
+            // More revs, more firing pulses; silence with no gain.
+            Assert.True(Pulses(high) > Pulses(idle) * 3);
+            var mute = new SwingCarSynthCore(48000);
+            var quiet = new float[4800];
+            mute.Set(new SwingCarSoundState { rpm = 3000f, health = 1f, gain = 0f });
+            mute.Render(quiet, 2);
+            Assert.All(quiet, v => Assert.Equal(0f, v));
+        }
+
+        /// <summary>The saw's resets: the sharp drops in the left channel.</summary>
+        static int Pulses(float[] data)
+        {
+            int n = 0;
+            for (int i = 2; i < data.Length; i += 2) if (data[i] - data[i - 2] < -0.1f) n++;
+            return n;
+        }
+        [Fact]
+        public void RespondersSentToAnIncidentParkGetOutAndLeave()
+        {
+            var traffic = Boot();
+            float frame = Host.FrameSeconds;
+            Host.FrameSeconds = 1f / 20f;   // the drive, the stay and the leaving take half a minute
+            try
+            {
+                Vector3 at = Flowing(traffic).root.position;
+                Assert.True(SwingResponders.Dispatch(at, true, true));
+                Assert.Equal(1, SwingResponders.Live);
+                var engine = GameObject.Find("Responders fire engine~nomerge").transform;
+                var crew = GameObject.Find("Firefighter 5").transform;
+                Frames(2);
+                float startOff = Vector3.Distance(engine.position, at);
+                Assert.True(Vector3.Distance(crew.position, engine.position) < 2f);   // riding in his seat
+                // Driven in and parked near the incident, its crew out beside it on the street.
+                for (int i = 0; i < 1500 && Vector3.Distance(crew.position, engine.position) < 2f; i++) Frames(1);
+                Assert.True(startOff > 60f);
+                Assert.True(Vector3.Distance(engine.position, at) < 25f);
+                Assert.True(Vector3.Distance(crew.position, engine.position) > 2f);
+                Vector3 parked = engine.position;
+                Frames(20);
+                Assert.Equal(parked, engine.position);
+                // The call over, the crew get back in and the engine drives off and is gone.
+                for (int i = 0; i < 1500 && engine.position == parked; i++) Frames(1);
+                Assert.True(Vector3.Distance(crew.position, engine.position) < 2f);
+                for (int i = 0; i < 3000 && engine.gameObject.activeSelf; i++) Frames(1);
+                Assert.False(engine.gameObject.activeSelf);
+                Assert.True(Vector3.Distance(engine.position, parked) > 20f);
+                Assert.False(crew.gameObject.activeSelf);   // with its crew aboard
+            }
+            finally { Host.FrameSeconds = frame; }
+        }
+    }
+}
