@@ -192,7 +192,7 @@ namespace Swing.Tests
             var crowd = Object.FindFirstObjectByType<SwingBystanders>();
             crowd.cameos = 4;
             Frames(2);
-            var c = crowd.Civs.First(q => q.routeActive && q.state == "stand");
+            var c = crowd.Civs.First(q => q.routeActive && q.state == "stand" && !q.posted);   // one at a cop-car post only shrugs a round off
             Vector3 from = c.chest + new Vector3(0f, 0f, 30f);
             SwingBullets.Instance.FireFrom(from, c.chest - from, 60f, 0f);
             Frames(8);

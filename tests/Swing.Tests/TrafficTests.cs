@@ -129,7 +129,9 @@ namespace Swing.Tests
             ScriptedInput.Add(Host.Frame + 2, "key down S");
             Frames(120);
             ScriptedInput.Add(Host.Frame + 1, "key up S");
-            ScriptedInput.Add(Host.Frame + 2, "key press T");
+            // Out once the car has all but stopped, so where it coasts to doesn't depend on the speed it had.
+            for (int i = 0; i < 600 && (SwingDriver.Mph > 1f || i < 2); i++) Frames(1);
+            ScriptedInput.Add(Host.Frame + 1, "key press T");
             Frames(60);
             Assert.False(SwingDriver.Active || SwingDriver.Transitioning);
             Assert.True(car.loose && SwingLooseCars.Holds(car));   // left standing as a loose body
