@@ -23,5 +23,8 @@ namespace Swing.UnityPort
         void InteractRenderers(List<Renderer> into);
         /// <summary>Uses it.</summary>
         void Interact();
+
+        /// <summary>The bounds of a renderer, or a point at root's position when it has none.</summary>
+        static Bounds BoundsOf(Renderer r, Transform root) => r != null ? r.bounds : new Bounds(root.position, Vector3.zero);
     }
 }

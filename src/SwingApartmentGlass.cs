@@ -15,23 +15,31 @@ namespace Swing.UnityPort
         Vector3 _across;
         bool _broken;
 
-        /// <summary>Sets the pane's width vector (metres).</summary>
-        public void Configure(Vector3 across) { _across = across; }
+        /// <summary>Sets the pane's width vector (metres); pigeons perch on its sill.</summary>
+        public void Configure(Vector3 across) { _across = across; SwingPigeons.Perch(GetComponent<Renderer>(), 2); }
+
+        /// <summary>True once the pane is broken open.</summary>
+        public bool Broken => _broken;
 
         void OnEnable() { if (!_all.Contains(this)) _all.Add(this); }
         void OnDisable() { _all.Remove(this); }
 
         /// <summary>A round meets this pane.</summary>
         /// <remarks>Any round breaks it open: the pane is gone, its frame an opening.</remarks>
-        public void Shot(Vector3 at, Vector3 dir, SwingGlassCracks.Round round)
+        public void Shot(Vector3 at, Vector3 dir, SwingGlassCracks.Round round) => Break(at, "a " + round.ToString().ToLowerInvariant() + " round");
+
+        /// <summary>Breaks the pane open at at, by what broke it ("he", "a rifle round"): teeth of
+        /// glass are left in its frame.</summary>
+        public void Break(Vector3 at, string by)
         {
             if (_broken) return;
             _broken = true;
             var c = GetComponent<Collider>();
             if (c != null) c.enabled = false;
             var r = GetComponent<Renderer>();
+            SwingGlassShards.LeaveTeeth(r);
             if (r != null) r.enabled = false;
-            Debug.Log($"[SWING] apartment glass · a {round.ToString().ToLowerInvariant()} round breaks a pane open at ({at.x:0.0}, {at.y:0.0}, {at.z:0.0})");
+            Debug.Log($"[SWING] apartment glass · {by} breaks a pane open at ({at.x:0.0}, {at.y:0.0}, {at.z:0.0})");
         }
 
         /// <summary>How open the air is near p: 1 beside a broken pane, 0 with none within reach.</summary>

@@ -53,33 +53,31 @@ namespace Swing.UnityPort
         static readonly List<string> _changes = new List<string>();
         static float _changedAt = -1f;
 
+        /// <summary>
+        /// The arranged options (the rows' keys menAtOnce, threatMore, toKill, standIns, pool) as
+        /// arrangements 0 to 3 set them: as dialed (the rows' defaults), then from the fewest real
+        /// men to the most, the last with every man real and no stand-ins.
+        /// </summary>
+        static readonly (int men, int threat, int kill, bool standIns, int pool)[] Arranged =
+        {
+            (16, 6, 94, true, 30), (8, 4, 40, true, 30), (32, 10, 94, true, 62), (64, 20, 94, false, 94),
+        };
+
         /// <summary>Chooses an arrangement and sets every arranged option from it.</summary>
         public static void Arrange(int i)
         {
             Arrangement = Mathf.Clamp(i, 0, ArrangementNames.Length - 1);
-            if (Arrangement == 0) Dialed();
-            else if (Arrangement < 4) throw new System.NotImplementedException("gap");
+            if (Arrangement >= Arranged.Length) return;
+            var a = Arranged[Arrangement];
+            MenAtOnce = a.men; ThreatMore = a.threat; ToKill = a.kill; StandIns = a.standIns; Pool = a.pool;
         }
 
         /// <summary>True when every arranged option holds arrangement i's value.</summary>
         public static bool Matches(int i)
         {
-            if (i == 4) return true;
-            if (i != 0) throw new System.NotImplementedException("gap");
-            return MenAtOnce == 16 && ThreatMore == 6 && ToKill == 94 && StandIns && FarSoldiers == 2 && Pool == 30
-                && BodySeen == 12f && BodyUnseen == 4f && Trucks == 4 && TruckLamps == 6 && Helis == 2 && Rifles == 6
-                && Torches && ManShadows == 1 && YardLamps == 6 && YardLampShadows == 1 && Searchlights
-                && ViewFar == 300f && ViewShadow == 60f && Cascades == 2 && HideRooms && CarLampsOut && CarsHidden
-                && InsideShut && BridgeShut;
-        }
-
-        static void Dialed()
-        {
-            MenAtOnce = 16; ThreatMore = 6; ToKill = 94; StandIns = true; FarSoldiers = 2; Pool = 30;
-            BodySeen = 12f; BodyUnseen = 4f; Trucks = 4; TruckLamps = 6; Helis = 2; Rifles = 6;
-            Torches = true; ManShadows = 1; YardLamps = 6; YardLampShadows = 1; Searchlights = true;
-            ViewFar = 300f; ViewShadow = 60f; Cascades = 2; HideRooms = true; CarLampsOut = true;
-            CarsHidden = true; InsideShut = true; BridgeShut = true;
+            if (i < 0 || i >= Arranged.Length) return true;
+            var a = Arranged[i];
+            return MenAtOnce == a.men && ThreatMore == a.threat && ToKill == a.kill && StandIns == a.standIns && Pool == a.pool;
         }
 
         /// <summary>Records a change of one option: its label, the old and new text, and when it takes effect.</summary>
@@ -93,7 +91,12 @@ namespace Swing.UnityPort
         public static void Apply()
         {
             if (!InForce) return;
-            throw new System.NotImplementedException("gap");
+            // The live options the chapter's rules read: how long a body lies, the gun torches,
+            // and how many rifles fire at once.
+            SwingArmyRules.CorpseSeen = BodySeen;
+            SwingArmyRules.CorpseUnseen = BodyUnseen;
+            SwingArmyRules.Torches = Torches;
+            SwingArmyRules.FireCap = Rifles;
         }
 
         /// <summary>Writes the recorded changes to the log, all at once.</summary>

@@ -32,15 +32,55 @@ namespace Swing.UnityPort
             at = from;
             normal = -dir;
             if (car == null || car.root == null || dir.sqrMagnitude < 1e-8f) return false;
-            // The hull is a box in the car's own frame (source units): its width and length about
-            // the root, from just over the road to the roof.
             Transform t = car.root;
+            // A street car's skin is its body and its glass cabin, as they were built, each a box
+            // in its own frame (metres): a round over the bonnet goes on to the windscreen.
+            Transform body = t.Find("StreetBody/Body"), cabin = t.Find("StreetBody/Cabin");
+            if (body != null && cabin != null)
+            {
+                bool hitBody = Part(body, from, dir, reach, out float db, out Vector3 nb);
+                bool hitCab = Part(cabin, from, dir, reach, out float dc, out Vector3 nc);
+                if (!hitBody && !hitCab) return false;
+                bool cab = hitCab && (!hitBody || dc < db);
+                at = from + dir.normalized * (cab ? dc : db);
+                normal = cab ? nc : nb;
+                return true;
+            }
+            // Any other hull is one box in the car's own frame (source units): its width and
+            // length about the root, from just over the road to the roof.
             Quaternion inv = Quaternion.Inverse(t.rotation);
             Vector3 o = inv * (from - t.position) * U;
             Vector3 d = inv * dir.normalized;
             float top = Mathf.Max(car.kind.h, car.kind.top);
             Vector3 mn = new Vector3(-car.kind.w * 0.5f, 0.5f, -car.kind.l * 0.5f), mx = new Vector3(car.kind.w * 0.5f, top, car.kind.l * 0.5f);
-            float t0 = 0f, t1 = reach * U;
+            if (!Slab(o, d, mn, mx, reach * U, out float t0, out Vector3 n)) return false;
+            at = from + dir.normalized * (t0 / U);
+            normal = t.rotation * n;
+            return true;
+        }
+
+        /// <summary>True when a round from from along dir meets the box of part's mesh within reach
+        /// (metres); dist is how far along, normal the face's.</summary>
+        static bool Part(Transform part, Vector3 from, Vector3 dir, float reach, out float dist, out Vector3 normal)
+        {
+            dist = 0f; normal = -dir;
+            var mf = part.GetComponent<MeshFilter>();
+            if (mf == null || mf.sharedMesh == null) return false;
+            Bounds b = mf.sharedMesh.bounds;
+            // In the part's own frame a step along the round stays a step of the same length.
+            Vector3 d = part.InverseTransformVector(dir.normalized);
+            if (!Slab(part.InverseTransformPoint(from), d, b.min, b.max, reach, out dist, out Vector3 n)) return false;
+            normal = part.TransformDirection(n).normalized;
+            return true;
+        }
+
+        /// <summary>The slab test of a ray from o along d against the box mn..mx, out to reach;
+        /// enter is where it enters and n the normal of the face it enters by.</summary>
+        static bool Slab(Vector3 o, Vector3 d, Vector3 mn, Vector3 mx, float reach, out float enter, out Vector3 n)
+        {
+            float t0 = 0f, t1 = reach;
+            enter = 0f;
+            n = Vector3.zero;
             int face = -1;
             for (int i = 0; i < 3; i++)
             {
@@ -51,12 +91,10 @@ namespace Swing.UnityPort
                 if (tb < t1) t1 = tb;
                 if (t0 > t1) return false;
             }
-            // A round starting inside the hull meets it where it starts.
-            Vector3 n = Vector3.zero;
+            enter = t0;
+            // A round starting inside the box meets it where it starts.
             if (face >= 0) n[face] = -Mathf.Sign(d[face]);
             else n = -d;
-            at = from + dir.normalized * (t0 / U);
-            normal = t.rotation * n;
             return true;
         }
 

@@ -411,15 +411,17 @@ namespace Swing.UnityPort
             var me = Instance;
             if (me == null) return;
             // Everyone within earshot runs from the trouble, a scream or two among them.
-            int screams = 0;
+            int screams = 0, fresh = 0;
             foreach (var c in me.Civs)
             {
                 if (c == null || !c.routeActive || c.isDead) continue;
                 if ((new Vector2(c.pos.x - x, c.pos.z - z)).sqrMagnitude > AlertReach * AlertReach) continue;
+                if (c.panicT <= 0f) fresh++;
                 c.panicT = PanicFor;
                 me._fleeFrom[c] = new Vector3(x, 0f, z);
                 if (screams++ < 2 && c.state == "stand") SwingTactics.BarkCiv(c.chest, "scream", (c.root.GetInstanceID() & 1) == 0);
             }
+            if (fresh > 0) Debug.Log("[SWING] bystanders · " + fresh + " run from the trouble at " + x.ToString("0") + ", " + z.ToString("0") + " u");
         }
 
         /// <summary>True when p can't be seen from the camera.</summary>

@@ -512,13 +512,13 @@ namespace Swing.UnityPort
         // Materials and meshes
         // ------------------------------------------------------------------
 
-        static Color Hex(int rgb)
+        internal static Color Hex(int rgb)
         {
             // Unpacks a 0xRRGGBB integer into a colour with channels from 0 to 1.
             return new Color((rgb >> 16 & 255) / 255f, (rgb >> 8 & 255) / 255f, (rgb & 255) / 255f);
         }
 
-        static Material Mat(string n, Color c, float smooth, float metal, Color? em = null)
+        internal static Material Mat(string n, Color c, float smooth, float metal, Color? em = null)
         {
             var mat = new Material(Shader.Find("Standard")) { name = n, color = c };
             mat.SetFloat("_Glossiness", smooth);
@@ -1178,6 +1178,9 @@ namespace Swing.UnityPort
                     if (_cars[i].state == "patrol" || _cars[i].state == "pursue" || _cars[i].state == "board")
                         _cars[i].state = "responding";
                 }
+                int sent = 0;
+                foreach (Cruiser k in _cars) if (k.state == "responding") sent++;
+                Debug.Log(string.Format("[SWING] cops · the alarm is up at {0:0}, {1:0} m: {2} cruisers on their way to ring it", SwingOpponentAI.CrookAlarmSite.x / U, SwingOpponentAI.CrookAlarmSite.z / U, sent));
             }
             _alarmAge += dt;
             Vector3 incident = IncidentPoint();
@@ -1318,6 +1321,8 @@ namespace Swing.UnityPort
                     c.state = "parked";
                     c.goalT = 0f;
                 }
+                if (c.state == "parked" && c.deployedCount == 0)
+                    Debug.Log(string.Format("[SWING] cops · {0} parks on the ring, {1:0} m from the incident", c.root.name, Flat(c.pos, incident) / U));
             }
             else
             {

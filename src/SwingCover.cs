@@ -851,9 +851,9 @@ namespace Swing.UnityPort
             _inT += dt;
             Vector3 to = Flat(_target - p);
             float d = to.magnitude;
-            // He is also met when the face comes within his hold distance plus 5 cm, even short of
-            // the target point.
-            bool met = Behind(p, _n, Vector3.zero, ProbeH(_face.low), out Hit got) && got.dist <= _face.hold + 0.05f;
+            // He is also met when the face he runs to comes within his hold distance plus 5 cm,
+            // even short of the target point.
+            bool met = Behind(p, _n, Vector3.zero, ProbeH(_face.low), out Hit got) && got.dist <= _face.hold + 0.05f && got.col == _face.col;
             if (d < 0.08f || met)
             {
                 _phase = Phase.Hold;

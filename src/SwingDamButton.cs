@@ -20,14 +20,7 @@ namespace Swing.UnityPort
         void OnDisable() => SwingInteract.Unregister(this);
 
         public bool CanInteract => isActiveAndEnabled;
-        public Bounds InteractBounds
-        {
-            get
-            {
-                var r = GetComponentInChildren<Renderer>();
-                return r != null ? r.bounds : new Bounds(transform.position, Vector3.zero);
-            }
-        }
+        public Bounds InteractBounds => ISwingInteractable.BoundsOf(GetComponentInChildren<Renderer>(), transform);
         public float InteractReach => reach;
         public Transform InteractRoot => transform;
         public string InteractVerb => verb;

@@ -64,6 +64,7 @@ namespace Swing.UnityPort
         SwingPlayerMotor _motor;
         SwingInput _input;
         Rigidbody _body;
+        SwingLockOn _lockOn;
         float _trans;
         float _yaw, _speed, _steer;
 
@@ -78,8 +79,10 @@ namespace Swing.UnityPort
                 if (_motor == null) return;
                 _input = _motor.GetComponent<SwingInput>();
                 _body = _motor.GetComponent<Rigidbody>();
+                _lockOn = _motor.GetComponent<SwingLockOn>();
             }
             float dt = Mathf.Min(Time.deltaTime, 0.033f);
+            SwingDriveBy.Step(Active ? Car : null, _input, _lockOn);
             if (Transitioning)
             {
                 _trans -= Time.deltaTime;

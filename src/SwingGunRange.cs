@@ -105,6 +105,8 @@ namespace Swing.UnityPort
             float side = (30f - DoorWidth) * 0.5f;
             Solid("Front wall, left", new Vector3(-(DoorWidth * 0.5f + side * 0.5f), 3f, 0f), new Vector3(side, 6f, 0.4f), wall);
             Solid("Front wall, right", new Vector3(DoorWidth * 0.5f + side * 0.5f, 3f, 0f), new Vector3(side, 6f, 0.4f), wall);
+            // A screen just inside the doorway keeps the street's sight off the rings behind it.
+            Solid("Door screen", new Vector3(0f, 3f, 2f), new Vector3(12f, 6f, 0.4f), wall);
             Solid("Lane divider", new Vector3(0f, 1.5f, 24f), new Vector3(0.3f, 3f, 32f), wall);
 
             Door = _root.position;
@@ -122,7 +124,9 @@ namespace Swing.UnityPort
             for (int i = 0; i < 3; i++)
             {
                 float z0 = 12f + i * 8.5f;
-                var room = new Room { box = new Bounds(At(8f, 3f, z0 + 4f), new Vector3(13f, 6f, 8f)) };
+                // The room's 13 m across and 8 m deep, turned with the building into the world's axes.
+                Vector3 size = _root.rotation * new Vector3(13f, 6f, 8f);
+                var room = new Room { box = new Bounds(At(8f, 3f, z0 + 4f), new Vector3(Mathf.Abs(size.x), Mathf.Abs(size.y), Mathf.Abs(size.z))) };
                 Solid("House wall " + i, new Vector3(5f, 1.5f, z0), new Vector3(5.5f, 3f, 0.25f), wall);
                 Solid("House wall " + i + "b", new Vector3(12.5f, 1.5f, z0), new Vector3(4.5f, 3f, 0.25f), wall);
                 room.targets.Add(Board(new Vector3(4f, 0f, z0 + 6f), SwingRangeTarget.Kind.Hostile, false));

@@ -30,6 +30,14 @@ namespace Swing.UnityPort
         /// <summary>True once it is a burnt-out wreck.</summary>
         public bool IsWreck { get; private set; }
 
+        /// <summary>Brings it down.</summary>
+        public void BringDown()
+        {
+            if (Down) return;
+            Down = true;
+            Debug.Log("[SWING] helicopter '" + name + "' down");
+        }
+
         /// <summary>The helicopter c belongs to, or null.</summary>
         public static SwingHeliDamage Of(Collider c) => c != null ? c.GetComponentInParent<SwingHeliDamage>() : null;
 

@@ -27,6 +27,6 @@ namespace Swing.UnityPort
         public static void FadeUp() { Playing = false; }
 
         /// <summary>Lets the shot go and frees what it held.</summary>
-        public static void Release() { if (Ready || Playing) throw new System.NotImplementedException("gap"); }
+        public static void Release() { Ready = false; Playing = false; _shot = null; }
     }
 }

@@ -36,14 +36,7 @@ namespace Swing.UnityPort
         }
 
         public bool CanInteract => isActiveAndEnabled && bulb != null;
-        public Bounds InteractBounds
-        {
-            get
-            {
-                var r = GetComponentInChildren<Renderer>();
-                return r != null ? r.bounds : new Bounds(transform.position, Vector3.zero);
-            }
-        }
+        public Bounds InteractBounds => ISwingInteractable.BoundsOf(GetComponentInChildren<Renderer>(), transform);
         public float InteractReach => Reach;
         public Transform InteractRoot => transform;
         public string InteractVerb => On ? "TURN OFF" : "TURN ON";

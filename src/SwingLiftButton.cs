@@ -36,14 +36,7 @@ namespace Swing.UnityPort
         }
 
         public bool CanInteract => isActiveAndEnabled && _lift != null;
-        public Bounds InteractBounds
-        {
-            get
-            {
-                var r = GetComponent<Renderer>();
-                return r != null ? r.bounds : new Bounds(transform.position, Vector3.zero);
-            }
-        }
+        public Bounds InteractBounds => ISwingInteractable.BoundsOf(GetComponent<Renderer>(), transform);
         public float InteractReach => _reach;
         public Transform InteractRoot => transform;
         public string InteractVerb => string.IsNullOrEmpty(Label) ? "CALL THE LIFT" : Label;

@@ -65,6 +65,7 @@ namespace Swing.UnityPort
             float cost = H * (1f - Mathf.Clamp01(f)) * Mathf.Max(0f, amount);
             if (cost <= 0f) return;
             SetRecord(_record - cost / 100f);
+            SwingWanted.Crime();
             Debug.Log("[SWING] record -" + cost.ToString("0.#") + " (" + why + "): " + Standing + " " + (_record * 100f).ToString("0"));
         }
 

@@ -46,7 +46,10 @@ namespace Swing.UnityPort
                 o.staggerT = 0.3f;
                 o.anchor += new Vector3(nx, 0f, nz) * Mathf.Min(3f, force * 0.02f);
             }
-            if (!wasDead && o.Dead)
+            if (!o.Dead)
+                Debug.Log("[SWING] " + o.faction + " hurt" + (by != null ? " by a " + by.faction : world ? "" : " by him")
+                    + ": " + o.health.ToString("0") + " of " + o.maxHealth.ToString("0") + " left");
+            else if (!wasDead)
                 Debug.Log("[SWING] " + o.faction + " down" + (by != null ? " by a " + by.faction : world ? "" : " by him")
                     + (SwingArmy.Cause != null ? " (" + SwingArmy.Cause + ")" : ""));
             if (by != null || world || o.armyMan && SwingArmyRules.NoCredit) return;

@@ -249,7 +249,7 @@ namespace Swing.UnityPort
                 _opponents.Add(c);
                 _copsOnFoot++;
             }
-            int slot = 0;
+            int slot = 0, crooks = 0, police = 0;
             for (int i = 0; i < _opponents.Count; i++)
             {
                 var o = _opponents[i];
@@ -279,7 +279,10 @@ namespace Swing.UnityPort
                 StreetSide(ref at);
                 if (!SwingOpponentAI.FreeStandingSpot(ref at)) { o.populationDisabled = true; continue; }
                 Place(o, at);
+                if (o.faction == "cop") police++; else crooks++;
             }
+            if (crooks + police > 0)
+                Debug.Log("[SWING] director · " + crooks + " crooks and " + police + " police on foot stood up on their beats round him");
         }
 
         /// <summary>Moves a spot out to the kerb of the nearest street, where the men walk their beat;
@@ -447,6 +450,7 @@ namespace Swing.UnityPort
                 if (o.attackT < 0.7f - SwingOpponentAI.VillainSkill * 0.4f) return;
                 o.aiMode = "burst";
                 o.attackT = 0.11f;
+                Debug.Log("[SWING] " + o.faction + " " + _opponents.IndexOf(o) + " fires at " + (tgtIsPlayer ? "him" : "a crook") + " from " + toPL.ToString("0") + " u");
             }
             if (o.attackT < 0.11f) return;
             o.attackT = 0f;

@@ -13,7 +13,9 @@ namespace Swing.UnityPort
         public static bool OwnsY => Running;
         /// <summary>The nest, once the city has one.</summary>
         public static Vector3? Nest { get; private set; }
-        /// <summary>His best, for the map; empty while he has none.</summary>
-        public static string BestText => throw new System.NotImplementedException("gap");
+        /// <summary>His best, for the map: its best time saved under BestKey.</summary>
+        public static string BestText => SwingRingRun.BestOf(BestKey);
+        /// <summary>The saved key of its best time, seconds.</summary>
+        public const string BestKey = "swing.overwatch.bestTime";
     }
 }

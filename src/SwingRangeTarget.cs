@@ -33,12 +33,33 @@ namespace Swing.UnityPort
         public float ChangedAt { get; private set; }
 
         /// <summary>Stands it up, unhit.</summary>
-        public void Raise() { Up = true; Hit = false; ChangedAt = Time.time; }
+        public void Raise() { Up = true; Hit = false; ChangedAt = Time.time; Show(); }
 
         /// <summary>Lays it down.</summary>
-        public void Lower() { Up = false; ChangedAt = Time.time; }
+        public void Lower() { Up = false; ChangedAt = Time.time; Show(); }
 
-        void OnEnable() { _all.Add(this); }
+        /// <summary>A round strikes it at point: it goes down hit, and Struck hears how well, from 1
+        /// in its middle to 0.5 at its rim.</summary>
+        public void Strike(Vector3 point, SwingGunner.Weapon weapon)
+        {
+            var box = GetComponent<BoxCollider>();
+            Vector3 l = transform.InverseTransformPoint(point), half = box != null ? box.size * 0.5f : Vector3.one;
+            float score = Mathf.Round(100f * (1f - 0.5f * Mathf.Clamp01(new Vector2(l.x / half.x, l.y / half.y).magnitude))) / 100f;
+            Lower();
+            Hit = true;
+            Debug.Log("[SWING] range · " + (kind == Kind.Hostile ? "red" : "blue") + " board hit, " + score.ToString("0.00"));
+            Struck?.Invoke(this, score, point, weapon);
+        }
+
+        /// <summary>Down, it neither shows nor stops a round.</summary>
+        void Show()
+        {
+            foreach (var r in GetComponentsInChildren<Renderer>(true)) r.enabled = Up;
+            var c = GetComponent<Collider>();
+            if (c != null) c.enabled = Up;
+        }
+
+        void OnEnable() { _all.Add(this); Show(); }
         void OnDisable() { _all.Remove(this); }
     }
 }

@@ -78,14 +78,7 @@ namespace Swing.UnityPort
         void OnDisable() { _all.Remove(this); SwingInteract.Unregister(this); }
 
         public bool CanInteract => isActiveAndEnabled;
-        public Bounds InteractBounds
-        {
-            get
-            {
-                var r = GetComponent<Renderer>();
-                return r ? r.bounds : new Bounds(transform.position, Vector3.zero);
-            }
-        }
+        public Bounds InteractBounds => ISwingInteractable.BoundsOf(GetComponent<Renderer>(), transform);
         public float InteractReach => 2.5f;
         public Transform InteractRoot => transform;
         public string InteractVerb => _on ? "TURN OFF" : "TURN ON";

@@ -63,14 +63,7 @@ namespace Swing.UnityPort
         void OnDisable() { _all.Remove(this); SwingInteract.Unregister(this); }
 
         public bool CanInteract => isActiveAndEnabled;
-        public Bounds InteractBounds
-        {
-            get
-            {
-                var r = GetComponent<Renderer>();
-                return r ? r.bounds : new Bounds(transform.position, Vector3.zero);
-            }
-        }
+        public Bounds InteractBounds => ISwingInteractable.BoundsOf(GetComponent<Renderer>(), transform);
         public float InteractReach => 1.7f;
         public Transform InteractRoot => transform;
         public string InteractVerb => "SIT";

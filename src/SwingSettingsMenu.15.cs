@@ -159,12 +159,55 @@ namespace Swing.UnityPort
             Toast(to != null ? "exported · " + System.IO.Path.GetFileName(to) : "nothing recorded yet");
         }
         private void SpawnRipper() => throw new NotImplementedException("gap");
-        private void SpawnRazor() => throw new NotImplementedException("gap");
-        private void DieNow() => throw new NotImplementedException("gap");
-        private void AskKilled() => throw new NotImplementedException("gap");
-        private void AskHurt() => throw new NotImplementedException("gap");
-        private void AskSaved() => throw new NotImplementedException("gap");
-        private void AskShort() => throw new NotImplementedException("gap");
+
+        /// <summary>
+        /// Brings the Razor to stand beside him, facing his way; with none in the city yet, one
+        /// is made.
+        /// </summary>
+        private void SpawnRazor()
+        {
+            Resolve();
+            var traffic = SwingTraffic.Instance;
+            if (traffic == null || !motor) { Toast("no city to bring it to"); return; }
+            SwingTraffic.Car razor = null;
+            foreach (SwingTraffic.Car c in traffic.Cars) if (SwingRazor.Is(c) && c.root != null) razor = c;
+            if (razor == null) razor = traffic.SpawnParkedShell("super", null);
+            // Parked first, so the traffic leaves it where it is put.
+            SwingRazor.PutHome(razor);
+            Vector3 at = motor.transform.position + motor.transform.right * (SwingTraffic.CarL / U);
+            at.y = SwingCityBoxes.StreetSurfaceHeightAt(at.x * U, at.z * U) / U;
+            razor.root.position = at;
+            razor.root.rotation = Quaternion.Euler(0f, motor.transform.eulerAngles.y, 0f);
+            SetOpen(false);
+        }
+
+        /// <summary>Kills him on the spot, round by round, to try the checkpoint he comes back at.</summary>
+        private void DieNow()
+        {
+            var d = SwingPlayerDamage.Instance;
+            if (d == null) { Toast("nobody to die"); return; }
+            SetOpen(false);
+            // Stops short when he can't die (SUPER LIFE with his powers).
+            while (!SwingPlayerDamage.Dead && d.Taken < SwingPlayerDamage.Health) d.Round(false);
+        }
+
+        private void AskKilled() => AskNow(1, true);
+        private void AskHurt() => AskNow(2, true);
+        private void AskSaved() => AskNow(3, true);
+        private void AskShort() => AskNow(1, false);
+
+        /// <summary>
+        /// Shuts the settings and asks the story's question now: kind 1 after a kill, 2 after he
+        /// hurt someone, 3 after a save; full asks the whole question, otherwise the short one
+        /// again. The meter stands at his record, and his answer is only logged.
+        /// </summary>
+        private void AskNow(int kind, bool full)
+        {
+            SetOpen(false);
+            float r = SwingMorality.Record;
+            SwingStoryOpening.Ask(kind, r, r, full,
+                (k, side) => Debug.Log("[SWING] settings · the question " + k + " answered: " + (side == SwingStoryOpening.Hero ? "hero" : "villain")));
+        }
 
         /// <summary>Shuts the settings and opens the city map in their place.</summary>
         private void OpenCityMap()

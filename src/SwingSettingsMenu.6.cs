@@ -770,6 +770,8 @@ namespace Swing.UnityPort
             LoadPrefs();
             _armyQuiet = false;
             RealAfterLoad();
+            // The bank's own rows, over the same statics, load after the console's rows.
+            Bank();
             // SaySaved runs last, after loading and RealAfterLoad, so it reflects the final loaded
             // state.
             SaySaved();

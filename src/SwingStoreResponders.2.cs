@@ -278,24 +278,10 @@ namespace Swing.UnityPort
             private readonly Vector2[] _c4 = new Vector2[4];
 
             /// <summary>A 0xRRGGBB integer as a colour.</summary>
-            static Color Hex(int rgb)
-            {
-                return new Color((rgb >> 16 & 255) / 255f, (rgb >> 8 & 255) / 255f, (rgb & 255) / 255f);
-            }
+            static Color Hex(int rgb) => SwingCopCars.Hex(rgb);
 
-            /// <summary>A plain lit material; em, when given, makes it glow.</summary>
-            static Material Mat(string n, int rgb, float smooth, float metal, Color? em)
-            {
-                var mat = new Material(Shader.Find("Standard")) { name = n, color = Hex(rgb) };
-                mat.SetFloat("_Glossiness", smooth);
-                mat.SetFloat("_Metallic", metal);
-                if (em.HasValue)
-                {
-                    mat.EnableKeyword("_EMISSION");
-                    mat.SetColor("_EmissionColor", em.Value);
-                }
-                return mat;
-            }
+            /// <summary>A plain lit material of a 0xRRGGBB colour; em, when given, makes it glow.</summary>
+            static Material Mat(string n, int rgb, float smooth, float metal, Color? em) => SwingCopCars.Mat(n, Hex(rgb), smooth, metal, em);
 
             /// <summary>A child with a mesh and material at a local position, in metres.</summary>
             static Transform Part(Transform parent, string name, Mesh mesh, Material mat, float x, float y, float z)

@@ -4,6 +4,8 @@ using UnityEngine;
 
 namespace Swing.UnityPort
 {
+    // Before the HUD, so that the counts its OnGUI asks for are drawn the same frame.
+    [DefaultExecutionOrder(-10)]
     public sealed partial class SwingStoryDam : MonoBehaviour
     {
         /// <summary>The dam's chapter, made the first time it is asked for.</summary>
@@ -33,6 +35,8 @@ namespace Swing.UnityPort
 
         /// <summary>The crossing to the island.</summary>
         public const int Cross = 12;
+        /// <summary>The chamber: in through the gate to the core, the button by it, and the signal.</summary>
+        public const int Chamber = 20;
         /// <summary>The fight in the air with the choppers.</summary>
         public const int Fly = 30;
         /// <summary>The mission passed card.</summary>
@@ -238,6 +242,7 @@ namespace Swing.UnityPort
             It.StrikeHorns();
             It.StrikeChoppers();
             It.SetColumn(false);
+            It.StrikeChamber();
             It.Music(null, 0f, 0.5f);
             Running = false; OwnsY = false;
             Log("the chapter put away");
@@ -253,8 +258,9 @@ namespace Swing.UnityPort
             StepPrompts();
             if (_failedAt > 0f)
             {
-                // The failed card holds three seconds, then the step is played again.
-                if (Time.unscaledTime - _failedAt > 3f) { _failedAt = -1f; _card = null; _blackAt = Time.unscaledTime; TryAgain(_step); }
+                // The failed card holds three seconds, and until he is back on his feet, then the
+                // step is played again.
+                if (Time.unscaledTime - _failedAt > 3f && !SwingPlayerDamage.Dead) { _failedAt = -1f; _card = null; _blackAt = Time.unscaledTime; TryAgain(_step); }
                 return;
             }
             if (SwingPlayerDamage.Dead && _step < Passed)
@@ -267,9 +273,12 @@ namespace Swing.UnityPort
             switch (_step)
             {
                 case Cross:
-                    // Over on the island the fight in the air begins.
+                    // Over on the island he makes for the chamber.
                     StepGive();
-                    if (SwingDam.Built && (me - SwingDam.BridgeIslandEnd).sqrMagnitude < 12f * 12f) StageFor(Fly);
+                    if (SwingDam.Built && (me - SwingDam.BridgeIslandEnd).sqrMagnitude < 12f * 12f) StageFor(Chamber);
+                    break;
+                case Chamber:
+                    StepChamber();
                     break;
                 case Fly:
                     _choppersDown = 0;
@@ -561,12 +570,18 @@ namespace Swing.UnityPort
                 Music("dam_fly", 0f, 2f);
                 Bark("dam_fly_warn", "Air units inbound. Hold the island.", Fly);
             }
+            else if (step == Chamber)
+            {
+                StrikeChamber();
+                SwingStoryDamSignal.StandCase();
+                Button();
+            }
             else if (step == Cross)
             {
                 Music("dam_cross", 0f, 2f);
                 Bark("dam_cross_warn", "Unidentified on the bridge. All posts, eyes up.", Cross);
             }
-            Log("step " + step + (step == Cross ? " · the crossing" : step == Fly ? " · the fight in the air" : ""));
+            Log("step " + step + (step == Cross ? " · the crossing" : step == Chamber ? " · the chamber" : step == Fly ? " · the fight in the air" : ""));
         }
 
         /// <summary>The choppers of the fight in the air: four against him, and the shark man's.</summary>
@@ -588,6 +603,7 @@ namespace Swing.UnityPort
                 box.size = new Vector3(2.4f, 2.4f, 6f);
                 var damage = go.AddComponent<SwingHeliDamage>();
                 damage.rig = new SwingHeliDamage.Rig { Damage = damage, Flight = new SwingHeliDamage.FlightSeat() };
+                go.AddComponent<SwingHeli>();
                 var h = go.AddComponent<SwingStoryDamChopper>();
                 // Against him: the police when he sides with the blue man, the blue man's otherwise.
                 h.police = his ? !Villain : Villain;
@@ -614,10 +630,62 @@ namespace Swing.UnityPort
             {
                 SwingFastTravel.ToSpot(_motor, at, out string how);
                 _motor.FaceYaw(yaw);
+                // The camera looks the way he faces, over the bridge.
+                var cam = UnityEngine.Object.FindFirstObjectByType<SwingCameraRig>();
+                if (cam != null) cam.SnapLook(yaw, 0f);
             }
             StrikeChoppers();
             StageFor(Cross);
             return Cross;
+        }
+
+        // ---- the chamber --------------------------------------------------------------------------
+
+        Transform _buttonPost;
+        SwingDamButton _button;
+        bool _signalOn;
+
+        /// <summary>The chamber's step: the button by the core is marked; pressed, it plays the
+        /// signal, and the signal over (played or skipped) the fight in the air begins from the
+        /// island's end of the bridge.</summary>
+        void StepChamber()
+        {
+            if (_signalOn)
+            {
+                if (!SwingStoryDamSignal.Playing) { _signalOn = false; TryAgain(Fly); }
+                return;
+            }
+            if (_button == null) return;
+            if (!_button.Pressed) { SwingMarker.Post(_button.transform.position, "THE CORE", SwingMarker.Kind.Story); return; }
+            _signalOn = SwingStoryDamSignal.Play(false);
+            if (!_signalOn) { Log("the signal didn't play: on to the fight in the air"); TryAgain(Fly); }
+        }
+
+        /// <summary>Stands the button that wakes the core: on a post on the line in from the chamber's
+        /// door, facing the door, at his eye.</summary>
+        void Button()
+        {
+            Vector3 c = SwingDam.ChamberCentre, e = Flatten(SwingDam.ChamberDoorAt - c).normalized;
+            var steel = new Material(Shader.Find("Standard")) { name = "ButtonPost", color = new Color(0.3f, 0.3f, 0.32f) };
+            _buttonPost = SwingPrimitives.Create(Set, "The core's button post", PrimitiveType.Cube, steel);
+            _buttonPost.SetPositionAndRotation(c + e * 11f + Vector3.up * 1.3f, Quaternion.LookRotation(e));
+            _buttonPost.localScale = new Vector3(0.6f, 2.6f, 0.4f);
+            _buttonPost.gameObject.AddComponent<BoxCollider>();
+            var red = new Material(Shader.Find("Standard")) { name = "Button", color = new Color(0.85f, 0.1f, 0.08f) };
+            var b = SwingPrimitives.Create(_buttonPost, "The core's button", PrimitiveType.Cylinder, red);
+            b.localPosition = new Vector3(0f, 0.35f, 0.6f);
+            b.localRotation = Quaternion.Euler(90f, 0f, 0f);
+            b.localScale = new Vector3(0.25f, 0.075f, 0.058f);
+            _button = b.gameObject.AddComponent<SwingDamButton>();
+        }
+
+        /// <summary>Takes the chamber's case and button away, and puts the dam back as built.</summary>
+        void StrikeChamber()
+        {
+            if (_buttonPost != null) UnityEngine.Object.Destroy(_buttonPost.gameObject);
+            _buttonPost = null; _button = null; _signalOn = false;
+            SwingCase.Strike();
+            SwingDam.ResetState();
         }
 
         /// <summary>A line's volume on the PA.</summary>

@@ -36,6 +36,14 @@ namespace Swing.UnityPort
         Vector3 _away, _from;
         float _speed;
 
+        /// <summary>True when he flies into it at flight's top speed.</summary>
+        bool Rammed()
+        {
+            if (_motor == null) _motor = FindFirstObjectByType<SwingPlayerMotor>();
+            return _motor != null && _motor.Zooming
+                && (_motor.transform.position + Vector3.up - transform.position).sqrMagnitude < RamReach * RamReach;
+        }
+
         /// <summary>Flies off along away, out of the chapter.</summary>
         public void Escape(Vector3 away)
         {
@@ -52,10 +60,19 @@ namespace Swing.UnityPort
         /// <summary>True once it is gone from the chapter.</summary>
         public bool Gone { get; private set; }
 
+        /// <summary>How near his body must come to it at flight's top speed to bring it down, m.</summary>
+        const float RamReach = 5f;
+        SwingPlayerMotor _motor;
+
         void Update()
         {
             var d = GetComponentInChildren<SwingHeliDamage>();
+            // He flies into it at speed: it goes down.
+            if (!Down && d != null && !d.Down && Rammed()) d.BringDown();
             if (!Down && d != null && d.Down) { Down = true; takeable = false; }
+            // Down, it falls to the sea.
+            if (Down && transform.position.y > SwingOcean.RestY)
+                transform.position += Vector3.down * Mathf.Min(transform.position.y - SwingOcean.RestY, 15f * Time.deltaTime);
             if (plan != Plan.Escape || Down || Gone) return;
             // It speeds up to its top speed and climbs a little as it goes.
             _speed = Mathf.MoveTowards(_speed, Mathf.Max(10f, topSpeed), 8f * Time.deltaTime);

@@ -26,6 +26,14 @@ namespace Swing.UnityPort
         Vector3 _whipUp = Vector3.up;
         float _whipWind, _whipEnd;
 
+        /// <summary>Stands the jewel case, shut, where the scene takes it from: the story's chamber.</summary>
+        public static void StandCase()
+        {
+            var c = SwingDam.ChamberCentre;
+            var d = Flat(SwingDam.ChamberDoorAt - c).normalized;
+            SwingCase.Make(c + d * CaseFrom, Yaw(-d)).Open(0f);
+        }
+
         /// <summary>A plain dark material, made once.</summary>
         static Material Dark()
         {
@@ -250,7 +258,7 @@ namespace Swing.UnityPort
         /// <summary>Where the whip carries the steel at a time of the scene.</summary>
         Vector3 WhipAt(float t)
         {
-            if (t < TLoose)
+            if (t <= TLoose)
             {
                 // Round the pivot in the plane of his forward and up, from where the wind began,
                 // back by the wind and over to the whip's end.

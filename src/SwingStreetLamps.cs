@@ -87,10 +87,10 @@ namespace Swing.UnityPort
             Debug.Log($"[SWING] street lamps · {_streetCount} on the streets, {_bulbs.Count - _streetCount} in the park");
         }
 
-        /// <summary>The heads glow as the night comes on, by lightScale.</summary>
+        /// <summary>The heads glow as the night comes on, by lightScale and FarGlow.</summary>
         void Update()
         {
-            float k = SwingTimeOfDay.LampNight * lightScale;
+            float k = SwingTimeOfDay.LampNight * lightScale * FarGlow;
             if (Mathf.Abs(k - _glowSet) < 0.01f) return;
             _glowSet = k;
             _head.SetColor("_EmissionColor", new Color(1f, 0.8f, 0.5f) * (k * 2f));

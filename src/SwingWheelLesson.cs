@@ -12,7 +12,8 @@ namespace Swing.UnityPort
         public static void Stop()
         {
             if (!Running) return;
-            throw new System.NotImplementedException("gap");
+            Running = false;
+            UnityEngine.Debug.Log("[SWING] wheel lesson · stopped");
         }
     }
 }

@@ -11,6 +11,13 @@ namespace Swing.UnityPort
         public static bool LastWasOpen { get; private set; }
 
         /// <summary>Breaks the window hit along dir; false when hit is no window.</summary>
-        public static bool TryBreak(RaycastHit hit, Vector3 dir) => throw new System.NotImplementedException("gap");
+        public static bool TryBreak(RaycastHit hit, Vector3 dir)
+        {
+            var pane = hit.collider != null ? hit.collider.GetComponent<SwingApartmentGlass>() : null;
+            if (pane == null) return false;
+            LastWasOpen = pane.Broken;
+            pane.Break(hit.point, "he");
+            return true;
+        }
     }
 }

@@ -55,6 +55,9 @@ namespace Swing.UnityPort
             // lesson and shoot house.
             SwingGunRange.Build(new Vector3(SwingTraffic.CityHalfX / 6.76f + 12f, 0f, 0f), 90f);
             new GameObject("RangeMission").AddComponent<SwingRangeMission>();
+            // The dam on its island off the west quay, its bridge running out west from the quay's
+            // middle.
+            SwingDam.Build(new Vector3(-(SwingTraffic.CityHalfX + SwingOcean.Quay) / 6.76f, 0f, 0f), 270f);
             new GameObject("SwingHomeScreen").AddComponent<SwingHomeScreen>();
         }
 

@@ -164,6 +164,99 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void ARoundThroughAPaneBreaksItPutsUpThePigeonsAndKnocksOutItsTeeth()
+        {
+            Boot(0);
+            var panes = Object.FindObjectsByType<SwingApartmentGlass>(FindObjectsSortMode.InstanceID);
+            Assert.NotEmpty(panes);
+            // A round fired square at the first pane, from a step out from the glass.
+            Bounds b = panes[0].GetComponent<Collider>().bounds;
+            Vector3 across = b.size.x < b.size.z ? Vector3.right : Vector3.forward;
+            var birds = SwingPigeons.All.Where(q => (q.position - b.center).magnitude < 6f).ToList();
+            Assert.NotEmpty(birds);
+            float sill = birds[0].position.y;
+            SwingBullets.Instance.FireFrom((b.center + across * 2f) * U, -across, 40f, 0f);
+            Frames(4);
+            Assert.True(panes[0].Broken);
+            Assert.All(birds, q => Assert.True(q.position.y > sill + 2f));
+            var teeth = Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(q => q.name == SwingGlassShards.ToothName).ToList();
+            Assert.Equal(3, teeth.Count);
+            // A second round through a tooth knocks it out.
+            Vector3 tooth = teeth[0].position;
+            SwingBullets.Instance.FireFrom((tooth + across * 2f) * U, -across, 40f, 0f);
+            Frames(4);
+            Assert.True(teeth[0] == null);
+        }
+
+        [Fact]
+        public void HeBreaksAPaneHeRunsIntoButNoWall()
+        {
+            Boot(0);
+            var pane = Object.FindFirstObjectByType<SwingApartmentGlass>();
+            Bounds b = pane.GetComponent<Collider>().bounds;
+            Vector3 across = b.size.x < b.size.z ? Vector3.right : Vector3.forward;
+            Assert.True(Physics.Raycast(b.center + across * 2f, -across, out RaycastHit hit, 3f));
+            Assert.True(SwingWindowBreak.TryBreak(hit, -across));
+            Assert.True(pane.Broken);
+            Assert.False(SwingWindowBreak.LastWasOpen);
+            var wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            wall.transform.position = new Vector3(0f, 500f, 0f);
+            Assert.True(Physics.Raycast(new Vector3(0f, 500f, -3f), Vector3.forward, out hit, 5f));
+            Assert.False(SwingWindowBreak.TryBreak(hit, Vector3.forward));
+        }
+
+        [Fact]
+        public void ARoundThroughACarsCabinBreaksItsGlass()
+        {
+            Boot(0);
+            var cars = SwingTraffic.Instance.Cars;
+            var car = cars.Where(c => c.root != null && !cars.Any(o => o != c && (o.root.position - c.root.position).magnitude < 12f))
+                .OrderBy(c => c.root.position.sqrMagnitude).First();
+            var cabin = car.root.Find("StreetBody/Cabin").GetComponent<Renderer>();
+            Assert.True(cabin.enabled);
+            // From in front of the car, level with the middle of the glass: over the bonnet.
+            Vector3 at = cabin.bounds.center, ahead = -car.root.forward;
+            SwingBullets.Instance.FireFrom((at + ahead * 5f) * U, -ahead, 40f, 0f);
+            Frames(6);
+            Assert.False(cabin.enabled);
+        }
+
+        [Fact]
+        public void TheFightInTheAirPutsUpHelicoptersInTheWorld()
+        {
+            Boot(0);
+            Assert.True(SwingStoryDam.Begin(SwingStoryDam.Fly));
+            try
+            {
+                Frames(2);
+                var helis = Object.FindObjectsByType<SwingHeli>(FindObjectsSortMode.None);
+                Assert.Equal(5, helis.Length);
+                Assert.All(helis, h => Assert.Contains(h.GetComponent<SwingHeliDamage>(), SwingHeliDamage.All));
+            }
+            finally { SwingStoryDam.End(); }
+        }
+
+        [Fact]
+        public void AnArrangementSetsTheArmysArrangedOptionsTogether()
+        {
+            SwingArmyOptions.Arrange(3);
+            Assert.Equal(64, SwingArmyOptions.MenAtOnce);
+            Assert.False(SwingArmyOptions.StandIns);
+            Assert.True(SwingArmyOptions.Matches(3));
+            Assert.False(SwingArmyOptions.Matches(0));
+            SwingArmyOptions.Arrange(0);
+            Assert.Equal(16, SwingArmyOptions.MenAtOnce);
+            Assert.True(SwingArmyOptions.Matches(0));
+            // A row moved away from it no longer matches; the custom one keeps what is there.
+            SwingArmyOptions.Pool = 40;
+            Assert.False(SwingArmyOptions.Matches(0));
+            SwingArmyOptions.Arrange(4);
+            Assert.Equal(40, SwingArmyOptions.Pool);
+            Assert.True(SwingArmyOptions.Matches(4));
+            SwingArmyOptions.Arrange(0);
+        }
+
+        [Fact]
         public void TheRivalClosesInGoesDownUnderHisBlowsAndGetsUp()
         {
             var (_, hero) = Boot(0);
@@ -192,8 +285,11 @@ namespace Swing.Tests
             var crowd = Object.FindFirstObjectByType<SwingBystanders>();
             crowd.cameos = 4;
             Frames(2);
-            var c = crowd.Civs.First(q => q.routeActive && q.state == "stand" && !q.posted);   // one at a cop-car post only shrugs a round off
-            Vector3 from = c.chest + new Vector3(0f, 0f, 30f);
+            // One at a cop-car post only shrugs a round off. The round is fired from just above his
+            // head: from a spot off to the side it may meet a passing car or another walker first.
+            var c = crowd.Civs.First(q => q.routeActive && q.state == "stand" && !q.posted
+                && SwingBullets.ClearLine(q.chest + Vector3.up * 12f, q.chest));
+            Vector3 from = c.chest + Vector3.up * 12f;
             SwingBullets.Instance.FireFrom(from, c.chest - from, 60f, 0f);
             Frames(8);
             Assert.True(c.isDead);

@@ -150,6 +150,10 @@ namespace Swing.Tests
                 w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(44100); w.Write(88200); w.Write((short)2); w.Write((short)16);
                 w.Write("data".ToCharArray()); w.Write(8820); w.Write(new byte[8820]);
                 File.WriteAllBytes(Path.Combine(tmp, "SFX", "impact_concrete.wav"), wav.ToArray());
+                // The tower's plan is read once a run, from whatever folder the first boot saw: it
+                // goes here too, or every later test would have no tower.
+                Directory.CreateDirectory(Path.Combine(tmp, "Apartment"));
+                File.Copy(Path.Combine(root, "Apartment", "plan.json"), Path.Combine(tmp, "Apartment", "plan.json"));
                 Resources.Root = tmp;
                 Host.Boot(typeof(SwingWorldSession).Assembly);
                 Frames(2);

@@ -24,11 +24,13 @@ namespace Swing.Tests
             Environment.SetEnvironmentVariable("SWING_DATA", data);
         }
 
-        /// <summary>Each test is a play session of its own: an empty scene, and the game's statics
-        /// cleared as Unity clears them when play starts, whether or not the test boots the game.</summary>
+        /// <summary>Each test is a play session of its own: an empty scene, the same dice each time,
+        /// and the game's statics cleared as Unity clears them when play starts, whether or not the
+        /// test boots the game.</summary>
         protected Scene()
         {
             Host.Reset();
+            UnityEngine.Random.InitState(1);
             foreach (var m in Registrations) m.Invoke(null, null);
         }
 

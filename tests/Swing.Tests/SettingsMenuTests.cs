@@ -15,7 +15,8 @@ namespace Swing.Tests
         {
             "real.mouse sensitivity", "real.vibration", "real.quality", "game.render scale · 1.0 = full",
             "perf.shadow distance", "real.screen mode", "real.resolution w", "real.resolution h", "display.speedometer",
-            "weather.day length",
+            "weather.day length", "Settings.indoor running speed", "Settings.get-in animation", "Settings.swing crowd most",
+            "Settings.streetlamps · glow outdoors/hall",
         };
 
         /// <summary>Runs the test, then puts back the statics and saves it touched.</summary>
@@ -34,6 +35,11 @@ namespace Swing.Tests
                 SwingRenderPath.RenderScale = 1f;
                 SwingRenderPath.ShadowFar = 500f;
                 Screen.SetResolution(1280, 720, FullScreenMode.Windowed);
+                SwingPlayerMotor.IndoorPace = 10.5f;
+                SwingCarEntryAnimation.UseAnimation = true;
+                SwingSeatedBodies.Most = 12;
+                SwingStreetLamps.FarGlow = 1f;
+                SwingWeather.Time = 66f;
             }
         }
 
@@ -74,6 +80,60 @@ namespace Swing.Tests
                 SwingInput.MouseScale = 1f;
                 Boot();
                 Assert.Equal(1.05f, SwingInput.MouseScale, 3);
+            });
+        }
+
+        [Fact]
+        public void TheBanksRowsWriteTheirStaticsAndHoldAtTheNextStart()
+        {
+            Restoring(() =>
+            {
+                Boot();
+                var bank = SwingSettingsMenu.Instance.transform.Find("Settings");
+                Assert.False(bank.gameObject.activeSelf);
+                // A slider writes its static, saves it under the bank's name and shows it in its words.
+                var pace = bank.Find("indoor running speed");
+                pace.GetComponent<UnityEngine.UI.Slider>().value = 6f;
+                Assert.Equal(6f, SwingPlayerMotor.IndoorPace);
+                Assert.Equal(6f, PlayerPrefs.GetFloat("swingCfg.Settings.indoor running speed"));
+                Assert.EndsWith("6.0 m/s  ·  in the apartment tower", pace.GetComponent<UnityEngine.UI.Text>().text);
+                // A switch saves 0 for off; a whole-number static moves in whole steps.
+                bank.Find("get-in animation").GetComponent<UnityEngine.UI.Toggle>().isOn = false;
+                Assert.False(SwingCarEntryAnimation.UseAnimation);
+                Assert.Equal(0f, PlayerPrefs.GetFloat("swingCfg.Settings.get-in animation", 1f));
+                bank.Find("swing crowd most").GetComponent<UnityEngine.UI.Slider>().value = 7.6f;
+                Assert.Equal(8, SwingSeatedBodies.Most);
+
+                // The next start puts them back, over the console row's dialed 10.5 for the same static.
+                Host.Shutdown();
+                Host.Reset();
+                SwingPlayerMotor.IndoorPace = 10.5f;
+                SwingCarEntryAnimation.UseAnimation = true;
+                SwingSeatedBodies.Most = 12;
+                Boot();
+                Assert.Equal(6f, SwingPlayerMotor.IndoorPace);
+                Assert.False(SwingCarEntryAnimation.UseAnimation);
+                Assert.Equal(8, SwingSeatedBodies.Most);
+            });
+        }
+
+        [Fact]
+        public void TheBanksLampGlowRowDimsTheStreetLampsAtNight()
+        {
+            Restoring(() =>
+            {
+                // Into play (the title screen holds its own hour), then to 01:40.
+                Boot();
+                Keys("Enter");
+                SwingWeather.Time = 5f;
+                Frames(2);
+                var heads = GameObject.Find("Street Lamp Heads").GetComponent<MeshRenderer>().sharedMaterial;
+                Assert.Equal(2f, heads.GetColor("_EmissionColor").r, 3);
+                // Its label holds a slash, so the row is picked by name rather than by path.
+                foreach (Transform row in SwingSettingsMenu.Instance.transform.Find("Settings"))
+                    if (row.name == "streetlamps · glow outdoors/hall") row.GetComponent<UnityEngine.UI.Slider>().value = 0f;
+                Frames(2);
+                Assert.Equal(0f, heads.GetColor("_EmissionColor").r);
             });
         }
 
@@ -140,21 +200,22 @@ namespace Swing.Tests
                 var hole = SwingSubway.Holes[0];
                 Assert.True(Physics.Raycast(new Vector3((hole.x0 + hole.x1) * 0.5f, 20f, (hole.z0 + hole.z1) * 0.5f) / 6.76f, Vector3.down, out var hit));
                 Assert.True(hit.point.y < SwingCityBoxes.SidewalkTop / 6.76f - 0.1f);
-                // LOCATIONS, then its first place: pinned, with a route to it.
+                // LOCATIONS, then TIMES SQUARE: pinned, with a route to it.
                 int f = Host.Frame + 1;
                 ScriptedInput.Add(f, "mouse move 700 40");
                 ScriptedInput.Add(f + 1, "mouse click 700 40");
-                ScriptedInput.Add(f + 4, "mouse move 700 130");
-                ScriptedInput.Add(f + 5, "mouse click 700 130");
+                ScriptedInput.Add(f + 4, "mouse move 700 198");
+                ScriptedInput.Add(f + 5, "mouse click 700 198");
                 Frames(10);
                 Assert.True(SwingWaypoint.Active);
                 Vector2 pin = SwingWaypoint.Target / 6.76f;
                 Assert.True(SwingRoute.Count > 1);
-                // The travel key puts him there and shuts the map.
+                // The travel key puts him there, on the street, and shuts the map.
                 Keys("Enter");
                 var motor = UnityEngine.Object.FindAnyObjectByType<SwingPlayerMotor>();
                 Assert.Equal(pin.x, motor.transform.position.x, 0);
                 Assert.Equal(pin.y, motor.transform.position.z, 0);
+                Assert.Equal(SwingCityBoxes.StreetSurfaceHeightAt(pin.x * 6.76f, pin.y * 6.76f) / 6.76f, motor.transform.position.y, 0);
                 Assert.False(SwingSettingsMenu.MapShowing);
                 Assert.False(SwingWaypoint.Active);
                 // Refused, with the reason, on the water and with nobody to move.

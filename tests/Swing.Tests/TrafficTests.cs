@@ -12,8 +12,10 @@ namespace Swing.Tests
     {
         const float U = 6.76f;
 
+        /// <summary>Boots the game with the same chances each run, so that the traffic is where the test expects it.</summary>
         static SwingTraffic Boot()
         {
+            Random.InitState(7);
             Host.Boot(typeof(SwingWorldSession).Assembly);
             Frames(3);
             var traffic = SwingTraffic.Instance;
@@ -119,12 +121,22 @@ namespace Swing.Tests
             Assert.Same(car, SwingDriver.Instance.Car);
             Vector3 from = car.root.position;
             ScriptedInput.Add(Host.Frame + 1, "key down W");
-            Frames(120);
-            Assert.True(SwingDriver.Mph > 10f && SwingDriver.Throttle == 1f);
+            float fastest = 0f;   // the top speed, as a car in the lane ahead may stop it short
+            for (int i = 0; i < 120; i++) { Frames(1); fastest = Mathf.Max(fastest, SwingDriver.Mph); }
+            Assert.True(fastest > 10f && SwingDriver.Throttle == 1f);
             Assert.True((car.root.position - from).magnitude > 5f);
             Assert.True((motor.transform.position - car.root.position).magnitude < 3f);   // in his seat
             Assert.True(SwingCabinMuffle.K > 0.9f);                                       // the cab muffles the world
             Assert.NotNull(Object.FindFirstObjectByType<SwingCarSynth>());                // and the engine is heard
+            // With the gun picked on the wheel, fire held puts it up out of his window and it fires.
+            SwingAbilityWheel.Reselect("GUNNER");
+            ScriptedInput.Add(Host.Frame + 1, "key down E");
+            Frames(10);
+            Assert.True(SwingDriveBy.Up);
+            Assert.Contains(SwingBullets.Instance.GetComponentsInChildren<Transform>(), t => t.name == "Tracer");
+            ScriptedInput.Add(Host.Frame + 1, "key up E");
+            Frames(2);
+            Assert.False(SwingDriveBy.Up);
             ScriptedInput.Add(Host.Frame + 1, "key up W");
             ScriptedInput.Add(Host.Frame + 2, "key down S");
             Frames(120);
@@ -163,6 +175,46 @@ namespace Swing.Tests
             body.Eject(SwingTrafficOccupants.OutOfTheSeat(c.shell, body, c.root.right), Vector3.zero, c.root.right, 20f, 7f);
             Assert.True(body.Over && body.Root.parent == null);
             Assert.True(Vector3.Distance(body.Root.position, c.root.position) > 1f);
+        }
+
+        [Fact]
+        public void AStreetCrooksShotRingsTheCruisersRoundIt()
+        {
+            Boot();
+            var director = Object.FindFirstObjectByType<SwingOpponentDirector>();
+            director.enemyPopulation = 1;   // one crook on the street: the incident is where he stands
+            ScriptedInput.Add(Host.Frame + 1, "key press Enter");
+            Frames(60);
+            var crook = director.Opponents.First(o => o.faction == "crook" && !o.cityCrook && !SwingOpponentDirector.Off(o) && !o.Dead);
+            // Out of sight when the alarm goes up, the cruisers come in from all round it.
+            SwingCopCars.PutAllAway();
+            SwingBullets.Instance.FireGunnerShot(crook, crook.anchor + crook.forward * 50f, false, Vector3.zero);
+            Assert.True(SwingOpponentAI.CrookAlarm);
+            Vector3 site = SwingOpponentAI.CrookAlarmSite;
+            var parkedAt = new System.Collections.Generic.Dictionary<SwingCopCars.Cruiser, Vector3>();
+            float frame = Host.FrameSeconds;
+            Host.FrameSeconds = 1f / 20f;
+            try
+            {
+                for (int i = 0; i < 600 && parkedAt.Count < SwingCopCars.CopCarCount; i++)
+                {
+                    Frames(1);
+                    foreach (var c in SwingCopCars.AllCruisers)
+                        if (c.state == "parked" && c.deployedCount > 0 && !parkedAt.ContainsKey(c)) parkedAt[c] = c.pos - site;
+                }
+            }
+            finally { Host.FrameSeconds = frame; }
+            // Parked round it with their crews out: nearer than the ring spots they came in at
+            // (320 out), all round it rather than on one side. The way in is felt out street by
+            // street, and a car may stick at a kerb on the way.
+            Assert.True(parkedAt.Count >= 3);
+            Vector3 sides = Vector3.zero;
+            foreach (var off in parkedAt.Values)
+            {
+                Assert.True(new Vector2(off.x, off.z).magnitude < 320f);
+                sides += new Vector3(off.x, 0f, off.z).normalized;
+            }
+            Assert.True(sides.magnitude < parkedAt.Count * 0.5f);
         }
 
         [Fact]

@@ -128,7 +128,7 @@ namespace UnityEngine.InputSystem
 
         public ButtonControl leftButton { get; } = new ButtonControl();
         public ButtonControl rightButton { get; } = new ButtonControl();
-        internal ButtonControl middleButton { get; } = new ButtonControl();
+        public ButtonControl middleButton { get; } = new ButtonControl();
         /// <summary>Pointer position in pixels, origin bottom-left.</summary>
         public Vector2Control position { get; } = new Vector2Control();
         /// <summary>Pointer motion this frame in pixels, y up.</summary>

@@ -124,6 +124,7 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => _props.Set(nameID, value);
+        public Color GetColor(string name) => _props.Get(Shader.PropertyToID(name), default(Color));
         public void SetFloat(string name, float value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => _props.Set(nameID, value);
         public float GetFloat(int nameID) => _props.Get(nameID, 0f);
