@@ -348,6 +348,8 @@ namespace Swing.UnityPort
             {
                 SwingOpponentDamage.Hit(best, dir.x, dir.z, 74f, 14f, null, ManDamage[(int)Current], false, -1, true);
                 SwingSfx.HitConfirm(best.Dead);
+                // The round that kills him: the kill cam rides it.
+                if (best.Dead) StartCoroutine(SwingBulletCam.Ride(origin, origin + dir * bestT, Scoped));
                 return true;
             }
             if (civ == null) return false;

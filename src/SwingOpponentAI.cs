@@ -21,7 +21,7 @@ namespace Swing.UnityPort
             public float halfW, halfL;
         }
 
-        /// <summary>True once a crook has fired: the crooks all know there is a fight.</summary>
+        /// <summary>True once a crook has fired: the crooks all know there is a fight, till it is over.</summary>
         public static bool CrookAlarm;
         /// <summary>Where the alarm was raised.</summary>
         public static Vector3 CrookAlarmSite;

@@ -234,6 +234,25 @@ namespace Swing.UnityPort
                 else Down(o, dt, player);
                 SwingOpponentPose.Write(o, 1f);
             }
+            // The crooks' alarm holds while a crook near its site (the incident's reach) is still in
+            // the fight; then the cruisers go back to their beat.
+            if (SwingOpponentAI.CrookAlarm && !InFight(SwingOpponentAI.CrookAlarmSite, 450f))
+            {
+                SwingOpponentAI.CrookAlarm = false;
+                Debug.Log("[SWING] director · the crooks' fight is over: their alarm drops");
+            }
+        }
+
+        /// <summary>True when a crook within reach of site is shown, alive and in a fight.</summary>
+        bool InFight(Vector3 site, float reach)
+        {
+            for (int i = 0; i < _opponents.Count; i++)
+            {
+                var o = _opponents[i];
+                if (o.faction == "crook" && o.noticed && !o.Dead && Shows(o)
+                    && (new Vector2(o.anchor.x - site.x, o.anchor.z - site.z)).sqrMagnitude < reach * reach) return true;
+            }
+            return false;
         }
 
         /// <summary>Keeps the on-foot grid round him: a slot whose cell has left the grid stands a
@@ -277,7 +296,9 @@ namespace Swing.UnityPort
                 float off = grid ? 0f : 0.5f;
                 Vector3 at = new Vector3((cx + off + 0.2f + Random.value * 0.6f) * GridCell, 0f, (cz + off + 0.2f + Random.value * 0.6f) * GridCell);
                 StreetSide(ref at);
-                if (!SwingOpponentAI.FreeStandingSpot(ref at)) { o.populationDisabled = true; continue; }
+                // A fresh man stands up out of his sight, as in a cell that comes in at the grid's
+                // edge; after a jump the cells round him come in too, and wait till he is out of view.
+                if (!SwingOpponentAI.FreeStandingSpot(ref at) || Sees(at, player)) { o.populationDisabled = true; continue; }
                 Place(o, at);
                 if (o.faction == "cop") police++; else crooks++;
             }
@@ -297,6 +318,11 @@ namespace Swing.UnityPort
             at.z = lz + side * SwingRoads.HalfWidth(false) * 0.85f;
             return false;
         }
+
+        /// <summary>True when a man standing at spot would see him at player: near enough, in a clear line.</summary>
+        static bool Sees(Vector3 spot, Vector3 player)
+            => (new Vector2(spot.x - player.x, spot.z - player.z)).sqrMagnitude < SightRange * SightRange
+               && SwingBullets.ClearLine(spot + Vector3.up * 9f, player + Vector3.up * 6f);
 
         static int Mod(int a, int m) => ((a % m) + m) % m;
 
@@ -446,8 +472,8 @@ namespace Swing.UnityPort
             if (o.aiMode == "aim")
             {
                 if (!see) { o.aiMode = ""; o.attackCool = 0.4f; return; }
-                // A sharper villain takes less time to draw a bead.
-                if (o.attackT < 0.7f - SwingOpponentAI.VillainSkill * 0.4f) return;
+                // His answer takes the response window; a sharper villain draws a bead sooner.
+                if (o.attackT < Window - SwingOpponentAI.VillainSkill * 0.4f) return;
                 o.aiMode = "burst";
                 o.attackT = 0.11f;
                 Debug.Log("[SWING] " + o.faction + " " + _opponents.IndexOf(o) + " fires at " + (tgtIsPlayer ? "him" : "a crook") + " from " + toPL.ToString("0") + " u");

@@ -10,8 +10,9 @@ namespace Swing.UnityPort
     {
         /// <summary>True while he is knocked down.</summary>
         public bool IsDown { get; private set; }
-        /// <summary>True while a blow or a fall holds him still.</summary>
-        public bool ControlLocked { get; private set; }
+        /// <summary>True while a blow or a fall holds him still, or he is down and dead.</summary>
+        public bool ControlLocked { get => _locked || SwingPlayerDamage.Dead; private set => _locked = value; }
+        bool _locked;
         /// <summary>His feet, in source units.</summary>
         public Vector3 SourcePos => transform.position * SwingPlayerMotor.SourceUnitsPerMetre;
 

@@ -212,12 +212,14 @@ namespace Swing.UnityPort
                         {
                             float e = Mathf.Min(len, run + dash);
                             MapLine(prev + dir * run, prev + dir * e, 5f, NBlue);
-                            used += e - run; run = e;
+                            // A step ending inside the segment sets the phase to its exact end, so
+                            // rounding cannot leave a step too small to move run on.
+                            used = e < len ? 13f : used + e - run; run = e;
                         }
                         else
                         {
                             float e = Mathf.Min(len, run + gap);
-                            used += e - run; run = e;
+                            used = e < len ? 21f : used + e - run; run = e;
                         }
 
                         // Wrapping the phase back keeps used within 0 to 21. For example, used 19

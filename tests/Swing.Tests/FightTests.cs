@@ -30,7 +30,9 @@ namespace Swing.Tests
         /// <summary>Stands the first crook on a free spot near the hero with a clear line to him.</summary>
         static SwingOpponent CrookInSight(SwingOpponentDirector dir, GameObject hero, float range)
         {
-            var o = dir.Opponents.First(q => !SwingOpponentDirector.Off(q));
+            // The crook's slot, on the street even if the grid has held him back out of sight.
+            var o = dir.Opponents[0];
+            o.populationDisabled = false;
             Vector3 h = hero.transform.position * U;
             for (int b = 0; b < 16; b++)
             {
@@ -40,7 +42,7 @@ namespace Swing.Tests
                 o.anchor = spot;
                 o.sx = spot.x; o.sz = spot.z;
                 SwingOpponentPose.PrepareStanding(o, "idle");
-                if (SwingBullets.GunnerLOS(o, h, true)) return o;
+                if (SwingBullets.GunnerLOS(o, h, true)) { Frames(1); return o; }
             }
             return null;
         }
@@ -49,14 +51,24 @@ namespace Swing.Tests
         public void ACrookOnTheStreetSeesHimAndHisRoundsHitHim()
         {
             var (dir, hero) = Boot(1);
-            Assert.Single(dir.Opponents, q => !SwingOpponentDirector.Off(q) && q.faction == "crook");
+            Assert.All(dir.Opponents.Where(q => q.faction == "crook").Skip(1), q => Assert.True(SwingOpponentDirector.Off(q)));
             var o = CrookInSight(dir, hero, 90f);
             Assert.NotNull(o);
             Assert.True(dir.Shows(o));
             var health = hero.GetComponent<SwingPlayerDamage>();
-            for (int i = 0; i < 240 && health.Taken == 0f; i++) Frames(1);
-            Assert.True(o.noticed);
-            Assert.True(health.Taken > 0f);
+            float window = SwingOpponentDirector.Window;
+            SwingOpponentDirector.Window = 2f;
+            try
+            {
+                for (int i = 0; i < 60 && !o.noticed; i++) Frames(1);
+                Assert.True(o.noticed);
+                float saw = Time.time;
+                for (int i = 0; i < 300 && health.Taken == 0f; i++) Frames(1);
+                Assert.True(health.Taken > 0f);
+                // He answers once the response window has run, no sooner.
+                Assert.True(Time.time - saw >= SwingOpponentDirector.Window - SwingOpponentAI.VillainSkill * 0.4f);
+            }
+            finally { SwingOpponentDirector.Window = window; }
         }
 
         [Fact]
@@ -85,17 +97,21 @@ namespace Swing.Tests
         public void AGangCrookUnderFireTakesCoverBehindAWall()
         {
             var (dir, hero) = Boot(1);
+            // The crook's slot, already hurt: he knows there is a fight, so the grid keeps him
+            // where he is put (a fresh man is never stood up in the hero's sight).
+            var o = dir.Opponents[0];
+            o.populationDisabled = false;
+            o.health = 80f;
+            o.noticed = true;
             // Open ground past the city's edge, with one wall between him and the hero.
             var p = new Vector3(20200f, 0f, 0f);
             hero.transform.position = p / U;
-            Frames(1);
             SwingCityBoxes.Boxes.Add(new SwingCityBoxes.Box { x = 20040f, z = 0f, w = 10f, d = 40f, top = 40f });
             try
             {
-                var o = dir.Opponents.First(q => !SwingOpponentDirector.Off(q));
                 o.anchor = new Vector3(20000f, 0f, 12f);
                 o.sx = o.anchor.x; o.sz = o.anchor.z;
-                o.health = 80f;   // already hurt: he knows there is a fight
+                Frames(1);
                 Assert.True(SwingTactics.Uses(o));
                 for (int i = 0; i < 300 && !(o.hasCover && (o.coverPos - o.anchor).magnitude < 4f); i++) Frames(1);
                 Assert.True(o.hasCover);
@@ -327,6 +343,101 @@ namespace Swing.Tests
             Assert.True(SwingCover.TakesPress());
             Frames(3);
             Assert.False(SwingCover.Active);
+        }
+
+        [Fact]
+        public void TheKillCamRidesHisScopedKillingRoundToTheManAndGivesTheViewBack()
+        {
+            ScriptedInput.Add(5, "key press Enter");   // SANDBOX: his gun is off over the title
+            var (dir, hero) = Boot(1);
+            for (int i = 0; i < 400 && hero.GetComponent<SwingInput>().SettingsOpen; i++) Frames(1);
+            // Open ground past the city's edge, a crook 14 m off.
+            hero.transform.position = new Vector3(20200f, 0f, 0f) / U;
+            Frames(30);   // the director holds a fresh man back from his sight on open ground: the crook slot, put there
+            var o = dir.Opponents[0]; o.populationDisabled = false;
+            o.anchor = new Vector3(20295f, 0f, 0f);
+            o.sx = o.anchor.x; o.sz = o.anchor.z;
+            SwingOpponentPose.PrepareStanding(o, "idle");
+            o.health = 1f;
+            SwingAbilityWheel.Reselect("GUNNER");
+            var gun = hero.GetComponent<SwingGunner>();
+            gun.MissionWeapon(SwingGunner.Weapon.Sniper, 0);
+            var rig = Object.FindAnyObjectByType<SwingCameraRig>();
+            rig.SetFirstPerson(true);
+            ScriptedInput.Add(Time.frameCount + 1, "mouse down 640 360 right");
+            ScriptedInput.Add(Time.frameCount + 2, "mouse click 640 360 middle");
+            Frames(20);
+            Assert.True(gun.Scoped);
+            // The view straight at his chest, the scope only ride on.
+            Vector3 eye = hero.transform.position + Vector3.up * rig.pivotHeight, to = o.N[1].pos / U - eye;
+            rig.SnapLook(Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg, Mathf.Asin(to.normalized.y) * Mathf.Rad2Deg);
+            SwingBulletCam.Mode = 1;
+            ScriptedInput.Add(Time.frameCount + 2, "mouse click 640 360");   // once the camera has turned
+            Frames(12);
+            Assert.True(o.Dead);
+            Assert.True(SwingBulletCam.Riding);
+            Assert.True(Time.timeScale < 1f);
+            Assert.True((Camera.main.transform.position - (eye + to)).magnitude < to.magnitude - 3f);
+            for (int i = 0; i < 300 && SwingBulletCam.Riding; i++) Frames(1);
+            Assert.False(SwingBulletCam.Riding);
+            Assert.Equal(1f, Time.timeScale);
+            Frames(1);
+            Assert.True((Camera.main.transform.position - eye).magnitude < 0.1f);
+            // Mode 1 leaves a round from the hip alone; mode 0 rides none.
+            Assert.False(SwingBulletCam.Ride(eye, eye + to, false).MoveNext());
+            SwingBulletCam.Mode = 0;
+            Assert.False(SwingBulletCam.Ride(eye, eye + to, true).MoveNext());
+            Assert.False(SwingBulletCam.Riding);
+            SwingBulletCam.Mode = 2;
+        }
+
+        [Fact]
+        public void AfterAJumpTheCrooksStandUpRoundHimOutOfHisSight()
+        {
+            var (dir, hero) = Boot(30);
+            hero.transform.position = new Vector3(0f, 0.2f, -140.5f);   // a street place the map travels to
+            Frames(2);
+            Vector3 h = hero.transform.position * U;
+            var up = dir.Opponents.Where(q => q.faction == "crook" && !SwingOpponentDirector.Off(q)).ToList();
+            Assert.NotEmpty(up);
+            Assert.All(up, q => Assert.False(new Vector2(q.anchor.x - h.x, q.anchor.z - h.z).magnitude < 330f
+                && SwingBullets.ClearLine(q.anchor + Vector3.up * 9f, h + Vector3.up * 6f)));
+        }
+
+        [Fact]
+        public void TheCrooksAlarmLastsAsLongAsTheirFight()
+        {
+            var (dir, hero) = Boot(1);
+            var o = CrookInSight(dir, hero, 90f);
+            o.noticed = true;
+            SwingBullets.Instance.FireGunnerShot(o, o.anchor + o.forward * 50f, false, Vector3.zero);
+            Frames(1);
+            Assert.True(SwingOpponentAI.CrookAlarm);
+            o.health = 0f;   // the last of them down: the cruisers go back to their beat
+            Frames(1);
+            Assert.False(SwingOpponentAI.CrookAlarm);
+        }
+
+        [Fact]
+        public void WhileHeIsDownHisInputDoesNotMoveHimAndOnceBackItDoes()
+        {
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            Frames(2);
+            Object.FindFirstObjectByType<SwingHomeScreen>().enabled = false;
+            var motor = Object.FindFirstObjectByType<SwingPlayerMotor>();
+            motor.input.SetSettingsOpen(false);
+            var health = motor.GetComponent<SwingPlayerDamage>();
+            while (!SwingPlayerDamage.Dead) health.Round(true);
+            ScriptedInput.Add(Host.Frame + 1, "key down W");
+            Vector3 from = motor.transform.position;
+            Frames(60);
+            Assert.True(SwingPlayerDamage.Dead);
+            Assert.True(Vector3.ProjectOnPlane(motor.transform.position - from, Vector3.up).magnitude < 0.05f);
+            for (int i = 0; i < 300 && SwingPlayerDamage.Dead; i++) Frames(1);
+            Assert.False(SwingPlayerDamage.Dead);
+            from = motor.transform.position;
+            Frames(60);
+            Assert.True(Vector3.ProjectOnPlane(motor.transform.position - from, Vector3.up).magnitude > 1f);
         }
     }
 }

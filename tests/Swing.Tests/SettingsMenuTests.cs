@@ -274,5 +274,30 @@ namespace Swing.Tests
                 Assert.NotEqual("", why);
             });
         }
+
+        [Fact]
+        public void TheDamIsPinnedItsRouteIsDrawnAndFastTravelTakesHimToTheBridge()
+        {
+            Restoring(() =>
+            {
+                SwingWaypoint.Clear();
+                Boot();
+                Keys("M");
+                // LOCATIONS, then THE DAM: drawing its dashed route once hung the map for good.
+                int f = Host.Frame + 1;
+                ScriptedInput.Add(f, "mouse move 700 40");
+                ScriptedInput.Add(f + 1, "mouse click 700 40");
+                ScriptedInput.Add(f + 4, "mouse move 700 268");
+                ScriptedInput.Add(f + 5, "mouse click 700 268");
+                Assert.True(System.Threading.Tasks.Task.Run(() => Frames(10)).Wait(TimeSpan.FromSeconds(60)), "the map hung");
+                Assert.Equal("the dam", SwingWaypoint.Label);
+                Assert.True(SwingRoute.Count > 1);
+                Assert.Equal(SwingWaypoint.Target, SwingRoute.At(SwingRoute.Count - 1));
+                Keys("Enter");
+                var motor = UnityEngine.Object.FindAnyObjectByType<SwingPlayerMotor>();
+                Assert.True(Vector3.Distance(SwingDam.BridgeCityEnd, motor.transform.position) < 0.5f);
+                Assert.False(SwingSettingsMenu.MapShowing);
+            });
+        }
     }
 }
