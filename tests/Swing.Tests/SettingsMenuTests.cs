@@ -299,5 +299,41 @@ namespace Swing.Tests
                 Assert.False(SwingSettingsMenu.MapShowing);
             });
         }
+
+        [Fact]
+        public void AGreyedRowAndARowTheRoomHoldsRefuseAChangeAndSayWhy()
+        {
+            using var rooms = new Swing.Stubs.RoomServer(0, 4);
+            rooms.Start();
+            Restoring(() =>
+            {
+                try
+                {
+                    PlayerPrefs.SetString(SwingNet.ServerKey, "localhost:" + rooms.Port);
+                    Boot();
+                    // Greyed as the editor greys it (this build isn't one): GRAPHICS' screen mode keeps its mode.
+                    var menu = SwingSettingsMenu.Instance;
+                    var row = typeof(SwingSettingsMenu).GetField("_rScreen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+                    row.GetType().GetField("Greyed").SetValue(row, (Func<string>)(() => "Works in the built game"));
+                    Keys("Escape", "DownArrow", "DownArrow", "Enter", "RightArrow", "Enter");
+                    Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+                    Assert.False(PlayerPrefs.HasKey("swingCfg.real.screen mode"));
+                    Assert.Contains(Host.Drawn, d => d.text == "WORKS IN THE BUILT GAME");
+                    Keys("Backspace", "Backspace");
+
+                    // In a room, GAME's kill cam is the room's: left leaves it, and its save, alone.
+                    SwingNet.Knock("K6", true);
+                    for (int i = 0; i < 600 && !SwingNet.Inside; i++) { Frames(1); System.Threading.Thread.Sleep(2); }
+                    SwingNet.Entered();
+                    Assert.True(SwingNet.InRoom);
+                    float was = PlayerPrefs.GetFloat("swingCfg.game.kill cam", -1f);
+                    Keys("Escape", "Enter", "DownArrow", "LeftArrow");
+                    Assert.Equal(was, PlayerPrefs.GetFloat("swingCfg.game.kill cam", -1f));
+                    Assert.Equal(2, SwingBulletCam.Mode);
+                    Assert.Contains(Host.Drawn, d => d.text == "OFF IN A ROOM");
+                }
+                finally { SwingNet.Leave(); PlayerPrefs.DeleteKey(SwingNet.ServerKey); }
+            });
+        }
     }
 }

@@ -7,12 +7,11 @@ namespace UnityEngine
     public enum LineAlignment { View = 0, TransformZ = 1 }
     public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3, Static = 4 }
 
-    public class LineRenderer : Renderer
+    /// <summary>What a line and a trail share: their points and their looks.</summary>
+    public abstract class PointsRenderer : Renderer
     {
-        Vector3[] _points = new Vector3[0];
+        protected Vector3[] _points = new Vector3[0];
 
-        public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
         public float widthMultiplier { get; set; } = 1f;
         public AnimationCurve widthCurve { get; set; } = AnimationCurve.Linear(0f, 1f, 1f, 1f);
         public Color startColor { get; set; } = Color.white;
@@ -22,6 +21,20 @@ namespace UnityEngine
         public LineTextureMode textureMode { get; set; } = LineTextureMode.Stretch;
         public int numCapVertices { get; set; }
         public int numCornerVertices { get; set; }
+
+        /// <summary>Copies as many points as fit and returns how many were copied.</summary>
+        public int GetPositions(Vector3[] positions)
+        {
+            int n = Math.Min(positions.Length, _points.Length);
+            Array.Copy(_points, positions, n);
+            return n;
+        }
+    }
+
+    public class LineRenderer : PointsRenderer
+    {
+        public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
 
         internal override void EngineAdded() { base.EngineAdded(); _points = (Vector3[])_points.Clone(); }
 
@@ -47,13 +60,6 @@ namespace UnityEngine
         /// <summary>Takes the first positionCount points of the array.</summary>
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, _points, Math.Min(positions.Length, _points.Length));
 
-        /// <summary>Copies as many points as fit and returns how many were copied.</summary>
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, _points.Length);
-            Array.Copy(_points, positions, n);
-            return n;
-        }
 
         internal override Bounds EngineBounds()
         {
@@ -69,28 +75,9 @@ namespace UnityEngine
         }
     }
 
-    public class TrailRenderer : Renderer
+    /// <summary>Nothing moves a trail headless, so the points it has laid stay as they are.</summary>
+    public class TrailRenderer : PointsRenderer
     {
-        // The points a trail has laid; nothing moves a trail headless, so it stays as it is.
-        Vector3[] _points = new Vector3[0];
-
-        public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public Gradient colorGradient { get; set; } = new Gradient();
-        public LineAlignment alignment { get; set; } = LineAlignment.View;
-        public LineTextureMode textureMode { get; set; } = LineTextureMode.Stretch;
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
-
         public int positionCount => _points.Length;
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, _points.Length);
-            Array.Copy(_points, positions, n);
-            return n;
-        }
     }
 }
