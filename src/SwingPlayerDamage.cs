@@ -41,12 +41,13 @@ namespace Swing.UnityPort
         /// <summary>Forgets the safe spot he comes back at.</summary>
         public static void ForgetSafeSpot() { _hasSafe = false; }
 
-        /// <summary>A round hits him; rifle for a rifle's, which counts for one and a half.</summary>
+        /// <summary>A round hits him; rifle for a rifle's, which counts as a rifle's damage against a
+        /// pistol's (one and a half).</summary>
         public void Round(bool rifle)
         {
             if (Dead) return;
             _lastHit = Time.time;
-            _taken += rifle ? 1.5f : 1f;
+            _taken += rifle ? SwingBullets.DmgRifle / SwingBullets.DmgPistol : 1f;
             Debug.Log("[SWING] he is hit: " + _taken.ToString("0.#") + " of " + Health.ToString("0.#"));
             if (_taken < Health || SuperLife && Powered) return;
             Dead = true;
