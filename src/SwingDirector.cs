@@ -38,7 +38,7 @@ namespace Swing.UnityPort
             // The tape plays the world only when it was taped with this file.
             cut.world = SwingPathRecorder.HasWorld(file) && SwingReplay.Begin();
             Open = file;
-            Debug.Log($"[SWING] director · {(fromMenu ? "the settings open" : "J opens")} {Path.GetFileName(file)}: {shots[shots.Count - 1].t:0.0} s, {shots.Count} points{(cut.world ? ", the world with it" : "")}");
+            Debug.Log($"[SWING] director · {(fromMenu ? "the menu opens" : "J opens")} {Path.GetFileName(file)}: {shots[shots.Count - 1].t:0.0} s, {shots.Count} points{(cut.world ? ", the world with it" : "")}");
         }
 
         /// <summary>Closes the take open now: the world goes back to now and the camera to the rig.</summary>
@@ -50,6 +50,8 @@ namespace Swing.UnityPort
             _cut = null;
             Debug.Log("[SWING] director · closed " + Path.GetFileName(Open));
             Open = null;
+            // Play entered by the CAMERA card goes on as play once its take is done.
+            SwingHomeScreen.LeaveCameraMode();
         }
 
         /// <summary>The last take saved this run, or else the newest take in the recorder's folder;

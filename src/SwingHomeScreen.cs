@@ -2283,6 +2283,20 @@ namespace Swing.UnityPort
             HudSuppressed = false;
             if (_input) _input.SetSettingsOpen(false);
             enabled = false;
+            if (Chosen == Mode.Camera) FilmNewest();
+        }
+
+        /// <summary>
+        /// The CAMERA card's play: the director films the newest take. With nothing recorded it
+        /// says so and play goes on, out of camera mode.
+        /// </summary>
+        static void FilmNewest()
+        {
+            string take = SwingDirector.Newest();
+            if (take != null) SwingDirector.OpenTake(take, fromMenu: true);
+            if (SwingDirector.On) return;
+            SwingToast.Say("nothing recorded yet", SwingToast.Rank.Info, 2.2f, "camera");
+            LeaveCameraMode();
         }
 
         // ---------------------------------------------------------------- painting

@@ -109,6 +109,38 @@ namespace Swing.Tests
             Assert.True(SwingSpace.CeilingVy(new Vector3(0f, SwingSpace.Ceiling + 10f, 0f), 5f, 5f, 0.02f) < 0f);
         }
 
+        [Fact]
+        public void TheCameraCardFilmsTheNewestTakeAndWithNoneSaysNothingIsRecorded()
+        {
+            // An empty data folder: CAMERA says so and play goes on, out of camera mode.
+            if (Directory.Exists(SwingPathRecorder.Folder)) Directory.Delete(SwingPathRecorder.Folder, true);
+            Boot();
+            At(1, "key press DownArrow");
+            At(20, "key press Enter");
+            Until(() => SwingHomeScreen.Chosen != SwingHomeScreen.Mode.None && !SwingHomeScreen.HudSuppressed);
+            Frames(1);
+            Assert.True(Shows("nothing recorded yet"));
+            Assert.False(SwingDirector.On);
+            Assert.Equal(SwingHomeScreen.Mode.Sandbox, SwingHomeScreen.Chosen);
+
+            // A take on disk: QUIT TO HOME, CAMERA again, and the director films it through its camera.
+            Directory.CreateDirectory(SwingPathRecorder.Folder);
+            string take = Path.Combine(SwingPathRecorder.Folder, "path_1.json");
+            File.WriteAllText(take, "{\n  \"points\": [\n    {\"t\":0,\"p\":[0,0,0],\"cp\":[0,2,-5],\"cr\":[0,0,0,1],\"cf\":[60]},\n    {\"t\":1,\"p\":[0,0,2],\"cp\":[0,2,-3],\"cr\":[0,0,0,1],\"cf\":[60]}\n  ]\n}\n");
+            Assert.True(SwingHomeScreen.QuitToHome());
+            Frames(5);
+            At(1, "key press DownArrow");
+            At(20, "key press Enter");
+            Until(() => SwingDirector.On);
+            Assert.Equal(take, SwingDirector.Open);
+            Assert.Equal(SwingHomeScreen.Mode.Camera, SwingHomeScreen.Chosen);
+            Frames(30);
+            Assert.InRange(Camera.main.transform.position.z, -4.5f, -3.5f);   // half way along the take's camera
+            // Its end closes the director and play goes on out of camera mode.
+            Until(() => !SwingDirector.On, 60);
+            Assert.Equal(SwingHomeScreen.Mode.Sandbox, SwingHomeScreen.Chosen);
+        }
+
         /// <summary>Takes down the story's opening that NEW GAME starts, which keeps its phase in a static.</summary>
         static void EndOpening()
         {
