@@ -33,6 +33,28 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void TheEngineHandsEachFrameToTheLensWhichFocusesAsTheShotSays()
+        {
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            Frames(2);
+            var shots = new List<SwingCutscene.Shot> { Shot(0f, 1f), Shot(1f, 1f) };
+            shots[0].focus = 3f; shots[0].aperture = 5f;
+            shots[1].focus = 12f; shots[1].aperture = 2f;
+            SwingCutscene.Play("lens", shots, new List<SwingCutscene.Cue>(), null, null, null);
+            var lens = Camera.main.GetComponent<SwingCutsceneLens>();
+            var mat = (Material)typeof(SwingCutsceneLens).GetField("_mat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(lens);
+            int focus = Shader.PropertyToID("_Focus"), aperture = Shader.PropertyToID("_Aperture");
+            // The aperture is tuned at 1080 rows and scales with the rows the camera draws.
+            float k = (int)(Camera.main.rect.height * Screen.height) / 1080f;
+            Frames(20);
+            Assert.Equal(3f, mat.GetFloat(focus));
+            Assert.Equal(5f * k, mat.GetFloat(aperture), 4);
+            Frames(60);
+            Assert.Equal(12f, mat.GetFloat(focus));
+            Assert.Equal(2f * k, mat.GetFloat(aperture), 4);
+        }
+
+        [Fact]
         public void AGapBetweenShotsIsJumpedRunningItsCuesButNotItsSounds()
         {
             bool act = false, sound = false;

@@ -103,10 +103,9 @@ namespace Swing.Tests
             Assert.True(lane.loose);
         }
 
-        [Fact]
-        public void HeTakesACarDrivesItAndGetsOut()
+        /// <summary>Off the title screen, he stands by a lane car stopped for him and gets in.</summary>
+        static SwingTraffic.Car TakeACar(SwingTraffic traffic)
         {
-            var traffic = Boot();
             ScriptedInput.Add(Host.Frame + 1, "key press Enter");
             Frames(30);
             Assert.False(SwingHomeScreen.Active);
@@ -119,6 +118,14 @@ namespace Swing.Tests
             Frames(60);
             Assert.True(SwingDriver.Active);
             Assert.Same(car, SwingDriver.Instance.Car);
+            return car;
+        }
+
+        [Fact]
+        public void HeTakesACarDrivesItAndGetsOut()
+        {
+            var car = TakeACar(Boot());
+            var motor = Object.FindFirstObjectByType<SwingPlayerMotor>();
             Vector3 from = car.root.position;
             ScriptedInput.Add(Host.Frame + 1, "key down W");
             float fastest = 0f;   // the top speed, as a car in the lane ahead may stop it short
@@ -258,12 +265,53 @@ namespace Swing.Tests
             Assert.All(quiet, v => Assert.Equal(0f, v));
         }
 
-        /// <summary>The saw's resets: the sharp drops in the left channel.</summary>
+        [Fact]
+        public void TheEngineHearsHisCarHigherAtHigherRevsAndTheCabMufflesTheStreet()
+        {
+            TakeACar(Boot());
+            // What the car's synth renders into its source, and what reaches his ear.
+            var car = Object.FindFirstObjectByType<SwingCarSynth>().gameObject.AddComponent<Tap>();
+            var ear = Camera.main.gameObject.AddComponent<Tap>();
+            // A street's hiss round him, heard through the cab.
+            var street = new GameObject("Street").AddComponent<AudioSource>();
+            var hiss = new float[48000];
+            for (int i = 0; i < hiss.Length; i++) hiss[i] = Random.Range(-0.5f, 0.5f);
+            street.clip = AudioClip.Create("hiss", hiss.Length, 1, 48000, false);
+            street.clip.SetData(hiss, 0);
+            street.loop = true;
+            street.Play();
+            Frames(30);
+            int idle = Pulses(car.heard.ToArray());
+            Assert.True(Roughness(ear.heard.ToArray()) < 0.2f * Roughness(hiss));
+            ScriptedInput.Add(Host.Frame + 1, "key down W");
+            Frames(30);
+            car.heard.Clear();
+            Frames(30);
+            Assert.True(Pulses(car.heard.ToArray()) > idle * 2);
+        }
+
+        /// <summary>Keeps, buffer after buffer, the samples that the engine's audio filters pass on its object down to it.</summary>
+        sealed class Tap : MonoBehaviour
+        {
+            public readonly System.Collections.Generic.List<float> heard = new System.Collections.Generic.List<float>();
+            void OnAudioFilterRead(float[] data, int channels) => heard.AddRange(data);
+        }
+
+        /// <summary>The saw's resets: the drops of more than half its swing in the left channel.</summary>
         static int Pulses(float[] data)
         {
             int n = 0;
-            for (int i = 2; i < data.Length; i += 2) if (data[i] - data[i - 2] < -0.1f) n++;
+            float swing = data.Max() - data.Min();
+            for (int i = 2; i < data.Length; i += 2) if (data[i] - data[i - 2] < -swing / 2f) n++;
             return n;
+        }
+
+        /// <summary>How far a sample moves from the one before against its size: high for hiss, low once the top is cut.</summary>
+        static float Roughness(float[] data)
+        {
+            float step = 0f, size = 0f;
+            for (int i = 2; i < data.Length; i += 2) { step += Mathf.Abs(data[i] - data[i - 2]); size += Mathf.Abs(data[i]); }
+            return step / size;
         }
         [Fact]
         public void RespondersSentToAnIncidentParkGetOutAndLeave()

@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine (headless): AudioListener, AudioSettings and the audio filters and zones.
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -9,11 +10,18 @@ namespace UnityEngine
     /// <summary>The ear. Its global volume and pause are the listener-wide settings the sources obey.</summary>
     public sealed class AudioListener : Behaviour
     {
+        static readonly List<AudioListener> s_live = new List<AudioListener>();
         static float s_volume = 1f;
 
         public static float volume { get => s_volume; set => s_volume = Mathf.Max(0f, value); }
         /// <summary>While true, every source that doesn't ignore the listener's pause holds its play head.</summary>
         public static bool pause { get; set; }
+
+        /// <summary>The ear the mix goes to: the first enabled listener on an active object, or null.</summary>
+        internal static AudioListener Active => s_live.Find(l => l.isActiveAndEnabled);
+
+        internal override void EngineAdded() => s_live.Add(this);
+        internal override void EngineRemoved() => s_live.Remove(this);
     }
 
     public struct AudioConfiguration
@@ -35,6 +43,12 @@ namespace UnityEngine
 
         public static int outputSampleRate => s_config.sampleRate;
         public static AudioSpeakerMode speakerMode => s_config.speakerMode;
+        /// <summary>How many channels the speaker mode interleaves in a buffer.</summary>
+        internal static int outputChannels => speakerMode switch
+        {
+            AudioSpeakerMode.Mono => 1, AudioSpeakerMode.Quad => 4, AudioSpeakerMode.Surround => 5,
+            AudioSpeakerMode.Mode5point1 => 6, AudioSpeakerMode.Mode7point1 => 8, _ => 2,
+        };
         /// <summary>Seconds of audio the (absent) mixer has run, moved on each frame with the sources.</summary>
         public static double dspTime { get; internal set; }
 

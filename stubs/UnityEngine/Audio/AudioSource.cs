@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine (headless): AudioSource, a voice whose playback clock runs without a device.
+using System;
 using System.Collections.Generic;
+using UnityEngine.Headless;
 
 namespace UnityEngine
 {
@@ -7,11 +9,13 @@ namespace UnityEngine
 
     /// <summary>
     /// Plays a clip as state: the play head moves with the frame's time and the pitch, a clip that
-    /// is not looped ends on its own, one-shots run out after their length. Nothing is heard.
+    /// is not looped ends on its own, one-shots run out after their length. Its samples reach the
+    /// scripts' audio filters; nothing is heard.
     /// </summary>
     public sealed class AudioSource : Behaviour
     {
         static readonly List<AudioSource> s_live = new List<AudioSource>();
+        static double s_owed;   // output samples a frame's time leaves over, carried to the next
 
         AudioClip _clip;
         float _time, _volume = 1f, _pitch = 1f, _spatialBlend, _spread, _reverbZoneMix = 1f, _dopplerLevel = 1f;
@@ -80,16 +84,63 @@ namespace UnityEngine
             else if (playOnAwake && _clip != null && !_playing) Play();
         }
 
-        /// <summary>Moves every playing source's clock by dt seconds; the engine calls it once a frame.</summary>
+        /// <summary>
+        /// The engine calls it once a frame with the frame's time: a buffer of that many samples at
+        /// the output rate, from each playing source's clip at its play head (silence without one),
+        /// goes through OnAudioFilterRead on the scripts of the source's object; those that don't
+        /// bypass the listener's effects are summed at their volume and go through the scripts on
+        /// the listener's object. Then every playing source's clock moves by dt seconds.
+        /// </summary>
         internal static void EngineTick(float dt)
         {
             AudioSettings.dspTime += dt;
-            foreach (var s in s_live.ToArray()) s.Advance(dt);
+            s_owed += dt * (double)AudioSettings.outputSampleRate;
+            int channels = AudioSettings.outputChannels, frames = (int)s_owed;
+            s_owed -= frames;
+            var mix = new float[frames * channels];
+            foreach (var s in s_live.ToArray())
+            {
+                if (s.isPlaying && !s.Held) s.Hear(mix, channels);
+                s.Advance(dt);
+            }
+            var ear = AudioListener.Active;
+            if (ear != null) Filter(ear.gameObject, mix, channels);
+        }
+
+        /// <summary>True while the source or the listener's pause holds its play head.</summary>
+        bool Held => _paused || (AudioListener.pause && !ignoreListenerPause);
+
+        void Hear(float[] mix, int channels)
+        {
+            var data = new float[mix.Length];
+            if (_playing) Read(data, channels);
+            Filter(gameObject, data, channels);
+            if (!bypassListenerEffects) for (int i = 0; i < mix.Length; i++) mix[i] += data[i] * _volume;
+        }
+
+        static void Filter(GameObject go, float[] data, int channels)
+        {
+            foreach (var (script, method) in Host.Receivers(go, "OnAudioFilterRead", 2))
+                Host.Guard(() => method.Invoke(script, new object[] { data, channels }));
+        }
+
+        /// <summary>The clip's frames from the play head on, stepped by the pitch at the output rate;
+        /// each output channel takes the clip's channel of that number, or its last.</summary>
+        void Read(float[] data, int channels)
+        {
+            var frame = new float[_clip.channels];
+            for (int i = 0; i < data.Length / channels; i++)
+            {
+                int at = (int)((_time + i * _pitch / AudioSettings.outputSampleRate) * _clip.frequency);
+                if (at < 0 || at >= _clip.samples) { if (!loop) return; at = (at % _clip.samples + _clip.samples) % _clip.samples; }
+                _clip.GetData(frame, at);
+                for (int c = 0; c < channels; c++) data[i * channels + c] = frame[Math.Min(c, frame.Length - 1)];
+            }
         }
 
         void Advance(float dt)
         {
-            if (_paused || (AudioListener.pause && !ignoreListenerPause)) return;
+            if (Held) return;
             float step = dt * Mathf.Abs(_pitch);
             for (int i = _shots.Count - 1; i >= 0; i--) if ((_shots[i] -= step) <= 0f) _shots.RemoveAt(i);
             if (!_playing) return;

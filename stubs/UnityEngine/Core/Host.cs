@@ -11,7 +11,8 @@ namespace UnityEngine.Headless
     /// <summary>
     /// The engine's player loop: boots the game assembly's [RuntimeInitializeOnLoadMethod] methods in
     /// Unity's order, then runs frames: input, fixed steps with physics, Update, invokes, coroutines,
-    /// the clocks of audio, particles and video, LateUpdate, OnGUI, end-of-frame coroutines and destroys.
+    /// the clocks and filters of audio, particles and video, LateUpdate, the cameras' image effects,
+    /// OnGUI, end-of-frame coroutines and destroys.
     /// </summary>
     public static class Host
     {
@@ -109,6 +110,7 @@ namespace UnityEngine.Headless
             ParticleSystem.EngineTick(Time.deltaTime);
             VideoPlayer.EngineTick(Time.deltaTime);
             Each("LateUpdate");
+            Camera.EngineRender();
             var gui = new List<Action>();
             foreach (var b in _behaviours.ToArray())
                 if (b.liveEnabled && Method(b.GetType(), "OnGUI", 0) is MethodInfo m) { var bb = b; gui.Add(() => { if (bb.liveEnabled) Guard(() => m.Invoke(bb, null)); }); }
@@ -165,6 +167,13 @@ namespace UnityEngine.Headless
         {
             foreach (var c in go.components.ToArray())
                 if (c is MonoBehaviour b && b.isActiveAndEnabled) Call(b, method, arg, true);
+        }
+
+        /// <summary>The enabled scripts of the object that declare the message with that many parameters, in component order.</summary>
+        internal static IEnumerable<(MonoBehaviour script, MethodInfo method)> Receivers(GameObject go, string method, int parameters)
+        {
+            foreach (var c in go.components.ToArray())
+                if (c is MonoBehaviour b && b.liveEnabled && Method(b.GetType(), method, parameters) is MethodInfo m) yield return (b, m);
         }
 
         internal static void Register(GameObject go) => All.Add(go);

@@ -52,6 +52,27 @@ namespace UnityEngine
         }
         internal override void EngineRemoved() => _all.Remove(this);
 
+        /// <summary>
+        /// Hands each enabled camera's frame through OnRenderImage on its enabled scripts, in
+        /// component order, each script's output the next one's input, all render textures of the
+        /// camera's pixel size; the engine calls it once a frame. Nothing is drawn into them.
+        /// </summary>
+        internal static void EngineRender()
+        {
+            foreach (var cam in _all.ToArray())
+            {
+                if (!cam.isActiveAndEnabled) continue;
+                int w = (int)cam.PixelW, h = (int)cam.PixelH;
+                var src = new RenderTexture(w, h, 24, RenderTextureFormat.Default);
+                foreach (var (script, method) in Headless.Host.Receivers(cam.gameObject, "OnRenderImage", 2))
+                {
+                    var dst = new RenderTexture(w, h, 24, RenderTextureFormat.Default);
+                    Headless.Host.Guard(() => method.Invoke(script, new object[] { src, dst }));
+                    src = dst;
+                }
+            }
+        }
+
         // The pixel size of what the camera draws: its rect of the target texture or the screen.
         float TargetW => targetTexture != null ? targetTexture.width : Screen.width;
         float TargetH => targetTexture != null ? targetTexture.height : Screen.height;
