@@ -42,13 +42,14 @@ namespace UnityEngine.Headless
         /// <summary>The first live GameObject of that name, active or not.</summary>
         public static GameObject FindObject(string name) => All.FirstOrDefault(g => g.name == name && !g.destroyed);
 
-        /// <summary>Clears the scene and the clocks (tests start from nothing).</summary>
+        /// <summary>Clears the scene, the clocks and the listener's pause (tests start from nothing).</summary>
         public static void Reset()
         {
             foreach (var g in All.ToArray()) if (g.transform.parent == null) g.DestroyNow();
             All.Clear(); _behaviours.Clear(); _doomed.Clear(); _routines.Clear(); _invokes.Clear();
             Frame = 0; _fixedAccumulator = 0f; QuitRequested = false;
             Time.Reset();
+            AudioListener.pause = false;
             ScriptedInput.Reset();
         }
 
