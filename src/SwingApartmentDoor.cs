@@ -14,10 +14,11 @@ namespace Swing.UnityPort
         float _yaw, _reach, _side;
         bool _open;
 
-        /// <summary>Sets the door up: its closed yaw, its reach in source units and the hinge side (±1).</summary>
+        /// <summary>Sets the door up, shut: its closed yaw, its reach in source units and the hinge side (±1).</summary>
         public void ConfigureAuto(float yaw, float reach, float side)
         {
             _yaw = yaw; _reach = reach; _side = side;
+            transform.localRotation = Quaternion.Euler(0f, _yaw, 0f);
         }
 
         void OnEnable() => SwingInteract.Register(this);

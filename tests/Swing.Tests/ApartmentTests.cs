@@ -45,6 +45,92 @@ namespace Swing.Tests
             Assert.False(Physics.Raycast(from, way, (c - from).magnitude + 0.5f));
         }
 
+        /// <summary>Play begun in the sandbox, no crooks about: him, in the lobby.</summary>
+        static SwingPlayerMotor Sandbox()
+        {
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            ScriptedInput.Add(10, "mouse click 100 255");   // SANDBOX
+            Frames(200);
+            SwingOpponentDirector.Live.enabled = false;
+            return Object.FindAnyObjectByType<SwingPlayerMotor>();
+        }
+
+        /// <summary>Stands him at a spot facing yaw, the camera looking that way, pitched.</summary>
+        static void Stand(SwingPlayerMotor m, Vector3 at, float yaw, float pitch)
+        {
+            Assert.True(SwingFastTravel.ToSpot(m, at, out _));
+            m.FaceYaw(yaw);
+            Object.FindAnyObjectByType<SwingCameraRig>().SnapLook(yaw, pitch);
+            Frames(30);
+        }
+
+        /// <summary>Holds a key for some frames, then lets him come to a stop.</summary>
+        static void Hold(string key, int frames)
+        {
+            ScriptedInput.Add(Host.Frame + 1, "key down " + key);
+            ScriptedInput.Add(Host.Frame + frames, "key up " + key);
+            Frames(frames + 30);
+        }
+
+        /// <summary>Presses T on what he has in focus.</summary>
+        static void Use(object thing)
+        {
+            Assert.Same(thing, SwingInteract.Focus);
+            ScriptedInput.Add(Host.Frame + 1, "key press T");
+            Frames(2);
+        }
+
+        [Fact]
+        public void HisFlatsDoorStandsShutTillHeOpensItThenHeWalksOut()
+        {
+            var m = Sandbox();
+            // His flat's door, on his storey; the flat lies on its -z side.
+            var door = Object.FindObjectsByType<SwingApartmentDoor>(FindObjectsSortMode.None).Single(d => d.transform.position.y > 50f);
+            Vector3 shut = door.InteractBounds.center;
+            Stand(m, new Vector3(shut.x, shut.y - 0.5f, shut.z - 1.2f), 0f, 5f);
+            Hold("W", 60);
+            Assert.InRange(m.transform.position.z, shut.z - 0.5f, shut.z - 0.3f);
+            Assert.Equal("OPEN", door.InteractVerb);
+            Use(door);
+            Assert.Equal("CLOSE", door.InteractVerb);
+            Hold("W", 40);
+            Assert.True(m.transform.position.z > shut.z + 0.5f && m.Grounded);
+        }
+
+        [Fact]
+        public void HeCallsTheLiftRidesItUpToHisStoreyAndStepsOut()
+        {
+            var m = Sandbox();
+            var lift = Object.FindAnyObjectByType<SwingApartmentLift>();
+            var buttons = Object.FindObjectsByType<SwingLiftButton>(FindObjectsSortMode.None);
+            var callButton = buttons.Single(b => string.IsNullOrEmpty(b.Label) && b.transform.position.y < 5f);
+            Vector3 call = callButton.transform.position;
+            Vector3 car = lift.transform.position;
+            float lobby = m.transform.position.y;
+            // On the ground floor, in front of the landing (it faces +x), its call button in sight.
+            Stand(m, new Vector3(call.x + 0.6f, lobby + 0.05f, call.z + 0.18f), 270f, -30f);
+            Use(callButton);
+            Frames(90);
+            Assert.Equal(1f, lift.Open);
+            Stand(m, new Vector3(call.x + 0.6f, lobby + 0.05f, car.z), 270f, 0f);
+            Hold("W", 60);
+            Assert.True(Mathf.Abs(m.transform.position.x - car.x) < 0.8f && Mathf.Abs(m.transform.position.z - car.z) < 0.8f);
+            // In the car: the 24 button, and up it rides with him.
+            Object.FindAnyObjectByType<SwingCameraRig>().SnapLook(132f, 12f);
+            Frames(2);
+            Use(buttons.Single(b => b.Label == "24"));
+            for (int i = 0; i < 1500 && !(lift.Stop == 1 && lift.Open == 1f); i++) Frames(1);
+            Assert.True(lift.Stop == 1 && lift.Open == 1f);
+            Assert.InRange(m.transform.position.y - lift.transform.position.y, -0.05f, 0.05f);
+            Assert.True(m.transform.position.y > lobby + 80f);
+            // Out on his storey's landing.
+            float up = m.transform.position.y;
+            Stand(m, m.transform.position, 90f, 0f);
+            Hold("W", 60);
+            Assert.True(m.transform.position.x > car.x + 1.5f && m.Grounded);
+            Assert.InRange(m.transform.position.y, up - 0.05f, up + 0.05f);
+        }
+
         [Fact]
         public void ACalledLiftShutsRidesAndOpensAtItsStop()
         {
