@@ -26,9 +26,10 @@ namespace Swing.UnityPort
         /// <summary>True when the seat moves and carries the sitter with it.</summary>
         public bool Rides { get; set; }
 
-        /// <summary>Sets the way a sitter faces.</summary>
+        /// <summary>Sets the way a sitter faces, given in its parent's frame (the tower's plan).</summary>
         public void Configure(Vector3 facing)
         {
+            if (transform.parent != null) facing = transform.parent.TransformDirection(facing);
             facing.y = 0f;
             _facing = facing.sqrMagnitude > 1e-6f ? facing.normalized : Vector3.forward;
             Resolve();

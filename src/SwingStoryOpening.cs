@@ -858,19 +858,18 @@ namespace Swing.UnityPort
             SwingCharacterSkin.Save(skin);
             SwingCharacterEditor.WearSaved();
 
+            // He is stood on the floor of his room first, so the sofa he sits on is the one on his storey.
+            if (Physics.Raycast(room, Vector3.down, out RaycastHit floor, 2f, _motor.environmentMask, QueryTriggerInteraction.Ignore)) { room = floor.point; }
+            Rigidbody rb = _motor.GetComponent<Rigidbody>();
+            if (rb != null) { rb.position = room; rb.linearVelocity = Vector3.zero; }
+            _motor.transform.position = room;
+            _motor.ForgetSafePosition();
             if (_tv != null && SofaFacing(_tv.Centre, out Bounds sofa, out Vector3 toTv, out SwingSeat middle)
                 && _motor.SitDown(middle))
             {
                 _onSofa = true;
                 _hips = middle.SitPoint;
                 _room = toTv;
-            }
-            else
-            {
-                Rigidbody rb = _motor.GetComponent<Rigidbody>();
-                if (rb != null) { rb.position = room; rb.linearVelocity = Vector3.zero; }
-                _motor.transform.position = room;
-                _motor.ForgetSafePosition();
             }
 
             SwingScreen.Air("news_storm");

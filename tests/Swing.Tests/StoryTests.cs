@@ -33,7 +33,14 @@ namespace Swing.Tests
             Frames(200);
             Assert.False(SwingHomeScreen.Active);
             Assert.True(Shows("CHAPTER 1"));
-            Frames(430);
+            // He wakes on his sofa, facing the set; SPACE gets him up.
+            Frames(540);
+            var motor = UnityEngine.Object.FindAnyObjectByType<SwingPlayerMotor>();
+            Assert.True(Shows("GET UP") && motor.Seated);
+            Assert.InRange(motor.transform.position.y - SwingApartment.SpawnSource.y / 6.76f, -1f, 0f);   // on his storey
+            ScriptedInput.Add(Host.Frame + 1, "key press Space");
+            Frames(80);
+            Assert.False(motor.Seated);
             Assert.True(Shows("HEAD TO WORK"));
             Assert.True(SwingStoryOpening.Up);
             Frames(300);

@@ -49,7 +49,8 @@ namespace UnityEngine
         public bool isKinematic
         {
             get => _kinematic;
-            set { if (_kinematic == value) return; _kinematic = value; WakeUp(); }
+            // A body let go of drops the target it was being moved to, as the engine does.
+            set { if (_kinematic == value) return; _kinematic = value; if (!value) hasMove = hasTurn = false; WakeUp(); }
         }
         public bool useGravity { get; set; } = true;
         public float mass { get => _mass; set => _mass = Math.Max(1e-7f, value); }
