@@ -11,8 +11,11 @@ namespace UnityEngine
     {
         public TextAsset() { text = ""; }
         public TextAsset(string text) { this.text = text; }
+        /// <summary>A file's asset: its text, and its bytes as they are (a picture's too).</summary>
+        internal TextAsset(string text, byte[] bytes) { this.text = text; _bytes = bytes; }
+        readonly byte[] _bytes;
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
+        public byte[] bytes => _bytes ?? System.Text.Encoding.UTF8.GetBytes(text);
     }
 
     public static class Resources
@@ -33,7 +36,7 @@ namespace UnityEngine
         static Object Read(string file, Type type)
         {
             Object o = null;
-            if (type.IsAssignableFrom(typeof(TextAsset))) o = new TextAsset(File.ReadAllText(file));
+            if (type.IsAssignableFrom(typeof(TextAsset))) o = new TextAsset(File.ReadAllText(file), File.ReadAllBytes(file));
             else if (type.IsAssignableFrom(typeof(AudioClip)) && file.EndsWith(".wav", StringComparison.OrdinalIgnoreCase)) o = Wav.Read(file);
             if (o != null) o.name = Path.GetFileNameWithoutExtension(file);
             return o;

@@ -1,0 +1,53 @@
+using System.Linq;
+using System.Reflection;
+using Swing.UnityPort;
+using UnityEngine;
+using UnityEngine.Headless;
+using UnityEngine.Video;
+using Xunit;
+
+namespace Swing.Tests
+{
+    /// <summary>The files the jobs load (the clips, the controls pages, NEWS 6's programmes), as
+    /// the game reaches them from its start.</summary>
+    public class AssetTests : Scene
+    {
+        const float U = 6.76f;
+
+        /// <summary>Boots the game and leaves the title screen for the sandbox, until its swoop ends.</summary>
+        static void Sandbox()
+        {
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            ScriptedInput.Add(Host.Frame + 2, "key press Enter");
+            Frames(3);
+            for (int i = 0; i < 600 && SwingHomeScreen.HudSuppressed; i++) Frames(1);
+        }
+
+        static T Field<T>(object on, string name) =>
+            (T)on.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(on);
+
+        [Fact]
+        public void TheControlsTabListsItsPanelsAndOneOpensWithItsPages()
+        {
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            Frames(2);
+            int f = Host.Frame + 1;
+            // Settings, down to CONTROLS, into its rows, down past its five settings to the first panel, View.
+            foreach (var k in new[] { "Escape", "DownArrow", "Enter", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Enter" })
+                ScriptedInput.Add(f += 2, "key press " + k);
+            Frames(22);
+            var menu = Object.FindAnyObjectByType<SwingSettingsMenu>();
+            Assert.True(Field<bool>(menu, "_pOpen"));
+            Assert.Contains(Host.Drawn, d => d.text == "DRIVING");
+            Assert.Contains(Host.Drawn, d => d.text == "PAGE");
+            var page = Field<Texture2D>(menu, "_pTex");
+            Assert.Equal("keys_0_0", page.name);
+            Assert.Equal(1552, page.width);
+            // Right turns to its second page.
+            ScriptedInput.Add(Host.Frame + 1, "key press RightArrow");
+            Frames(3);
+            Assert.Equal("keys_0_1", Field<Texture2D>(menu, "_pTex").name);
+        }
+
+    }
+}
