@@ -27,6 +27,21 @@ namespace Swing.Tests
             (T)on.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(on);
 
         [Fact]
+        public void HisStepsTakeAVoiceAndTheRoomBedFadesInIndoors()
+        {
+            Sandbox();
+            // He walks right across the lobby.
+            ScriptedInput.Add(Host.Frame + 1, "key down D");
+            Frames(60);
+            var sources = Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None);
+            // A step on a one-shot voice, at the steps' low priority; the indoor bed on its own loop.
+            var step = sources.Single(s => s.name.StartsWith("one-shot") && s.isPlaying && s.clip.name == "footstep_indoor");
+            Assert.Equal(180, step.priority);
+            var room = sources.Single(s => s.name == "loop room_tone");
+            Assert.True(room.isPlaying && room.loop && room.volume > 0f);
+        }
+
+        [Fact]
         public void TheControlsTabListsItsPanelsAndOneOpensWithItsPages()
         {
             Host.Boot(typeof(SwingWorldSession).Assembly);
@@ -49,5 +64,20 @@ namespace Swing.Tests
             Assert.Equal("keys_0_1", Field<Texture2D>(menu, "_pTex").name);
         }
 
+        [Fact]
+        public void ACrimeVictimPleadsWithASubtitleAsLongAsHisLine()
+        {
+            Sandbox();
+            Frames(4 * 90);   // a scene with victims waits for the four looks, one warmed every 90 frames
+            typeof(SwingCrime).GetField("NextKind", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "MUGGING");
+            Assert.True(SwingCrime.CallIn(300f, 900f));
+            var motor = Object.FindAnyObjectByType<SwingPlayerMotor>();
+            Vector3 site = SwingCrime.Site;
+            Assert.True(SwingFastTravel.To(motor, site.x * U, site.z * U, out _));
+            Frames(3);
+            Assert.Equal("Take it! Just take it, please, it's all I have!", SwingSubtitle.Now);
+            Frames(330);   // the 5 s line and its 0.3 s tail
+            Assert.Null(SwingSubtitle.Now);
+        }
     }
 }
