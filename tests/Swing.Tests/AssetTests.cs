@@ -65,6 +65,30 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void NewsSixAirsOnTheTimesSquareScreens()
+        {
+            Sandbox();
+            var motor = Object.FindAnyObjectByType<SwingPlayerMotor>();
+            Assert.True(SwingFastTravel.To(motor, 0f, -950f, out _));
+            float frame = Host.FrameSeconds;
+            Host.FrameSeconds = 1f / 4f;   // the first broadcast comes 25 to 50 s after he arrives
+            try
+            {
+                VideoPlayer video = null;
+                for (int i = 0; i < 400 && (video == null || !video.isPlaying); i++)
+                {
+                    Frames(1);
+                    video = Object.FindAnyObjectByType<VideoPlayer>();
+                }
+                Assert.True(video != null && video.isPlaying);
+                Assert.EndsWith("/TV/news_storm.mp4", video.url);
+                Assert.Equal(60.0, video.length, 1);
+                Assert.True(GameObject.Find("Times Square News").GetComponent<MeshRenderer>().enabled);
+            }
+            finally { Host.FrameSeconds = frame; }
+        }
+
+        [Fact]
         public void ACrimeVictimPleadsWithASubtitleAsLongAsHisLine()
         {
             Sandbox();
