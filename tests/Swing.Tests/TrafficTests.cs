@@ -131,9 +131,10 @@ namespace Swing.Tests
             // With the gun picked on the wheel, fire held puts it up out of his window and it fires.
             SwingAbilityWheel.Reselect("GUNNER");
             ScriptedInput.Add(Host.Frame + 1, "key down E");
-            Frames(10);
+            bool flew = false;   // a round in flight, however soon it meets something
+            for (int i = 0; i < 10; i++) { Frames(1); flew |= SwingBullets.Instance.GetComponentsInChildren<Transform>().Any(t => t.name == "Tracer"); }
             Assert.True(SwingDriveBy.Up);
-            Assert.Contains(SwingBullets.Instance.GetComponentsInChildren<Transform>(), t => t.name == "Tracer");
+            Assert.True(flew);
             ScriptedInput.Add(Host.Frame + 1, "key up E");
             Frames(2);
             Assert.False(SwingDriveBy.Up);
