@@ -584,6 +584,10 @@ namespace Swing.UnityPort
             bool jump = input != null && input.JumpPressed;
             if (Flying)
             {
+                // A hover the lock-on holds while he flies floats him where he is, as FloatHere
+                // does for one entered from a jump.
+                var hover = GetComponent<SwingLockOn>();
+                if (hover != null && (hover.HoverBare || hover.HoverLocked)) Floating = true;
                 if (Floating && jump)
                 {
                     // A jump drops him out of the hover.

@@ -50,5 +50,42 @@ namespace Swing.Tests
             }
             finally { SwingLockOn.Things.Remove(post); }
         }
+
+        /// <summary>A helicopter at a spot, as the hover can lock it.</summary>
+        static SwingHeliDamage Heli(Vector3 at)
+        {
+            var go = new GameObject("Heli");
+            go.transform.position = at;
+            go.AddComponent<BoxCollider>().size = new Vector3(2.4f, 2.4f, 6f);
+            var d = go.AddComponent<SwingHeliDamage>();
+            d.rig = new SwingHeliDamage.Rig { Damage = d };
+            return d;
+        }
+
+        [Fact]
+        public void AHoverEnteredInFlightHoldsHimThereAndAFlickMovesItsLock()
+        {
+            var webs = WebTests.Hero(0f);
+            WebTests.PastTheTitle();
+            WebTests.Aim(0f);
+            var a = Heli(new Vector3(0f, 3f, 15f));
+            var b = Heli(new Vector3(8f, 3f, 15f));
+            var motor = webs.GetComponent<SwingPlayerMotor>();
+            var lockOn = webs.GetComponent<SwingLockOn>();
+            SwingAbilityWheel.Reselect("FLIGHT");
+            // A jump, and a second in the air: he flies; the fight key there enters the hover.
+            ScriptedInput.Add(Host.Frame + 1, "key press Space");
+            ScriptedInput.Add(Host.Frame + 15, "key press Space");
+            Frames(20);
+            Assert.True(motor.Flying);
+            ScriptedInput.Add(Host.Frame + 1, "key press LeftShift");
+            Frames(60);
+            Assert.True(lockOn.InHover);
+            Assert.True(motor.Floating);
+            Assert.Same(a, lockOn.HoverHeli);
+            ScriptedInput.Add(Host.Frame + 1, "key press Period");
+            Frames(3);
+            Assert.Same(b, lockOn.HoverHeli);
+        }
     }
 }
