@@ -44,6 +44,27 @@ namespace Swing.UnityPort
                 && (_motor.transform.position + Vector3.up - transform.position).sqrMagnitude < RamReach * RamReach;
         }
 
+        /// <summary>Seconds between its rounds while it hovers against him, and how near he must
+        /// come before it fires, m.</summary>
+        const float FireEvery = 4f, FireReach = 40f;
+        float _fireAt;
+
+        /// <summary>Hovering against him (the police when he sides with the blue man, the blue man's
+        /// otherwise), it fires a round at him every FireEvery seconds while he is within FireReach.</summary>
+        void Shoot()
+        {
+            if (_motor == null) _motor = FindFirstObjectByType<SwingPlayerMotor>();
+            if (_motor == null || SwingBullets.Instance == null || Time.time < _fireAt
+                || police != (SwingStoryOpening.Path == SwingStoryOpening.Villain)) return;
+            Vector3 to = _motor.transform.position + Vector3.up - transform.position;
+            if (to.sqrMagnitude > FireReach * FireReach) return;
+            if (_fireAt == 0f) Debug.Log("[SWING] dam · " + name + " opens fire on him");
+            _fireAt = Time.time + FireEvery;
+            // From outside its own body.
+            Vector3 muzzle = transform.position + to.normalized * 3.5f;
+            SwingBullets.Instance.FireFrom(muzzle * SwingPlayerMotor.SourceUnitsPerMetre, to, SwingBullets.BulletRange);
+        }
+
         /// <summary>Flies off along away, out of the chapter.</summary>
         public void Escape(Vector3 away)
         {
@@ -73,6 +94,7 @@ namespace Swing.UnityPort
             // Down, it falls to the sea.
             if (Down && transform.position.y > SwingOcean.RestY)
                 transform.position += Vector3.down * Mathf.Min(transform.position.y - SwingOcean.RestY, 15f * Time.deltaTime);
+            if (plan == Plan.Hover && !Down) Shoot();
             if (plan != Plan.Escape || Down || Gone) return;
             // It speeds up to its top speed and climbs a little as it goes.
             _speed = Mathf.MoveTowards(_speed, Mathf.Max(10f, topSpeed), 8f * Time.deltaTime);

@@ -96,6 +96,90 @@ namespace Swing.Tests
             finally { SwingStoryDam.End(); PlayerPrefs.DeleteKey(SwingStoryOpening.PathKey); }
         }
 
+        /// <summary>He floats dist m short of a chopper, facing it, and locks it in the hover; with set
+        /// in hand he holds the fire (the mouse's) for frames.</summary>
+        static void Burn(SwingPlayerMotor m, SwingStoryDamChopper c, float dist, string set, int frames)
+        {
+            SwingAbilityWheel.Reselect("FLIGHT");
+            Stand(m, c.Position + new Vector3(0f, -1f, -dist), 0f);
+            m.FloatHere();
+            ScriptedInput.Add(Host.Frame + 2, "key press LeftShift");
+            ScriptedInput.Add(Host.Frame + 6, "key down Tab");
+            ScriptedInput.Add(Host.Frame + 8, "key press " + (set == "FIRE" ? "Digit6" : "Digit4"));
+            ScriptedInput.Add(Host.Frame + 10, "key up Tab");
+            ScriptedInput.Add(Host.Frame + 14, "mouse down 640 360");
+            Frames(14 + frames);
+            Assert.Equal(set, SwingAbilityWheel.SelectedName);
+            ScriptedInput.Add(Host.Frame + 1, "mouse up 640 360");
+            Frames(2);
+        }
+
+        /// <summary>He takes FLIGHT and flies off (W), out of the hover.</summary>
+        static void FlyOff(SwingPlayerMotor m)
+        {
+            ScriptedInput.Add(Host.Frame + 2, "key down Tab");
+            ScriptedInput.Add(Host.Frame + 4, "key press Digit3");
+            ScriptedInput.Add(Host.Frame + 6, "key up Tab");
+            ScriptedInput.Add(Host.Frame + 8, "key down W");
+            ScriptedInput.Add(Host.Frame + 60, "key up W");
+            Frames(62);
+            Assert.False(m.GetComponent<SwingLockOn>().InHover);
+        }
+
+        [Fact]
+        public void TheFightInTheAirIsPassedWithTheBoltAndTheFlameHeldOnTheChoppers()
+        {
+            var m = Sandbox();
+            try
+            {
+                SwingStoryDam.Begin(SwingStoryDam.Fly);
+                Frames(10);
+                for (int i = 0; i < 4; i++)
+                {
+                    var c = GameObject.Find("Chopper " + i).GetComponent<SwingStoryDamChopper>();
+                    Burn(m, c, 20f, i < 2 ? "ELECTRIC" : "FIRE", 150);
+                    Assert.True(c.Down);
+                    Assert.Contains(Host.Drawn, d => d.text == "CHOPPERS LEFT  " + (3 - i));
+                    FlyOff(m);
+                }
+                // His bolt shorted the PA out: its horns sparked.
+                Assert.NotNull(GameObject.Find("Sparks"));
+                // Near the shark man's chopper: the offer; KILL HIM, and the bolt brings it down.
+                var his = GameObject.Find("The shark man's chopper").GetComponent<SwingStoryDamChopper>();
+                Stand(m, his.Position + new Vector3(0f, -1f, -20f), 0f);
+                m.FloatHere();
+                Frames(3);
+                Assert.Contains(Host.Drawn, d => d.text == "KILL HIM");
+                ScriptedInput.Add(Host.Frame + 1, "key press RightArrow");
+                ScriptedInput.Add(Host.Frame + 3, "key press Enter");
+                Frames(5);
+                Burn(m, his, 20f, "ELECTRIC", 150);
+                Assert.True(his.Down);
+                Frames(10);
+                Assert.Contains(Host.Drawn, d => d.text == "MISSION PASSED");
+            }
+            finally { SwingStoryDam.End(); PlayerPrefs.DeleteKey(SwingStoryOpening.PathKey); }
+        }
+
+        [Fact]
+        public void AChopperLockedOutOfThePowersReachIsNotTouched()
+        {
+            var m = Sandbox();
+            try
+            {
+                SwingStoryDam.Begin(SwingStoryDam.Fly);
+                Frames(10);
+                var c = GameObject.Find("Chopper 0").GetComponent<SwingStoryDamChopper>();
+                // The flame reaches 30 m: locked from 45 m, it holds nothing.
+                Burn(m, c, 45f, "FIRE", 200);
+                var lockOn = m.GetComponent<SwingLockOn>();
+                Assert.Same(c.Rig.Damage, lockOn.HoverHeli);
+                Assert.True(lockOn.HoverOutOfReach);
+                Assert.False(c.Down);
+            }
+            finally { SwingStoryDam.End(); PlayerPrefs.DeleteKey(SwingStoryOpening.PathKey); }
+        }
+
         [Fact]
         public void GoingDownFailsTheStepWhichIsPlayedAgainOnceHeIsUp()
         {
