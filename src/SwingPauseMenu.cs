@@ -104,6 +104,9 @@ namespace Swing.UnityPort
         sealed class View : MonoBehaviour
         {
             int _sel, _openedFrame = -1;
+            /// <summary>True while the settings were over it last frame: their back press that closed
+            /// them is theirs, and doesn't close this too.</summary>
+            bool _under;
             Rect[] _rects = new Rect[0];
 
             public void Opened() { _sel = 0; _openedFrame = Time.frameCount; }
@@ -115,7 +118,9 @@ namespace Swing.UnityPort
                     if (Time.frameCount > _quitFrame) { _quitFrame = -1; SwingHomeScreen.QuitToHome(); }
                     return;
                 }
-                if (!Up || SwingSettingsMenu.IsOpen || Time.frameCount == _openedFrame) return;
+                bool under = _under;
+                _under = SwingSettingsMenu.IsOpen;
+                if (!Up || _under || under || Time.frameCount == _openedFrame) return;
                 var items = Items();
                 _sel = Mathf.Clamp(_sel, 0, items.Length - 1);
                 var kb = Keyboard.current; var gp = Gamepad.current;

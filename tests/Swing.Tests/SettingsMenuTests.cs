@@ -254,7 +254,7 @@ namespace Swing.Tests
         }
 
         [Fact]
-        public void ThePauseMenuStopsTimeAndEscapeStepsBackOutOfIt()
+        public void ThePauseMenuStopsTimeAndBackStepsOutOfItOneLevelAtATime()
         {
             Restoring(() =>
             {
@@ -265,6 +265,12 @@ namespace Swing.Tests
                 SwingPauseMenu.Escape();
                 Assert.True(SwingPauseMenu.Up);
                 Assert.Equal(0f, Time.timeScale);
+                // Its SETTINGS, then back from their tab list: that closes the settings alone.
+                Keys("DownArrow", "Enter");
+                Assert.True(SwingSettingsMenu.IsOpen);
+                Keys("Backspace");
+                Assert.False(SwingSettingsMenu.IsOpen);
+                Assert.True(SwingPauseMenu.Up);
                 // While it is up, Escape is its own and closes it.
                 Keys("Escape");
                 Assert.False(SwingPauseMenu.Up);
