@@ -868,10 +868,10 @@ namespace Swing.UnityPort
 
             internal string TimeOfDayText(float v)
             {
-                // The slider's 0 to 100 maps onto the 1440 minutes of a day: 50 reads "12:00" and
-                // 25 reads "06:00". The hour wraps, so 100 reads "00:00" like 0.
-                int tm = Mathf.RoundToInt(v / 100f * 1440f);
-                return (tm / 60 % 24).ToString("00") + ":" + (tm % 60).ToString("00");
+                // The slider's 0 to 100 reads on the world's uneven clock: 42 reads "12:00" and
+                // 18 reads "06:00". The hour wraps, so 100 reads "00:00" like 0.
+                int tm = (int)(SwingTimeOfDay.HourAt(v) * 60f);
+                return (tm / 60).ToString("00") + ":" + (tm % 60).ToString("00");
             }
 
             internal bool WeatherReflectionsOn()

@@ -254,6 +254,22 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void SandboxsTimeOfDayRowReadsTheClockTheWorldIsOn()
+        {
+            Restoring(() =>
+            {
+                Boot();
+                Keys("Enter");
+                Frames(200);
+                // SANDBOX's tab in play: its first row, at 42, reads noon, as the sky and the lamps (SwingTimeOfDay.HourAt) have it.
+                Keys("Escape", "DownArrow", "Enter");
+                SwingWeather.Time = 42f;
+                Frames(2);
+                Assert.Contains(Host.Drawn, d => d.text == "12:00");
+            });
+        }
+
+        [Fact]
         public void ThePauseMenuStopsTimeAndBackStepsOutOfItOneLevelAtATime()
         {
             Restoring(() =>
