@@ -102,11 +102,11 @@ namespace Swing.UnityPort
         /// <summary>Fame on: civilians know his name.</summary>
         public static bool FameOn = true;
         /// <summary>Fame is held at its most after this many (fame units).</summary>
-        public static float FameFullAt = 30f;
+        public static float FameFullAt = 6f;
         /// <summary>How far people notice him, in metres.</summary>
-        public static float FameReach = 20f;
+        public static float FameReach = 35f;
         /// <summary>At how much fame fans rush him most.</summary>
-        public static float FameFansMost = 0.5f;
+        public static float FameFansMost = 6f;
         /// <summary>The fan chance test: 0 all, 1 none.</summary>
         public static float FameTest = 0.5f;
         /// <summary>How much gore a runner-down slam makes, 1 = 100% (game.slam gore = 45).</summary>
