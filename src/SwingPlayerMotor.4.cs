@@ -1294,7 +1294,8 @@ namespace Swing.UnityPort
         }
 
         /// <summary>Whether a held jump is kept for a move rather than jumped at once: a press with
-        /// a vaultable obstacle just ahead waits, up to the hold's limit, for the vault to take it.</summary>
+        /// a vaultable obstacle just ahead waits, up to the hold's limit, for the vault to take it;
+        /// the jump buffer doesn't run down while it waits.</summary>
         private bool HoldJumpForMove(Vector3 hv, float dt)
         {
             if (_aCommitted) return false;
@@ -1306,6 +1307,7 @@ namespace Swing.UnityPort
                     && topY - root.y > 0.35f && topY - root.y < 1.9f)
                 {
                     _aHold += dt;
+                    _jumpBuffer += dt;
                     return true;
                 }
             }

@@ -213,6 +213,22 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void AJumpPressedShortOfALowRailIsHeldForTheVault()
+        {
+            var motor = OnFloor();
+            Box(new Vector3(0f, Sky + 0.45f, 6f), new Vector3(4f, 0.9f, 0.3f));
+            At(1, "key down W");
+            // Space 2.6 m short of the rail at a run: the vault reaches it only after the jump
+            // buffer's 0.12 s, within the hold's 0.2 s.
+            for (int i = 0; i < 150 && motor.transform.position.z < 3.2f; i++) Frames(1);
+            At(1, "key press Space");
+            bool vaulted = false;
+            for (int i = 0; i < 150 && motor.transform.position.z < 7f; i++) { Frames(1); vaulted |= motor.Vaulting; }
+            Assert.True(vaulted);
+            Assert.True(motor.transform.position.z > 7f, "past the rail: " + motor.transform.position);
+        }
+
+        [Fact]
         public void AJumpAtADeepBoxMantlesOntoItsTop()
         {
             var motor = OnFloor();
