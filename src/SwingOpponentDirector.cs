@@ -398,7 +398,8 @@ namespace Swing.UnityPort
                 if (o.tgtCd <= 0f || !_foe.TryGetValue(o, out foeMan) || foeMan == null || foeMan.Dead || foeMan.state != "stand")
                     _foe[o] = foeMan = NearestCrook(o);
             }
-            bool playerDown = SwingPlayerDamage.Dead;
+            // Down, or while a scene plays, he is nobody's target.
+            bool playerDown = SwingPlayerDamage.Dead || SwingCutscene.Playing;
             bool hasTgt = tgtIsPlayer ? !playerDown : foeMan != null;
             Vector3 tgt = tgtIsPlayer ? player : foeMan != null ? foeMan.anchor : o.anchor;
             float dx = tgt.x - o.anchor.x, dz = tgt.z - o.anchor.z;
