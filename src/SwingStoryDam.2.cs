@@ -560,6 +560,8 @@ namespace Swing.UnityPort
             _step = step;
             _card = null;
             PowersFor(step - 1);
+            // The chamber's case and button stand in its own step alone.
+            StrikeChamber();
             if (step == Fly)
             {
                 StrikeChoppers();
@@ -572,7 +574,6 @@ namespace Swing.UnityPort
             }
             else if (step == Chamber)
             {
-                StrikeChamber();
                 SwingStoryDamSignal.StandCase();
                 Button();
             }

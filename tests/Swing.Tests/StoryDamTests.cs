@@ -62,7 +62,10 @@ namespace Swing.Tests
                 ScriptedInput.Add(Host.Frame + 1, "key up Enter");
                 Frames(3);
                 Assert.False(SwingStoryDamSignal.Playing);
+                // The fight in the air: the choppers up, the core's button gone with the chamber's step.
                 Assert.Equal(5, Object.FindObjectsByType<SwingStoryDamChopper>(FindObjectsSortMode.None).Length);
+                Frames(1);
+                Assert.Null(GameObject.Find("The core's button"));
                 Assert.True((m.transform.position - SwingDam.BridgeIslandEnd).sqrMagnitude < 0.01f);
             }
             finally { SwingStoryDam.End(); PlayerPrefs.DeleteKey(SwingStoryOpening.PathKey); }
