@@ -92,8 +92,8 @@ namespace Swing.UnityPort
             var kb = Keyboard.current;
             var pad = Gamepad.current;
             bool held = (kb != null && kb.tabKey.isPressed) || (pad != null && pad.leftShoulder.isPressed);
-            // Not over the title, a menu or a scene.
-            if (!Open && (SwingHomeScreen.HudSuppressed || SwingPauseMenu.Up || SwingSettingsMenu.IsOpen)) held = false;
+            // Not over the title, a menu or a scene, nor while a power grant's picture holds it.
+            if (!Open && (SwingHomeScreen.HudSuppressed || SwingPauseMenu.Up || SwingSettingsMenu.IsOpen || SwingPowerGrant.HoldsWheel)) held = false;
             int n = Wedges;
             if (held && n > 0)
             {
@@ -133,10 +133,14 @@ namespace Swing.UnityPort
             Debug.Log("[SWING] wheel · " + slots[pick].name + " in his hands");
         }
 
+        /// <summary>Draws the wheel while it is up, and a power grant's reveal on it (the picture's
+        /// own wheel while closed, the lit wedge on his open one).</summary>
         void OnGUI()
         {
-            if (!Open || !SwingWheelNoir.On) return;
-            SwingWheelNoir.Draw(slots, Wedges, _offered, _shown, Usable, Refused, StoryLocked, _aim, 1f);
+            bool reveal = SwingPowerGrant.Frame(out var rv) && !rv.his;
+            if (!(Open || reveal) || !SwingWheelNoir.On) return;
+            SwingWheelNoir.Draw(slots, Wedges, reveal ? rv.slot : _offered, reveal ? rv.shown : _shown, Usable, Refused, StoryLocked,
+                reveal ? rv.aim : _aim, 1f, null, rv);
         }
         void OnDestroy() { if (Instance == this) { Instance = null; Open = false; } }
 

@@ -35,6 +35,8 @@ namespace Swing.Tests
             Frames(30);
             Assert.True(SwingPowerGrant.Surging);
             Assert.Contains(Host.Drawn, d => d.text == SwingPowerGrant.Dna);
+            // The reveal wheel is up, at the new power: its verb under its name in the hub.
+            Assert.Contains(Host.Drawn, d => d.text == "SHOCK");
             Assert.False(after);
             Frames(150);
             Assert.True(after);
