@@ -254,7 +254,23 @@ namespace Swing.Tests
         }
 
         [Fact]
-        public void ThePauseMenuStopsTimeAndEscapeStepsBackOutOfIt()
+        public void SandboxsTimeOfDayRowReadsTheClockTheWorldIsOn()
+        {
+            Restoring(() =>
+            {
+                Boot();
+                Keys("Enter");
+                Frames(200);
+                // SANDBOX's tab in play: its first row, at 42, reads noon, as the sky and the lamps (SwingTimeOfDay.HourAt) have it.
+                Keys("Escape", "DownArrow", "Enter");
+                SwingWeather.Time = 42f;
+                Frames(2);
+                Assert.Contains(Host.Drawn, d => d.text == "12:00");
+            });
+        }
+
+        [Fact]
+        public void ThePauseMenuStopsTimeAndBackStepsOutOfItOneLevelAtATime()
         {
             Restoring(() =>
             {
@@ -265,6 +281,12 @@ namespace Swing.Tests
                 SwingPauseMenu.Escape();
                 Assert.True(SwingPauseMenu.Up);
                 Assert.Equal(0f, Time.timeScale);
+                // Its SETTINGS, then back from their tab list: that closes the settings alone.
+                Keys("DownArrow", "Enter");
+                Assert.True(SwingSettingsMenu.IsOpen);
+                Keys("Backspace");
+                Assert.False(SwingSettingsMenu.IsOpen);
+                Assert.True(SwingPauseMenu.Up);
                 // While it is up, Escape is its own and closes it.
                 Keys("Escape");
                 Assert.False(SwingPauseMenu.Up);
