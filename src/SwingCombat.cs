@@ -32,12 +32,12 @@ namespace Swing.UnityPort
         /// <summary>Which side leads a web strike at a combo stage: below 0 the left, else the right.</summary>
         public static float WebLeadSide(int stage) => stage % 2 == 0 ? 1f : -1f;
 
-        /// <summary>How long a web strike's throw lasts, how long after it the next press carries the
+        /// <summary>How long a blow's throw lasts, how long after it the next press carries the
         /// combo on, and how fast the stance comes and goes, in seconds.</summary>
         const float StrikeTime = 0.3f, ComboWindow = 0.6f, StanceIn = 0.2f;
 
         SwingInput _input;
-        bool _webPrev;
+        bool _webPrev, _punchPrev, _kickPrev, _swapPrev;
         float _strikeAt = -10f;
 
         void Awake() { _input = GetComponent<SwingInput>(); }
@@ -47,19 +47,26 @@ namespace Swing.UnityPort
             float dt = Time.deltaTime;
             bool fight = _input != null && _input.FightHeld;
             FightStance = Mathf.MoveTowards(FightStance, fight ? 1f : 0f, dt / StanceIn);
+            bool swap = _input != null && _input.StanceSwapHeld;
+            if (swap && !_swapPrev) Southpaw = !Southpaw;
+            _swapPrev = swap;
 
-            // The web combo (V): each press within the window strikes the next stage, the third
-            // from both hands; a press after it starts again from the first.
+            // The web combo (V), thrown as jabs from the lead hand: each press within the window
+            // strikes the next stage, the third from both hands; a press after it starts again from
+            // the first. His punches (X) and kicks (C) carry the same combo on.
             bool web = _input != null && _input.WebComboHeld;
-            bool pressed = web && !_webPrev;
-            _webPrev = web;
-            if (pressed && SwingAbilityWheel.WebsEnabled && SwingWebStrike.Instance != null)
+            bool punch = _input != null && _input.PunchHeld, kick = _input != null && _input.KickHeld;
+            bool webPressed = web && !_webPrev && SwingAbilityWheel.WebsEnabled && SwingWebStrike.Instance != null;
+            bool punchPressed = punch && !_punchPrev, kickPressed = kick && !_kickPrev;
+            _webPrev = web; _punchPrev = punch; _kickPrev = kick;
+            if (webPressed || punchPressed || kickPressed)
             {
                 bool carries = Time.time - _strikeAt <= ComboWindow && Stage < 2;
                 Stage = carries ? Stage + 1 : 0;
                 _strikeAt = Time.time;
                 Active = true;
-                SwingWebStrike.Instance.Strike(Stage);
+                ComboKind = webPressed ? Kind.Jab : punchPressed ? Kind.Punch : Kind.Kick;
+                if (webPressed) SwingWebStrike.Instance.Strike(Stage);
             }
             Progress = Mathf.Clamp01((Time.time - _strikeAt) / StrikeTime);
             if (Active && Progress >= 1f) Active = false;

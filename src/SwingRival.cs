@@ -191,11 +191,13 @@ namespace Swing.UnityPort {
         health -= f; hitT = .6f + stage * .1f; vel.x -= dx / dist * 22f * f; vel.z -= dz / dist * 22f * f; vel.y = 6f * f; grounded = false;
         if (stage >= 2) GoRagdoll(-dx/dist, -dz/dist, 74f + f*22f, 1.4f); else mode = "backoff";
         if (_playerCombat) _playerCombat.AddShake(stage == 1 ? .6f : stage == 0 ? .4f : .95f);
+        Debug.Log("[SWING] rival · his punch lands, stage " + stage + ": health " + health.ToString("0.0"));
       } else if (kickActive && stage != _struckStage && dist < 9.5f && dy < 6f) {
         _struckStage = stage; var sfxAt = ChestPos / U; SwingSfx.Strike(true, stage >= 2, sfxAt); SwingRumble.Strike(true);
         health -= 1.2f; hitT = .55f; vel.x -= dx / dist * 18f; vel.z -= dz / dist * 18f; vel.y = 5f; grounded = false;
         GoRagdoll(-dx/dist, -dz/dist, 96f, 1.3f);
         if (_playerCombat) _playerCombat.AddShake(.5f);
+        Debug.Log("[SWING] rival · his kick lands: health " + health.ToString("0.0"));
       }
     }
 

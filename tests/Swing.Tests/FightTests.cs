@@ -295,6 +295,25 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void HisPunchAndHisKickLandOnTheRival()
+        {
+            ScriptedInput.Add(5, "key press Enter");   // SANDBOX: his keys are his past the title
+            var (_, hero) = Boot(0);
+            for (int i = 0; i < 400 && hero.GetComponent<SwingInput>().SettingsOpen; i++) Frames(1);
+            var rival = Object.FindFirstObjectByType<SwingRival>();
+            hero.transform.position = new Vector3(20200f, 0f, 0f) / U;
+            rival.pos = new Vector3(20206f, 0f, 0f);
+            ScriptedInput.Add(Host.Frame + 1, "key press X");
+            Frames(12);
+            Assert.Equal(SwingRival.MaxHealth - 1f, rival.health, 3);   // the first stage's punch
+            Assert.Equal("backoff", rival.mode);
+            rival.pos = new Vector3(20206f, 0f, 0f);
+            ScriptedInput.Add(Host.Frame + 1, "key press C");
+            Frames(12);
+            Assert.Equal(SwingRival.MaxHealth - 2.2f, rival.health, 3);   // and the kick after it
+        }
+
+        [Fact]
         public void ARoundDropsABystanderAndTheOthersNearRun()
         {
             Boot(0);
