@@ -53,9 +53,10 @@ namespace Swing.UnityPort
 
             // The web combo (V), thrown as jabs from the lead hand: each press within the window
             // strikes the next stage, the third from both hands; a press after it starts again from
-            // the first. His punches (X) and kicks (C) carry the same combo on.
-            bool web = _input != null && _input.WebComboHeld;
-            bool punch = _input != null && _input.PunchHeld, kick = _input != null && _input.KickHeld;
+            // the first. His punches (X) and kicks (C) carry the same combo on. Down, he throws nothing.
+            bool up = _input != null && !SwingPlayerDamage.Dead;
+            bool web = up && _input.WebComboHeld;
+            bool punch = up && _input.PunchHeld, kick = up && _input.KickHeld;
             bool webPressed = web && !_webPrev && SwingAbilityWheel.WebsEnabled && SwingWebStrike.Instance != null;
             bool punchPressed = punch && !_punchPrev, kickPressed = kick && !_kickPrev;
             _webPrev = web; _punchPrev = punch; _kickPrev = kick;
