@@ -107,6 +107,7 @@ namespace Swing.UnityPort
             public bool passengerDressed;               // the uniform was put on the passenger mesh
             public int deployedCount;
             public bool free;
+            public bool ringed;                          // parked on the alarm's ring
             public Transform barRed, barBlue;
             public readonly List<SwingOpponent> responders = new List<SwingOpponent>(2);
 
@@ -1174,6 +1175,7 @@ namespace Swing.UnityPort
             {
                 for (int i = 0; i < _cars.Count; i++)
                 {
+                    _cars[i].ringed = false;
                     // Parked cars keep their place and their deployed crew instead of driving off.
                     if (_cars[i].state == "patrol" || _cars[i].state == "pursue" || _cars[i].state == "board")
                         _cars[i].state = "responding";
@@ -1303,9 +1305,10 @@ namespace Swing.UnityPort
 
             if (c.state == "responding")
             {
-                // Drives in slowly at 16 once any officer is out, so the car does not run away
-                // from its crew; otherwise it responds at 54.
-                DriveTo(c, new Vector3(goalX, c.pos.y, goalZ), dt, c.deployedCount > 0 ? 16f : 54f);
+                // Drives in slowly at 16 once any officer is out on the ring, so the car does not run
+                // away from its crew; otherwise (its crew left at a stop before the alarm too) it
+                // responds at 54.
+                DriveTo(c, new Vector3(goalX, c.pos.y, goalZ), dt, c.deployedCount > 0 && c.ringed ? 16f : 54f);
                 if (dist < 7f && c.speed < 5f)
                 {
                     c.speed = 0f;
@@ -1321,8 +1324,11 @@ namespace Swing.UnityPort
                     c.state = "parked";
                     c.goalT = 0f;
                 }
-                if (c.state == "parked" && c.deployedCount == 0)
+                if (c.state == "parked")
+                {
+                    c.ringed = true;
                     Debug.Log(string.Format("[SWING] cops · {0} parks on the ring, {1:0} m from the incident", c.root.name, Flat(c.pos, incident) / U));
+                }
             }
             else
             {

@@ -218,6 +218,40 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void ACruiserStoppedWithItsCrewOutComesToTheRingAtItsSpeed()
+        {
+            Boot();
+            var director = Object.FindFirstObjectByType<SwingOpponentDirector>();
+            director.enemyPopulation = 1;
+            director.policeEnabled = false;   // no cops on foot to end the crook's fight
+            ScriptedInput.Add(Host.Frame + 1, "key press Enter");
+            Frames(60);
+            var crook = director.Opponents.First(o => o.faction == "crook" && !o.cityCrook && !SwingOpponentDirector.Off(o) && !o.Dead);
+            // The nearest cruiser on the street stands at a stop of its beat, its crew out.
+            var car = SwingCopCars.AllCruisers.Where(k => k.root.gameObject.activeSelf).OrderBy(k => (k.pos - crook.anchor).magnitude).First();
+            car.state = "parked";
+            car.deployedCount = 2;
+            foreach (var o in car.responders) o.vanPassenger = false;
+            crook.noticed = true;
+            SwingBullets.Instance.FireGunnerShot(crook, crook.anchor + crook.forward * 50f, false, Vector3.zero);
+            Vector3 site = SwingOpponentAI.CrookAlarmSite;
+            float frame = Host.FrameSeconds, top = 0f;
+            Host.FrameSeconds = 1f / 20f;
+            try
+            {
+                for (int i = 0; i < 600 && !(car.state == "parked" && car.ringed); i++)
+                {
+                    Frames(1);
+                    if (car.state == "responding") top = Mathf.Max(top, car.speed);
+                }
+            }
+            finally { Host.FrameSeconds = frame; }
+            Assert.True(top > 40f);                   // not the crawl of a car beside its crew
+            Assert.True(car.state == "parked" && car.ringed);
+            Assert.True(new Vector2(car.pos.x - site.x, car.pos.z - site.z).magnitude < 320f);
+        }
+
+        [Fact]
         public void ACrimeIsMarkedAndStoppingItIsAGoodDeed()
         {
             Boot();
