@@ -252,7 +252,7 @@ namespace Swing.Tests
         }
 
         [Fact]
-        public void ACrimeIsMarkedAndStoppingItIsAGoodDeed()
+        public void ACrimeIsMarkedStoppingItIsAGoodDeedAndThePoliceCome()
         {
             Boot();
             ScriptedInput.Add(Host.Frame + 1, "key press Enter");
@@ -269,6 +269,16 @@ namespace Swing.Tests
             Frames(3);
             Assert.False(SwingCrime.Active);
             Assert.True(SwingMorality.Record - before > harm);   // and stopping the crime pays it back
+            // The police come for the crooks: a cruiser drives in, parks by the scene and its crew get out.
+            Assert.Equal(1, SwingResponders.Live);
+            var cruiser = GameObject.Find("Responders cruiser 1~nomerge").transform;
+            var officer = GameObject.Find("Officer 1").transform;
+            float frame = Host.FrameSeconds;
+            Host.FrameSeconds = 1f / 20f;
+            try { for (int i = 0; i < 600 && Vector3.Distance(officer.position, cruiser.position) < 2f; i++) Frames(1); }
+            finally { Host.FrameSeconds = frame; }
+            Assert.True(Vector3.Distance(cruiser.position, SwingCrime.Site) < 25f);
+            Assert.True(Vector3.Distance(officer.position, cruiser.position) > 2f);
         }
 
         [Fact]
