@@ -32,6 +32,7 @@ namespace Swing.UnityPort
             if (web) web.ReleaseBoth(false);
             motor.ResetTraversalState();
             motor.ForgetSafePosition();
+            SwingPlayerDamage.ForgetSafeSpot();
             motor.ClearFall();
             // The body and the transform are both set, so physics and the transform agree.
             var body = motor.GetComponent<Rigidbody>();

@@ -21,6 +21,8 @@ namespace Swing.UnityPort
         sealed class Seats
         {
             public bool passenger, driverDead, passengerDead;
+            /// <summary>When a blow last hurt someone in it.</summary>
+            public float hurtAt = -1f;
         }
 
         static readonly Dictionary<SwingTraffic.Car, Seats> _seats = new Dictionary<SwingTraffic.Car, Seats>();
@@ -109,6 +111,8 @@ namespace Swing.UnityPort
                 // His own seat is not struck.
                 if (SwingDriver.Active && SwingDriver.Instance != null && SwingDriver.Instance.Car == car) continue;
                 Seats s = Of(car);
+                // As a passer-by's, a blow that doesn't kill is felt once in 0.3 s, not every frame it lasts.
+                bool felt = Time.time - s.hurtAt < 0.3f;
                 for (int seat = 0; seat < 2; seat++)
                 {
                     bool alive = seat == 0 ? !s.driverDead : s.passenger && !s.passengerDead;
@@ -116,8 +120,10 @@ namespace Swing.UnityPort
                     Vector3 at = SeatPoint(car, seat == 1);
                     float depth = b.Near(at, BodyR, true);
                     if (depth < 0f) continue;
-                    struck++;
                     bool dead = b.LethalAt(depth);
+                    if (felt && !dead) continue;
+                    struck++;
+                    s.hurtAt = Time.time;
                     if (dead)
                     {
                         if (seat == 0) s.driverDead = true; else s.passengerDead = true;
@@ -137,6 +143,8 @@ namespace Swing.UnityPort
             killed = false;
             lightOnly = false;
             if (car == null || car.root == null) return false;
+            // His own seat is not shot: the round is his to take.
+            if (SwingDriver.Active && SwingDriver.Instance != null && SwingDriver.Instance.Car == car) return false;
             Seats s = Of(car);
             float best = float.MaxValue, bestDist = 0f;
             Vector3 bestPoint = default;

@@ -126,6 +126,9 @@ namespace Swing.Tests
             Assert.True(fastest > 10f && SwingDriver.Throttle == 1f);
             Assert.True((car.root.position - from).magnitude > 5f);
             Assert.True((motor.transform.position - car.root.position).magnitude < 3f);   // in his seat
+            // A round through his seat is his to take: it kills no driver of the car.
+            Vector3 seat = car.root.TransformPoint(SwingFidelityCar.DriverPointLocal(car.kind, -3.08f, 5.38f, -2.9f));
+            Assert.False(SwingTrafficOccupants.Shoot(car, seat - car.root.right, seat + car.root.right, car.root.right * 300f, 0.1f, out _, out _));
             Assert.True(SwingCabinMuffle.K > 0.9f);                                       // the cab muffles the world
             Assert.NotNull(Object.FindFirstObjectByType<SwingCarSynth>());                // and the engine is heard
             // With the gun picked on the wheel, fire held puts it up out of his window and it fires.
