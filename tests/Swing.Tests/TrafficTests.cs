@@ -133,6 +133,9 @@ namespace Swing.Tests
             Assert.True(fastest > 10f && SwingDriver.Throttle == 1f);
             Assert.True((car.root.position - from).magnitude > 5f);
             Assert.True((motor.transform.position - car.root.position).magnitude < 3f);   // in his seat
+            // A round through his seat is his to take: it kills no driver of the car.
+            Vector3 seat = car.root.TransformPoint(SwingFidelityCar.DriverPointLocal(car.kind, -3.08f, 5.38f, -2.9f));
+            Assert.False(SwingTrafficOccupants.Shoot(car, seat - car.root.right, seat + car.root.right, car.root.right * 300f, 0.1f, out _, out _));
             Assert.True(SwingCabinMuffle.K > 0.9f);                                       // the cab muffles the world
             Assert.NotNull(Object.FindFirstObjectByType<SwingCarSynth>());                // and the engine is heard
             // With the gun picked on the wheel, fire held puts it up out of his window and it fires.
@@ -226,7 +229,41 @@ namespace Swing.Tests
         }
 
         [Fact]
-        public void ACrimeIsMarkedAndStoppingItIsAGoodDeed()
+        public void ACruiserStoppedWithItsCrewOutComesToTheRingAtItsSpeed()
+        {
+            Boot();
+            var director = Object.FindFirstObjectByType<SwingOpponentDirector>();
+            director.enemyPopulation = 1;
+            director.policeEnabled = false;   // no cops on foot to end the crook's fight
+            ScriptedInput.Add(Host.Frame + 1, "key press Enter");
+            Frames(60);
+            var crook = director.Opponents.First(o => o.faction == "crook" && !o.cityCrook && !SwingOpponentDirector.Off(o) && !o.Dead);
+            // The nearest cruiser on the street stands at a stop of its beat, its crew out.
+            var car = SwingCopCars.AllCruisers.Where(k => k.root.gameObject.activeSelf).OrderBy(k => (k.pos - crook.anchor).magnitude).First();
+            car.state = "parked";
+            car.deployedCount = 2;
+            foreach (var o in car.responders) o.vanPassenger = false;
+            crook.noticed = true;
+            SwingBullets.Instance.FireGunnerShot(crook, crook.anchor + crook.forward * 50f, false, Vector3.zero);
+            Vector3 site = SwingOpponentAI.CrookAlarmSite;
+            float frame = Host.FrameSeconds, top = 0f;
+            Host.FrameSeconds = 1f / 20f;
+            try
+            {
+                for (int i = 0; i < 600 && !(car.state == "parked" && car.ringed); i++)
+                {
+                    Frames(1);
+                    if (car.state == "responding") top = Mathf.Max(top, car.speed);
+                }
+            }
+            finally { Host.FrameSeconds = frame; }
+            Assert.True(top > 40f);                   // not the crawl of a car beside its crew
+            Assert.True(car.state == "parked" && car.ringed);
+            Assert.True(new Vector2(car.pos.x - site.x, car.pos.z - site.z).magnitude < 320f);
+        }
+
+        [Fact]
+        public void ACrimeIsMarkedStoppingItIsAGoodDeedAndThePoliceCome()
         {
             Boot();
             ScriptedInput.Add(Host.Frame + 1, "key press Enter");
@@ -243,6 +280,16 @@ namespace Swing.Tests
             Frames(3);
             Assert.False(SwingCrime.Active);
             Assert.True(SwingMorality.Record - before > harm);   // and stopping the crime pays it back
+            // The police come for the crooks: a cruiser drives in, parks by the scene and its crew get out.
+            Assert.Equal(1, SwingResponders.Live);
+            var cruiser = GameObject.Find("Responders cruiser 1~nomerge").transform;
+            var officer = GameObject.Find("Officer 1").transform;
+            float frame = Host.FrameSeconds;
+            Host.FrameSeconds = 1f / 20f;
+            try { for (int i = 0; i < 600 && Vector3.Distance(officer.position, cruiser.position) < 2f; i++) Frames(1); }
+            finally { Host.FrameSeconds = frame; }
+            Assert.True(Vector3.Distance(cruiser.position, SwingCrime.Site) < 25f);
+            Assert.True(Vector3.Distance(officer.position, cruiser.position) > 2f);
         }
 
         [Fact]
