@@ -172,14 +172,14 @@ namespace Swing.UnityPort
         /// <summary>True when o takes no part: off the population, gone, or not there.</summary>
         public static bool Off(SwingOpponent o) => o == null || o.populationDisabled || o.corpseRemoved;
 
-        /// <summary>A street spot for a crime between near and far from player, or null.</summary>
+        /// <summary>A street spot on land for a crime between near and far from player, or null.</summary>
         public static Vector3? CrimeSpot(Vector3 player, float near, float far)
         {
             for (int tries = 0; tries < 16; tries++)
             {
                 float a = Random.value * Mathf.PI * 2f, r = Mathf.Lerp(near, far, Random.value);
                 Vector3 p = new Vector3(player.x + Mathf.Cos(a) * r, 0f, player.z + Mathf.Sin(a) * r);
-                if (!SwingOpponentAI.FreeStandingSpot(ref p)) continue;
+                if (!SwingOpponentAI.FreeStandingSpot(ref p) || !SwingOcean.IsLand(p.x, p.z)) continue;
                 float d = new Vector2(p.x - player.x, p.z - player.z).magnitude;
                 if (d >= near && d <= far) return p;
             }
@@ -298,7 +298,7 @@ namespace Swing.UnityPort
                 StreetSide(ref at);
                 // A fresh man stands up out of his sight, as in a cell that comes in at the grid's
                 // edge; after a jump the cells round him come in too, and wait till he is out of view.
-                if (!SwingOpponentAI.FreeStandingSpot(ref at) || Sees(at, player)) { o.populationDisabled = true; continue; }
+                if (!SwingOpponentAI.FreeStandingSpot(ref at) || !SwingOcean.IsLand(at.x, at.z) || Sees(at, player)) { o.populationDisabled = true; continue; }
                 Place(o, at);
                 if (o.faction == "cop") police++; else crooks++;
             }

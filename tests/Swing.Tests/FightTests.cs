@@ -424,6 +424,22 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void AtTheQuayTheCrooksAndTheirCrimesStandUpOnLandNotOverTheSea()
+        {
+            var (dir, hero) = Boot(30);
+            hero.transform.position = SwingDam.BridgeCityEnd + Vector3.up * 0.2f;   // the grid half over the sea
+            Frames(2);
+            var up = dir.Opponents.Where(q => q.faction == "crook" && !SwingOpponentDirector.Off(q)).ToList();
+            Assert.NotEmpty(up);
+            Assert.All(up, q => Assert.True(SwingOcean.IsLand(q.anchor.x, q.anchor.z)));
+            for (int i = 0; i < 20; i++)
+            {
+                var spot = SwingOpponentDirector.CrimeSpot(hero.transform.position * U, 1700f, 4700f);
+                Assert.True(spot == null || SwingOcean.IsLand(spot.Value.x, spot.Value.z));
+            }
+        }
+
+        [Fact]
         public void TheCrooksAlarmLastsAsLongAsTheirFight()
         {
             var (dir, hero) = Boot(1);
