@@ -1314,10 +1314,11 @@ namespace Swing.UnityPort
                     c.speed = 0f;
                     c.state = "parked";
                 }
-                // Only counts up while the car is nearly stopped (under 3) within 140 of its goal.
-                // After 1.5 s of that it parks where it is rather than keep pushing into a blocked
-                // spot.
-                c.goalT = c.speed < 3f && dist < 140f ? c.goalT + dt : 0f;
+                // Only counts up while the car is nearly stopped (under 3) within 140 of its goal,
+                // or keeps within 13 of it (where a parked car stays) while the spot drifts on with
+                // the crooks. After 1.5 s of that it parks where it is rather than keep pushing into
+                // a blocked spot or trail one that moves.
+                c.goalT = c.speed < 3f && dist < 140f || dist < 13f ? c.goalT + dt : 0f;
                 if (c.goalT > 1.5f)
                 {
                     c.speed = 0f;
@@ -1965,11 +1966,17 @@ namespace Swing.UnityPort
                 c.yaw = yaw;
         }
 
+        static bool Open(Cruiser c, float x, float z)
+        {
+            return SwingRoads.RoadAllowed(x, z, 9f) && !SwingVan.PointBlocked(x, z, 5f) && !VehicleBlocked(c, x, z, false);
+        }
+
         static void Step(Cruiser c, float nx, float nz, float dt)
         {
-            bool open = SwingRoads.RoadAllowed(nx, nz, 9f) && !SwingVan.PointBlocked(nx, nz, 5f) && !VehicleBlocked(c, nx, nz, false);
-            // Open road but too close to another cruiser stops the car. Closed road slows it and
-            // turns it right to search.
+            bool open = Open(c, nx, nz);
+            // Open road but too close to another cruiser stops the car. Road closed on one axis
+            // only (a kerb its heading cuts across at a corner) lets it slide along the other;
+            // closed on both, it slows and turns right to search.
             if (open && Free(c, nx, nz, c.yaw))
             {
                 c.pos.x = nx;
@@ -1979,6 +1986,16 @@ namespace Swing.UnityPort
             if (open)
             {
                 c.speed = 0f;
+                return;
+            }
+            if (Open(c, nx, c.pos.z) && Free(c, nx, c.pos.z, c.yaw))
+            {
+                c.pos.x = nx;
+                return;
+            }
+            if (Open(c, c.pos.x, nz) && Free(c, c.pos.x, nz, c.yaw))
+            {
+                c.pos.z = nz;
                 return;
             }
             c.speed *= 0.35f;

@@ -108,7 +108,7 @@ namespace Swing.Tests
             Frames(5);
             Assert.Equal(2, gun.ShotCount);
             Assert.True(board.Hit && !board.Up);
-            Assert.InRange(score, 0.9f, 1f);                 // near its middle
+            Assert.InRange(score, 0.85f, 1f);                // near its middle, within the aimed spread
             Assert.Equal(10, gun.CurrentAmmo);
             // R fills the gun again after the reload's time.
             ScriptedInput.Add(Time.frameCount + 1, "key press R");

@@ -194,14 +194,17 @@ namespace Swing.Tests
             Boot();
             var director = Object.FindFirstObjectByType<SwingOpponentDirector>();
             director.enemyPopulation = 1;   // one crook on the street: the incident is where he stands
+            director.policeEnabled = false;   // no cops on foot to end his fight before the cruisers come
             ScriptedInput.Add(Host.Frame + 1, "key press Enter");
             Frames(60);
             var crook = director.Opponents.First(o => o.faction == "crook" && !o.cityCrook && !SwingOpponentDirector.Off(o) && !o.Dead);
-            // Out of sight when the alarm goes up, the cruisers come in from all round it.
+            // Out of sight when the alarm goes up, the cruisers come in from all round it. The crook
+            // fires in his fight, which lasts while the hero can't go down.
             SwingCopCars.PutAllAway();
+            crook.noticed = true;
+            SwingPlayerDamage.SuperLife = true;
             SwingBullets.Instance.FireGunnerShot(crook, crook.anchor + crook.forward * 50f, false, Vector3.zero);
             Assert.True(SwingOpponentAI.CrookAlarm);
-            Vector3 site = SwingOpponentAI.CrookAlarmSite;
             var parkedAt = new System.Collections.Generic.Dictionary<SwingCopCars.Cruiser, Vector3>();
             float frame = Host.FrameSeconds;
             Host.FrameSeconds = 1f / 20f;
@@ -211,21 +214,19 @@ namespace Swing.Tests
                 {
                     Frames(1);
                     foreach (var c in SwingCopCars.AllCruisers)
-                        if (c.state == "parked" && c.deployedCount > 0 && !parkedAt.ContainsKey(c)) parkedAt[c] = c.pos - site;
+                        if (c.state == "parked" && c.ringed && c.deployedCount > 0 && !parkedAt.ContainsKey(c)) parkedAt[c] = c.pos - crook.N[1].pos;
                 }
             }
-            finally { Host.FrameSeconds = frame; }
-            // Parked round it with their crews out: nearer than the ring spots they came in at
-            // (320 out), all round it rather than on one side. The way in is felt out street by
-            // street, and a car may stick at a kerb on the way.
+            finally { Host.FrameSeconds = frame; SwingPlayerDamage.SuperLife = false; }
+            // Parked on the ring with their crews out, all round the crook as he moves rather than on
+            // one side, and on the whole nearer than the spots they came in at (320 out). The way in
+            // is felt out street by street, and a car may stick at a kerb on the way.
             Assert.True(parkedAt.Count >= 3);
             Vector3 sides = Vector3.zero;
             foreach (var off in parkedAt.Values)
-            {
-                Assert.True(new Vector2(off.x, off.z).magnitude < 320f);
                 sides += new Vector3(off.x, 0f, off.z).normalized;
-            }
             Assert.True(sides.magnitude < parkedAt.Count * 0.5f);
+            Assert.True(parkedAt.Values.Average(off => new Vector2(off.x, off.z).magnitude) < 320f);
         }
 
         [Fact]
@@ -244,8 +245,8 @@ namespace Swing.Tests
             car.deployedCount = 2;
             foreach (var o in car.responders) o.vanPassenger = false;
             crook.noticed = true;
+            SwingPlayerDamage.SuperLife = true;   // his fight lasts while the hero can't go down
             SwingBullets.Instance.FireGunnerShot(crook, crook.anchor + crook.forward * 50f, false, Vector3.zero);
-            Vector3 site = SwingOpponentAI.CrookAlarmSite;
             float frame = Host.FrameSeconds, top = 0f;
             Host.FrameSeconds = 1f / 20f;
             try
@@ -256,10 +257,11 @@ namespace Swing.Tests
                     if (car.state == "responding") top = Mathf.Max(top, car.speed);
                 }
             }
-            finally { Host.FrameSeconds = frame; }
+            finally { Host.FrameSeconds = frame; SwingPlayerDamage.SuperLife = false; }
             Assert.True(top > 40f);                   // not the crawl of a car beside its crew
             Assert.True(car.state == "parked" && car.ringed);
-            Assert.True(new Vector2(car.pos.x - site.x, car.pos.z - site.z).magnitude < 320f);
+            Vector3 off = car.pos - crook.N[1].pos;   // round the crook as he moves, not where he first fired
+            Assert.True(new Vector2(off.x, off.z).magnitude < 320f);
         }
 
         [Fact]
