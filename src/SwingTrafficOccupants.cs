@@ -97,6 +97,9 @@ namespace Swing.UnityPort
                     SwingBystanders.ByHim(SwingBystanders.Side.Civilian, true, true, 1f, "crash", car.root.position);
         }
 
+        /// <summary>True when car is the one he is driving.</summary>
+        static bool His(SwingTraffic.Car car) => SwingDriver.Active && SwingDriver.Instance != null && SwingDriver.Instance.Car == car;
+
         /// <summary>A blow reaches the people seated in the traffic's cars; returns how many it struck.</summary>
         public static int Struck(in SwingBystanders.SeatBlow b)
         {
@@ -109,7 +112,7 @@ namespace Swing.UnityPort
                 if (car == null || car.root == null || car.cruiser != null || (b.@not != null && car.root == b.@not)) continue;
                 if ((car.root.position - b.at).sqrMagnitude > near * near) continue;
                 // His own seat is not struck.
-                if (SwingDriver.Active && SwingDriver.Instance != null && SwingDriver.Instance.Car == car) continue;
+                if (His(car)) continue;
                 Seats s = Of(car);
                 // As a passer-by's, a blow that doesn't kill is felt once in 0.3 s, not every frame it lasts.
                 bool felt = Time.time - s.hurtAt < 0.3f;
@@ -144,7 +147,7 @@ namespace Swing.UnityPort
             lightOnly = false;
             if (car == null || car.root == null) return false;
             // His own seat is not shot: the round is his to take.
-            if (SwingDriver.Active && SwingDriver.Instance != null && SwingDriver.Instance.Car == car) return false;
+            if (His(car)) return false;
             Seats s = Of(car);
             float best = float.MaxValue, bestDist = 0f;
             Vector3 bestPoint = default;
