@@ -223,8 +223,8 @@ namespace Swing.UnityPort
                     found ? "found" : "NOT found", spawnX / Ft, spawnZ / Ft, _homeObstacles.Count));
                 DressHome(geo, homeX, homeZ, homeBase, _homeObstacles, _homeWalls, _homeFurn, lights, rootSrc);
                 var floorY = (rootSrc.y + homeBase) / U;
-                SwingFlatSolids.Sweep(geo, floorY, floorY + story * Ft / U, true);
-                SwingFlatSolids.Assemble(geo, floorY, floorY + story * Ft / U);
+                SwingFlatSolids.Sweep(geo, floorY, floorY + story / U, true);
+                SwingFlatSolids.Assemble(geo, floorY, floorY + story / U);
             }
 
             // —— The lift cars: one per plan lift, each with its walls, light,
