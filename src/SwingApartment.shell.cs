@@ -30,9 +30,9 @@ namespace Swing.UnityPort
             // 0.17 ft in from bankZ, on the side given by bankSign.
             float zClosed = F(B, "maxZ") - inset, zOpen = bankZ / SwingApartment.Ft + bankSign * (wT * 0.5f + 0.17f);
             float zFar = zClosed;
-            // When the bank faces negative z, the open edge is mirrored to -zClosed and the
+            // When the bank faces negative z, the open edge moves to the inset min bound and the
             // bank-side value becomes the far edge, so z1..z2 below is always ordered low to high.
-            if (bankSign < 0f) { float t = zOpen; zOpen = -zClosed; zFar = t; }
+            if (bankSign < 0f) { float t = zOpen; zOpen = F(B, "minZ") + inset; zFar = t; }
             float z1 = Mathf.Min(zOpen, zFar), z2 = Mathf.Max(zOpen, zFar);
 
             kit.H = WallHFt;
