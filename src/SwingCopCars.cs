@@ -1240,13 +1240,13 @@ namespace Swing.UnityPort
 
         void StepCar(Cruiser c, int idx, float dt, Vector3 incident)
         {
-            if (StepHis(c)) return;
-            if (c.loose || c.shell != null && SwingLooseCars.Holds(c.shell))
+            if (!c.driven && (c.loose || c.shell != null && SwingLooseCars.Holds(c.shell)))
             {
                 c.loose = true;
                 StepLoose(c, dt);
                 return;
             }
+            if (StepHis(c)) return;
             // A car that ends up off land and off the bridge while shown is put away.
             if (OffIsland(c)) return;
             if (Wrecked(c, PlayerSource())) return;
@@ -1469,13 +1469,13 @@ namespace Swing.UnityPort
 
         void StepBeat(Cruiser c, int idx, float dt, Vector3 player)
         {
-            if (StepHis(c)) return;
-            if (c.loose || c.shell != null && SwingLooseCars.Holds(c.shell))
+            if (!c.driven && (c.loose || c.shell != null && SwingLooseCars.Holds(c.shell)))
             {
                 c.loose = true;
                 StepLoose(c, dt);
                 return;
             }
+            if (StepHis(c)) return;
             if (OffIsland(c)) return;
             if (Wrecked(c, player)) return;
 
