@@ -50,7 +50,7 @@ namespace Swing.UnityPort
                 _rb.collisionDetectionMode = _ownMode;
                 return;
             }
-            if (_rb.collisionDetectionMode != CollisionDetectionMode.Discrete) _rb.collisionDetectionMode = CollisionDetectionMode.Discrete;
+            if (_rb.collisionDetectionMode != CollisionDetectionMode.ContinuousDynamic) _rb.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
             // Quadratic drag: F = c·|v|·v against the direction of flight.
             if (air > 0f)
                 _rb.AddForce(_rb.linearVelocity * (-Mathf.Sqrt(v2) * air), ForceMode.Acceleration);
