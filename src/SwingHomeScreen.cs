@@ -2171,7 +2171,7 @@ namespace Swing.UnityPort
 
             _yaw += dYaw;
             _pitch = Mathf.Clamp(_pitch + dPitch, MinPitch, MaxPitch);
-            _dist = Mathf.Clamp(_dist + dDist, MinDist, MaxDist);
+            _dist = Mathf.Clamp(_dist + dDist, MinDist, _overview ? Mathf.Max(MaxDist, overviewDist) : MaxDist);
 
             // R resets to the exported pose, but not while typing; the middle mouse button always
             // resets.

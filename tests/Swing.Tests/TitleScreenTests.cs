@@ -89,6 +89,18 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void KOpensTheCityOverviewAtItsOwnDistance()
+        {
+            Boot();
+            var home = UnityEngine.Object.FindFirstObjectByType<SwingHomeScreen>();
+            var motor = UnityEngine.Object.FindFirstObjectByType<SwingPlayerMotor>();
+            At(1, "key press K");
+            Frames(3);
+            Vector3 aim = motor.transform.position + Vector3.up * home.aimHeight;
+            Assert.InRange(Vector3.Distance(Camera.main.transform.position, aim), home.overviewDist - 5f, home.overviewDist + 5f);
+        }
+
+        [Fact]
         public void SpaceModePutsHimOnTheShipsDeckWhereTheSkyHasNoPull()
         {
             Boot();
