@@ -668,7 +668,7 @@ namespace Swing.UnityPort
             // InteractPressed on the next frame.
             InteractPressed = false; InteractHeld = false; _interactPrev = false;
             JumpPressed = false;  KickPressed = false;
-            _jumpEdgePending = false;
+            _jumpEdgePending = false; _kickEdgePending = false;
         }
     }
 }
