@@ -450,6 +450,7 @@ namespace Swing.UnityPort
                     if (along.sqrMagnitude > 1e-4f)
                         _facingYaw = Mathf.Atan2(along.x, along.z) * Mathf.Rad2Deg;
                 }
+                facingRoot.rotation = Quaternion.Euler(0f, _facingYaw, 0f);
                 return;
             }
             if (_flightPoseBlend > 0.001f)
