@@ -576,6 +576,8 @@ namespace Swing.UnityPort
             LowerAll();
             if (_state == State.Lesson)
             {
+                _hits -= _stageHits;
+                _points -= _stagePoints[_stage];
                 StartStage(_stage);
                 return;
             }

@@ -80,6 +80,38 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void AStageReplayedWithYDropsTheHitsOfTheAttemptItDiscards()
+        {
+            var rb = Sandbox();
+            var gun = rb.GetComponent<SwingGunner>();
+            PlayerPrefs.DeleteKey("swing.range.lesson.bestScore");
+            rb.position = SwingGunRange.LessonRing + Vector3.up * 0.1f;
+            ScriptedInput.Add(Time.frameCount + 10, "key press T");
+            Frames(20);
+            bool replayed = false;
+            for (int f = 0; f < 3000 && !SwingRangeMission.ResultsUp; f++)
+            {
+                var up = SwingRangeTarget.All.Where(t => t.Up && !t.Hit).ToList();
+                if (up.Count == 0 && !gun.IsSwapping) gun.MissionWeapon((SwingGunner.Weapon)(f / 20 % 4), 0);
+                if (!replayed && up.Count > 0)
+                {
+                    // One board of the first stage struck, then a tap of Y plays the stage again.
+                    up[0].Strike(up[0].Centre, gun.Current);
+                    replayed = true;
+                    ScriptedInput.Add(Time.frameCount + 1, "key press T");
+                    Frames(10);
+                    continue;
+                }
+                foreach (var t in up) t.Strike(t.Centre, gun.Current);
+                Frames(1);
+            }
+            Assert.True(replayed);
+            Assert.True(SwingRangeMission.ResultsUp);
+            // Every board of the kept attempts struck dead centre: full marks, no more.
+            Assert.Equal(10000f, PlayerPrefs.GetFloat("swing.range.lesson.bestScore"));
+        }
+
+        [Fact]
         public void HisRoundStrikesTheBoardInHisSightsAndPassesOneThatIsDown()
         {
             var rb = Sandbox();
