@@ -112,6 +112,8 @@ namespace Swing.UnityPort {
       // at the cost of a zero direction.
       float dx = p.x - pos.x, dz = p.z - pos.z, dist = Mathf.Sqrt(dx*dx + dz*dz); if (dist < .0001f) dist = 1f;
       TakePlayerStrikes(p, dx, dz, dist);
+      // A strike that spent his health has put him down for good: the AI's backoff must not stand him up this frame.
+      if (Defeated) { Present(dt); return; }
       LandOwnPunch(p, dist);
       StepAI(dt, dx, dz, dist); Present(dt);
     }
@@ -189,12 +191,14 @@ namespace Swing.UnityPort {
         // 1.9 and knocks him into a ragdoll.
         float f = stage == 1 ? 1.4f : stage == 0 ? 1f : 1.9f;
         health -= f; hitT = .6f + stage * .1f; vel.x -= dx / dist * 22f * f; vel.z -= dz / dist * 22f * f; vel.y = 6f * f; grounded = false;
-        if (stage >= 2) GoRagdoll(-dx/dist, -dz/dist, 74f + f*22f, 1.4f); else mode = "backoff";
+        if (health <= 0f) Defeated = true;
+        if (stage >= 2 || Defeated) GoRagdoll(-dx/dist, -dz/dist, 74f + f*22f, 1.4f); else mode = "backoff";
         if (_playerCombat) _playerCombat.AddShake(stage == 1 ? .6f : stage == 0 ? .4f : .95f);
         Debug.Log("[SWING] rival · his punch lands, stage " + stage + ": health " + health.ToString("0.0"));
       } else if (kickActive && stage != _struckStage && dist < 9.5f && dy < 6f) {
         _struckStage = stage; var sfxAt = ChestPos / U; SwingSfx.Strike(true, stage >= 2, sfxAt); SwingRumble.Strike(true);
         health -= 1.2f; hitT = .55f; vel.x -= dx / dist * 18f; vel.z -= dz / dist * 18f; vel.y = 5f; grounded = false;
+        if (health <= 0f) Defeated = true;
         GoRagdoll(-dx/dist, -dz/dist, 96f, 1.3f);
         if (_playerCombat) _playerCombat.AddShake(.5f);
         Debug.Log("[SWING] rival · his kick lands: health " + health.ToString("0.0"));

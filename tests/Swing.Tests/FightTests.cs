@@ -314,6 +314,23 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void HisPunchThatSpendsTheRivalsHealthPutsHimDownForGood()
+        {
+            ScriptedInput.Add(5, "key press Enter");   // SANDBOX: his keys are his past the title
+            var (_, hero) = Boot(0);
+            for (int i = 0; i < 400 && hero.GetComponent<SwingInput>().SettingsOpen; i++) Frames(1);
+            var rival = Object.FindFirstObjectByType<SwingRival>();
+            hero.transform.position = new Vector3(20200f, 0f, 0f) / U;
+            rival.pos = new Vector3(20206f, 0f, 0f);
+            rival.health = 1f;                          // one punch from the end
+            ScriptedInput.Add(Host.Frame + 1, "key press X");
+            Frames(12);
+            Assert.True(rival.Defeated);
+            Frames(400);
+            Assert.Equal("ragdoll", rival.mode);        // he stays down
+        }
+
+        [Fact]
         public void ARoundDropsABystanderAndTheOthersNearRun()
         {
             Boot(0);
