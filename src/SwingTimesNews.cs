@@ -288,6 +288,11 @@ namespace Swing.UnityPort
 
         private void OnDisable()
         {
+            if (_it == this)
+            {
+                _it = null;
+            }
+
             Release();
             if (_holder != null)
             {
