@@ -1312,6 +1312,7 @@ namespace Swing.UnityPort
             c.alongZ = Random.value < 0.5f;
             c.dir = Random.value < 0.5f ? 1f : -1f;
             c.deadEnd = false;
+            c.turn = null;
             c.pendingForced = false;
             c.hasPending = false;
 

@@ -55,6 +55,33 @@ namespace Swing.Tests
         }
 
         [Fact]
+        public void ACarLeftFarOffInATurnIsPutNearHimAndDrivesOnFromThere()
+        {
+            var traffic = Boot();
+            SwingTraffic.Car car = null;
+            for (int i = 0; i < 600 && car == null; i++)
+            {
+                Frames(1);
+                car = traffic.Cars.FirstOrDefault(c => !c.loose && !c.parked && !c.bway && c.turn != null && c.turn.s < 0.3f);
+            }
+            Assert.NotNull(car);
+            // He goes 7000 off, past the 6500 at which a car is put back near him.
+            Vector3 was = car.root.position;
+            var motor = Object.FindFirstObjectByType<SwingPlayerMotor>();
+            motor.GetComponent<Rigidbody>().position = new Vector3(was.x + (was.x > 0f ? -7000f : 7000f) / U, 30f, was.z);
+            Frames(1);
+            Vector3 at = car.root.position;
+            Assert.True(Vector3.Distance(at, was) > 100f);
+            // From there it drives on along its new street, not back round the old corner.
+            for (int i = 0; i < 30; i++)
+            {
+                Frames(1);
+                Assert.True(Vector3.Distance(car.root.position, at) < 2f);
+                at = car.root.position;
+            }
+        }
+
+        [Fact]
         public void ACarKnockedLooseSlidesToRestAndGoesBackWhenSunk()
         {
             var traffic = Boot();
