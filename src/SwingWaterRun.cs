@@ -52,6 +52,7 @@ namespace Swing.UnityPort
             // Only one instance is made, even when scenes are loaded again.
             if (UnityEngine.Object.FindFirstObjectByType<SwingWaterRun>() != null) return;
             var go = new GameObject("~SwingWaterRun");
+            UnityEngine.Object.DontDestroyOnLoad(go);
             go.AddComponent<SwingWaterRun>();
         }
 
