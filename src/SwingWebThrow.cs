@@ -216,8 +216,8 @@ public sealed class SwingWebThrow : MonoBehaviour
         if (rs.sqrMagnitude > 0f)
         {
             // Camera-relative: stick Y → look ahead, stick X → strafe (+X = screen right).
-            rdx = (-aheadZ) * rs.x + aheadX * rs.y;
-            rdz = aheadX * rs.x + aheadZ * rs.y;
+            rdx = aheadZ * rs.x + aheadX * rs.y;
+            rdz = (-aheadX) * rs.x + aheadZ * rs.y;
         }
         float rm = Mathf.Sqrt(rdx * rdx + rdz * rdz);
         if (rm < 1e-6f)

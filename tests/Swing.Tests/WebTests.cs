@@ -108,6 +108,47 @@ namespace Swing.Tests
             Frames(2);
             Assert.Equal(0, combat.Stage);
         }
+
+        [Fact]
+        public void ACarHeldOnAWebIsHurledToTheViewsRightWithTheRightStickRight()
+        {
+            Random.InitState(7);
+            ScriptedInput.Add(5, "key press Enter");   // SANDBOX
+            Host.Boot(typeof(SwingWorldSession).Assembly);
+            var motor = Object.FindFirstObjectByType<SwingPlayerMotor>();
+            for (int i = 0; i < 400 && motor.GetComponent<SwingInput>().SettingsOpen; i++) Frames(1);
+            Frames(200);
+            var webs = motor.GetComponent<SwingWebSystem>();
+            var traffic = SwingTraffic.Instance;
+            var car = System.Linq.Enumerable.First(traffic.Cars, c => !c.loose && !c.parked && c.turn == null);
+            // He stands on the car's street, the car put aside; the view tipped down at the road.
+            var rb = motor.GetComponent<Rigidbody>();
+            rb.position = motor.transform.position = car.root.position + Vector3.up * 0.3f;
+            rb.linearVelocity = Vector3.zero;
+            traffic.MakeDriverless(car);
+            SwingLooseCars.Displace(car, 400f, 400f);
+            ScriptedInput.Add(Host.Frame + 1, "pad stick right 0 -1");
+            ScriptedInput.Add(Host.Frame + 12, "pad stick right 0 0");
+            Frames(40);
+            // The car on the crosshair's line, where it meets the road; his right web takes it.
+            var lockOn = Object.FindAnyObjectByType<SwingLockOn>();
+            Ray ray = Camera.main.ViewportPointToRay(lockOn.AimViewportPoint(webs.aimViewportY));
+            Vector3 at = ray.GetPoint((ray.origin.y - motor.transform.position.y - 0.8f) / -ray.direction.y);
+            SwingLooseCars.Displace(car, (at.x - car.root.position.x) * 6.76f, (at.z - car.root.position.z) * 6.76f);
+            Frames(1);
+            ScriptedInput.Add(Host.Frame + 1, "key down E");
+            Frames(5);
+            Assert.NotNull(webs.rightHand.carAttach);
+            // Right stick right and jump: the car goes to the right of the view.
+            ScriptedInput.Add(Host.Frame + 1, "pad stick right 1 0");
+            ScriptedInput.Add(Host.Frame + 3, "key press Space");
+            Frames(6);
+            Assert.Null(webs.rightHand.carAttach);
+            SwingLooseCars.ReadState(car, out Vector3 lv, out _);
+            Vector3 fwd = Camera.main.transform.forward;
+            Vector3 right = new Vector3(fwd.z, 0f, -fwd.x).normalized;
+            Assert.True(Vector3.Dot(new Vector3(lv.x, 0f, lv.z).normalized, right) > 0.7f);
+        }
     }
 }
 
