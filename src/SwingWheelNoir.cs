@@ -253,6 +253,7 @@ namespace Swing.UnityPort
                     float w2=Mathf.Max(HubR*k,Measure(name,Small*k,face)+18*k);
                     GUI.color=new Color(Ink.r,Ink.g,Ink.b,shown);
                     GUI.DrawTexture(new Rect(lc.x-w2*0.5f,lc.y+2*k,w2,34*k),Texture2D.whiteTexture);
+                    GUI.color=Color.white;
                     Label(new Rect(lc.x-w2*0.5f,lc.y+2*k,w2,34*k),name,Small*k,new Color(1,1,1,shown),face);
                 }
                 GUI.color=new Color(1,1,1,shown);
@@ -275,6 +276,7 @@ namespace Swing.UnityPort
                     float sz=box*iconK;
                     float ib=lc.y-gap-box*0.62f+box*0.5f;
                     GUI.DrawTexture(new Rect(lc.x-sz*0.5f,ib-sz*0.5f,sz,sz),ic,ScaleMode.ScaleToFit);
+                    GUI.color=Color.white;
                 }
                 Label(new Rect(lc.x-120*k,lc.y+gap*0.55f-size*0.75f,240*k,size*RuleW),name,size,kap,face);
             }
