@@ -6,9 +6,9 @@ namespace Swing.UnityPort
 {
     public static partial class SwingApartment
     {
-        private sealed partial class lu
+        private sealed partial class PlanBoxBuilder
         {
-            internal void drr(object o)
+            internal void BuildPlanBox(object o)
             {
                 var d = o as Dictionary<string, object>;
                 if (d == null) return;
@@ -76,7 +76,7 @@ namespace Swing.UnityPort
                     lobbyCleared++;
                     return;
                 }
-                // Outside the drp band and below the roof, see-through panes are set aside as
+                // Outside the walked storeys and below the roof, see-through panes are set aside as
                 // shell glass, and only a few listed colours or overflowing boxes get built;
                 // everything else is counted as shelled and dropped.
                 if (!IsWalkedStorey(y) && y < roofBaseY)
@@ -113,7 +113,7 @@ namespace Swing.UnityPort
                                   F(d, "e", 0f) > 0.5f);
                 bool solid = F(d, "s", 0f) > 0.5f;
                 bool visibleLight = F(d, "f", 0f) > 0.5f && h >= 2.9052f;
-                // Glass inside the drp band becomes a real glass piece, and only glass near the
+                // Glass inside the walked storeys becomes a real glass piece, and only glass near the
                 // shell edge is also recorded as a pane.
                 bool innerGlass = opacity < 0.999f && IsWalkedStorey(y)
                                   && h > 4.842f
@@ -291,14 +291,14 @@ namespace Swing.UnityPort
 
                 // Only unrotated solids in the band with no flat are passed on, with boxes 2.9052
                 // tall or less treated as low.
-                if (solid) { solidN++; if (q == null && IsWalkedStorey(y) && boxFlat == null) drq(x, y, z, w, h, dd, h <= 2.9052f); }
+                if (solid) { solidN++; if (q == null && IsWalkedStorey(y) && boxFlat == null) AddWalkSolid(x, y, z, w, h, dd, h <= 2.9052f); }
                 else { decoN++; }
             }
 
             /// Turns low flat-topped furniture into seats: a piece whose top stands 0.9 to 2.1 feet above
             /// its floor, at least 1.4 feet each way and no more than 0.7 feet thick, that either has a
             /// taller narrow piece close beside it or is couch-sized.
-            internal void drs(List<ValueTuple<Transform, float, float, float, float, float, float>> among)
+            internal void PlaceFurniture(List<ValueTuple<Transform, float, float, float, float, float, float>> among)
             {
                 foreach (var c in among)
                 {
@@ -347,14 +347,14 @@ namespace Swing.UnityPort
                 }
             }
 
-            internal bool drt(float px, float pz, ref mg a)
+            internal bool IsSpawnClear(float px, float pz, ref SpawnClearance a)
             {
                 foreach (var o in homeObstacles)
                     if (Mathf.Abs(px - o.x) < o.z + a.clear && Mathf.Abs(pz - o.y) < o.w + a.clear) return false;
                 return true;
             }
 
-            internal void dru(int stopIndex, float along, float by, ref mi a, ref mj b)
+            internal void CarButton(int stopIndex, float along, float by, ref ButtonCar a, ref ButtonPlate b)
             {
                 // Plate, label and button sit along the car wall, offset slightly off the wall on
                 // the axis the door faces.
@@ -377,7 +377,7 @@ namespace Swing.UnityPort
                 sb.Label = StopLabel(stops[stopIndex], floorCount - 1);
             }
 
-            internal void drx(Dictionary<string, object> dd, float xFt, float zFt, bool horiz, ref mk a)
+            internal void BuildFlatDoor(Dictionary<string, object> dd, float xFt, float zFt, bool horiz, ref FlatDoorLook a)
             {
                 HingedDoor(root, "FlatDoor", xFt * Ft, F(dd, "y", 0f) * Ft + apronTop,
                     zFt * Ft, horiz, F(dd, "w", 3.5f) * Ft, F(dd, "hgt", DoorHFt) * Ft,

@@ -122,13 +122,13 @@ namespace Swing.UnityPort
         }
 
         /// <summary>The clearance a spawn spot needs.</summary>
-        struct mg
+        struct SpawnClearance
         {
             public float clear;
         }
 
         /// <summary>The lift car a button goes in.</summary>
-        struct mi
+        struct ButtonCar
         {
             public Transform car;
             public SwingApartmentLift lift;
@@ -136,7 +136,7 @@ namespace Swing.UnityPort
         }
 
         /// <summary>The button panel's place and sizes.</summary>
-        struct mj
+        struct ButtonPlate
         {
             public float px, pz, plateW, plateH, btnR;
             public Material plateMat;
@@ -144,7 +144,7 @@ namespace Swing.UnityPort
         }
 
         /// <summary>A flat door's material.</summary>
-        struct mk
+        struct FlatDoorLook
         {
             public Material doorMat;
         }
@@ -367,42 +367,42 @@ namespace Swing.UnityPort
         }
 
         /// <summary>One plan box: built, sorted and counted.</summary>
-        static void BuildPlanBox(object o) => Builder.drr(o);
+        static void BuildPlanBox(object o) => Builder.BuildPlanBox(o);
 
         /// <summary>Turns the furniture the box pass placed into seats.</summary>
-        static void PlaceFurniture(List<(Transform t, float hx, float hz, float topY, float baseY, float cx, float cz)> furn) => Builder.drs(furn);
+        static void PlaceFurniture(List<(Transform t, float hx, float hz, float topY, float baseY, float cx, float cz)> furn) => Builder.PlaceFurniture(furn);
 
         /// <summary>Whether a spot on his storey is clear of every obstacle by clear.</summary>
         static bool IsSpawnClear(float x, float z, float clear)
         {
-            var a = new mg { clear = clear };
-            return Builder.drt(x, z, ref a);
+            var a = new SpawnClearance { clear = clear };
+            return Builder.IsSpawnClear(x, z, ref a);
         }
 
         /// <summary>One floor button in a lift car, with its plate and label.</summary>
         static void CarButton(int stop, float along, float by, Transform car, SwingApartmentLift lift, bool doorZ,
             float px, float pz, float plateW, float plateH, float btnR, Material plateMat, float reach)
         {
-            var a = new mi { car = car, lift = lift, doorZ = doorZ };
-            var b = new mj { px = px, pz = pz, plateW = plateW, plateH = plateH, btnR = btnR, plateMat = plateMat, reach = reach };
-            Builder.dru(stop, along, by, ref a, ref b);
+            var a = new ButtonCar { car = car, lift = lift, doorZ = doorZ };
+            var b = new ButtonPlate { px = px, pz = pz, plateW = plateW, plateH = plateH, btnR = btnR, plateMat = plateMat, reach = reach };
+            Builder.CarButton(stop, along, by, ref a, ref b);
         }
 
-        static lu _builder;
+        static PlanBoxBuilder _builder;
 
         /// <summary>The builder for the tower being built now: made again for each fresh build.</summary>
-        static lu Builder
+        static PlanBoxBuilder Builder
         {
             get
             {
-                if (_builder == null || _builder.geo != _boxParent) _builder = new lu(_boxParent, _rootSrc, _apronTop);
+                if (_builder == null || _builder.geo != _boxParent) _builder = new PlanBoxBuilder(_boxParent, _rootSrc, _apronTop);
                 return _builder;
             }
         }
 
         /// <summary>The plan box builder. The plan's values are read once, as the build reads them;
         /// everything the build keeps is the class's own state.</summary>
-        private sealed partial class lu
+        private sealed partial class PlanBoxBuilder
         {
             internal readonly Transform geo;
             internal readonly Transform root;
@@ -416,7 +416,7 @@ namespace Swing.UnityPort
             internal readonly float roofBaseY;
             internal readonly SwingApartmentLights lights;
 
-            internal lu(Transform geo, Vector3 rootSrc, float apronTop)
+            internal PlanBoxBuilder(Transform geo, Vector3 rootSrc, float apronTop)
             {
                 this.geo = geo;
                 root = geo != null ? geo.parent : null;
@@ -466,7 +466,7 @@ namespace Swing.UnityPort
             internal int soffitTrimmed { get => _soffitTrimmed; set => _soffitTrimmed = value; }
 
             /// <summary>Passes a solid on the walked storeys to his walk map; low ones he steps over.</summary>
-            internal void drq(float x, float y, float z, float w, float h, float d, bool low)
+            internal void AddWalkSolid(float x, float y, float z, float w, float h, float d, bool low)
             {
                 if (low) return;
                 float wx = x, wz = z;
