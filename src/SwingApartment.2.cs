@@ -15,9 +15,9 @@ namespace Swing.UnityPort
                 float w = F(d, "w", 0f) * Ft, h = F(d, "h", 0f) * Ft, dd = F(d, "d", 0f) * Ft;
                 float x = F(d, "x", 0f) * Ft, y = F(d, "y", 0f) * Ft + apronTop, z = F(d, "z", 0f) * Ft;
 
-                // A tall, deep box of this colour sitting on a stair surface has its top cut back
-                // by one foot so it does not cut into the stair above; the rest of the box stays
-                // in place.
+                // A tall, deep box of this colour sitting on a stair surface is cut to the one-foot
+                // slice under the stair (a soffit), so the flight above no longer blocks the one
+                // below.
                 if ((int)F(d, "c", 0f) == 0xA9A49C
                     && Mathf.Min(w, dd) >= 3.6315f && h > 2.431f)
                 {
