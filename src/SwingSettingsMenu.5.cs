@@ -47,11 +47,11 @@ namespace Swing.UnityPort {
             PanelFetch();
             PanelLayout();
             int n = _pNames.Count;
-            bool go = Nav(kb, gp, out int dx, out int dy, out _);
+            bool go = Nav(kb, gp, out int dy, out int dx, out _);
             // Adding n keeps the index non-negative, so panels wrap both ways. A new panel starts
             // at page 0.
-            if (go && dx != 0 && n > 0) { _pCtx = (_pCtx + dx + n) % n; _pPage = 0; }
-            if (go && dy != 0) _pPage += dy;
+            if (go && dy != 0 && n > 0) { _pCtx = (_pCtx + dy + n) % n; _pPage = 0; }
+            if (go && dx != 0) _pPage += dx;
             // LB/RB turns the panel's page.
             if (gp != null && gp.leftShoulder.wasPressedThisFrame) _pPage--;
             if (gp != null && gp.rightShoulder.wasPressedThisFrame) _pPage++;
