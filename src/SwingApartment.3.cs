@@ -476,7 +476,7 @@ namespace Swing.UnityPort
             }
         }
 
-        // ---- the rest of the build (the city issue) -------------------------------------------------
+        // ---- the rest of the build --------------------------------------------------------------------
 
         /// <summary>Where the plan asset ships, under Resources.</summary>
         const string PlanAsset = "Apartment/plan";

@@ -407,7 +407,7 @@ namespace Swing.UnityPort
                 }
             }
 
-            // What follows is the responders' drive and the wreck: the traffic issue.
+            // What follows is the responders' drive and the wreck.
 
             /// <summary>How far back along the street the cars start their drive in, m.</summary>
             const float DriveIn = 70f;
