@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Swing.UnityPort
 {
     /// The rest of the motor: its tunables, its state and the steps that FixedUpdate runs.
-    /// Tunables that a settings row binds by name (SwingSettingsMenu.6.cs, "speed" and "web")
+    /// Tunables that a settings row binds by name (SwingSettingsMenu.Build.cs, "speed" and "web")
     /// are public instance float fields; rows marked metre show them times 6.76.
     public sealed partial class SwingPlayerMotor : MonoBehaviour
     {
