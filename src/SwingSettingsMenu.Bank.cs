@@ -93,7 +93,7 @@ namespace Swing.UnityPort
             // threshold the value reaches.
             Slider(sim.transform, "shot blood: how much", 1f, 10f, () => SwingBreakable.GoreStyle,
                 v => SwingBreakable.GoreStyle = Mathf.RoundToInt(v),
-                v => v >= MapZoomMax ? "10 · no slam hitch"
+                v => v >= 10 ? "10 · no slam hitch"
                       : v >= 9 ? "9 · keeps breaking" : v >= 8 ? "8 · contained"
                       : v >= 7 ? "7 · anatomy" : v >= 6 ? "6 · liquid blood"
                       : v >= 5 ? "5 · blown open" : v >= 4 ? "4 · see inside"

@@ -105,7 +105,7 @@ namespace Swing.UnityPort
             Def(1f);
             T("display", "crosshair", Bindings.ReticleShown, Bindings.SetReticleShown);
             Def(1f);
-            V("display", "crosshair size", 50f, 200f, MapZoomMax, Bindings.ReticleSize, Bindings.SetReticleSize, Bindings.FormatReticleSize);
+            V("display", "crosshair size", 50f, 200f, 10f, Bindings.ReticleSize, Bindings.SetReticleSize, Bindings.FormatReticleSize);
             Def(100f);
             T("display", "tips", Bindings.HudTips, Bindings.SetHudTips);
             Def(1f);
@@ -214,10 +214,10 @@ namespace Swing.UnityPort
             V("game", "parachute 6 · fabric feedback", 0f, 1f, 0.05f, Bindings.ChuteFabricFeedback, Bindings.SetChuteFabricFeedback, Bindings.ChuteFabricFeedbackText);
             Def(0.3f);
             Move("chute");
-            V("game", "parachute 7 · bone stiffness", MapZoomMax, 200f, 5f, Bindings.ChuteBoneStiffness, Bindings.SetChuteBoneStiffness, Bindings.ChuteBoneStiffnessText);
+            V("game", "parachute 7 · bone stiffness", 10f, 200f, 5f, Bindings.ChuteBoneStiffness, Bindings.SetChuteBoneStiffness, Bindings.ChuteBoneStiffnessText);
             Def(60f);
             Move("chute");
-            V("game", "parachute 7 · joint limit", MapZoomMax, 60f, 1f, Bindings.ChuteJointLimit, Bindings.SetChuteJointLimit, Bindings.ChuteJointLimitText);
+            V("game", "parachute 7 · joint limit", 10f, 60f, 1f, Bindings.ChuteJointLimit, Bindings.SetChuteJointLimit, Bindings.ChuteJointLimitText);
             Def(40f);
             Move("chute");
             V("game", "parachute 7 · fabric attach", 0f, 1f, 0.05f, Bindings.ChuteFabricAttach, Bindings.SetChuteFabricAttach, Bindings.ChuteFabricAttachText);
@@ -236,14 +236,14 @@ namespace Swing.UnityPort
             Def(1f);
             V("game", "super strength", 25f, 300f, 5f, Bindings.SuperStrength, Bindings.SetSuperStrength, Bindings.SuperStrengthText);
             Def(100f);
-            V("game", "gore force", MapZoomMax, 300f, 5f, Bindings.GoreForce, Bindings.SetGoreForce, Bindings.GoreForceText);
+            V("game", "gore force", 10f, 300f, 5f, Bindings.GoreForce, Bindings.SetGoreForce, Bindings.GoreForceText);
             Def(185f);
             V("game", "speed obliterates from", 5f, 40f, 1f, Bindings.ObliterateSpeed, Bindings.SetObliterateSpeed, Bindings.ObliterateSpeedText);
             Def(12f);
             V("game", "slam gore", 0f, 100f, 5f, Bindings.SlamGore, Bindings.SetSlamGore, Bindings.SlamGoreText);
             Def(45f);
-            V("game", "gore option", 1f, MapZoomMax, 1f, Bindings.GoreOption, Bindings.SetGoreOption, Bindings.GoreOptionText);
-            Def(MapZoomMax);
+            V("game", "gore option", 1f, 10f, 1f, Bindings.GoreOption, Bindings.SetGoreOption, Bindings.GoreOptionText);
+            Def(10f);
             // Group values are indices into the names array, so 0 is "auto".
             G("game", "quality", new string[] { "auto", "high", "med", "low" }, QualityIndex, SetQuality);
             Move("perf");
@@ -307,7 +307,7 @@ namespace Swing.UnityPort
             S("speed", motor, "runSpeed", "run top speed · sprint scales off it", 30f, 140f, 1f, true);
             S("speed", motor, "jumpVelocity", "jump power", 50f, 160f, 2f, true);
             S("speed", motor, "gravity", "gravity · whole world", 80f, 320f, 5f, true);
-            S("speed", motor, "airAcceleration", "air control", 60f, 500f, MapZoomMax, true);
+            S("speed", motor, "airAcceleration", "air control", 60f, 500f, 10f, true);
             S("speed", web, "reelSpeed", "reel-in speed", 30f, 200f, 5f, true);
             S("speed", motor, "walkSpeed", "walk speed", 5f, 150f, 1f, true);
             S("speed", motor, "walkZone", "walk stick zone", 0.2f, 0.95f, 0.01f, false);
@@ -346,7 +346,7 @@ namespace Swing.UnityPort
             S("wall", motor, "wallJumpRegrab", "jump · regrab pull ×", 0.65f, 1.6f, 0.05f, false);
 
             // ---- web --------------------------------------------------------
-            S("web", web, "webShotSpeed", "shot · projectile speed", 150f, 1500f, MapZoomMax, true);
+            S("web", web, "webShotSpeed", "shot · projectile speed", 150f, 1500f, 10f, true);
             S("web", web, "webTravelTimeCap", "shot · far-shot time cap (s)", 0.02f, 1f, 0.01f, false);
             S("web", webThrow, "throwChordBuffer", "throw · {LB}+{A} direction forgiveness (s)||throw · SPACE direction forgiveness (s)", 0.04f, 0.3f, 0.01f, false);
             S("web", webThrow, "throwDirectionDeadzone", "throw · direction deadzone", 0.05f, 0.35f, 0.01f, false);
@@ -365,7 +365,7 @@ namespace Swing.UnityPort
             S("web", motor, "webWallRunSteer", "wall run · side speed ×", 0f, 1.5f, 0.05f, false);
             S("web", rig, "webWallRunCadence", "wall run · step cadence", 0.8f, 5f, 0.1f, false);
             S("web", motor, "webWallJumpDistance", "wall run · {A} jump distance ×", 0.5f, 4f, 0.1f, false);
-            S("web", rig, "webWallPerchTip", "pose · standstill perch °", MapZoomMax, 90f, 1f, false);
+            S("web", rig, "webWallPerchTip", "pose · standstill perch °", 10f, 90f, 1f, false);
             S("web", rig, "webWallBodyTip", "pose · slow horizontal tip °", 45f, 105f, 1f, false);
             S("web", rig, "webWallFastBodyTip", "pose · fast vertical tip °", 0f, 75f, 1f, false);
             S("web", rig, "webWallChestCounter", "pose · chest upright °", 0f, 65f, 1f, false);
@@ -405,7 +405,7 @@ namespace Swing.UnityPort
             Absent("wall", "ride · min speed", 12f, 80f, 1f, "wallRideMinSpeed");
             Absent("wall", "ride · anti-gravity", 0f, 1f, 0.02f, "wallRideLift");
             Absent("wall", "ride · time before kick (s)", 0.1f, 1f, 0.02f, "wallRideKickTime");
-            Absent("wall", "ride · kick outward", MapZoomMax, 70f, 2f, "wallRideKickOut");
+            Absent("wall", "ride · kick outward", 10f, 70f, 2f, "wallRideKickOut");
             Absent("wall", "ride · kick upward", 30f, 140f, 2f, "wallRideKickUp");
 
             // ---- rag --------------------------------------------------------
@@ -582,7 +582,7 @@ namespace Swing.UnityPort
             // ---- health -----------------------------------------------------
             V("health", "with powers", 1f, 30f, 1f, Bindings.PowersHealth, Bindings.SetPowersHealth, Bindings.PowersHealthText);
             Def(6f);
-            V("health", "no powers", 1f, MapZoomMax, 0.5f, Bindings.PlainHealth, Bindings.SetPlainHealth, Bindings.PlainHealthText);
+            V("health", "no powers", 1f, 10f, 0.5f, Bindings.PlainHealth, Bindings.SetPlainHealth, Bindings.PlainHealthText);
             Def(3f);
             T("health", "can't die with powers (for testing)", Bindings.GodModeOn, Bindings.SetGodModeOn);
             Def(0f);
@@ -593,7 +593,7 @@ namespace Swing.UnityPort
             V("morality", "H · what harm costs", 0f, 50f, 1f, Bindings.HarmCost, Bindings.SetHarmCost, null);
             Def(15f);
             V("morality", "G · what help earns", 0f, 50f, 1f, Bindings.HelpEarns, Bindings.SetHelpEarns, null);
-            Def(MapZoomMax);
+            Def(10f);
             V("morality", "f · someone defenceless", 0f, 1f, 0.01f, Bindings.DefencelessFactor, Bindings.SetDefencelessFactor, null);
             Def(0f);
             V("morality", "f · a crook fighting him", 0f, 1f, 0.01f, Bindings.CrookFightingFactor, Bindings.SetCrookFightingFactor, null);
@@ -617,15 +617,15 @@ namespace Swing.UnityPort
             // 1 to 6 witnesses, with a default of 3.
             V("morality", "name · witnesses for all of it", 1f, 6f, 1f, Bindings.NameWitnesses, Bindings.SetNameWitnesses, null);
             Def(3f);
-            V("morality", "witness · sees from (m)", MapZoomMax, 120f, 5f, Bindings.WitnessRange, Bindings.SetWitnessRange, null);
+            V("morality", "witness · sees from (m)", 10f, 120f, 5f, Bindings.WitnessRange, Bindings.SetWitnessRange, null);
             Def(45f);
-            V("morality", "witness · calls it in after (s)", 0f, MapZoomMax, 0.5f, Bindings.WitnessCallDelay, Bindings.SetWitnessCallDelay, null);
+            V("morality", "witness · calls it in after (s)", 0f, 10f, 0.5f, Bindings.WitnessCallDelay, Bindings.SetWitnessCallDelay, null);
             Def(2.5f);
             T("morality", "crowd · reacts to his name", Bindings.CrowdReactsOn, Bindings.SetCrowdReactsOn);
             Def(1f);
             V("morality", "crowd · his name is everywhere at level", 2f, 20f, 1f, Bindings.CrowdFameLevel, Bindings.SetCrowdFameLevel, null);
             Def(6f);
-            V("morality", "crowd · notices him from (m)", MapZoomMax, 80f, 5f, Bindings.CrowdNoticeRange, Bindings.SetCrowdNoticeRange, null);
+            V("morality", "crowd · notices him from (m)", 10f, 80f, 5f, Bindings.CrowdNoticeRange, Bindings.SetCrowdNoticeRange, null);
             Def(35f);
             V("morality", "crowd · most walking up to him", 0f, 20f, 1f, Bindings.CrowdMaxApproach, Bindings.SetCrowdMaxApproach, null);
             Def(6f);
@@ -636,9 +636,9 @@ namespace Swing.UnityPort
             _rows[_rows.Count - 1].Unsaved = true;
             V("morality", "question · swing against his side", 5f, 100f, 1f, Bindings.QuestionSwing, Bindings.SetQuestionSwing, null);
             Def(25f);
-            V("morality", "question · at least apart (s of play)", 0f, 600f, MapZoomMax, Bindings.QuestionGap, Bindings.SetQuestionGap, null);
+            V("morality", "question · at least apart (s of play)", 0f, 600f, 10f, Bindings.QuestionGap, Bindings.SetQuestionGap, null);
             Def(180f);
-            V("morality", "question · after the deed (s)", 0f, MapZoomMax, 0.1f, Bindings.QuestionDelay, Bindings.SetQuestionDelay, null);
+            V("morality", "question · after the deed (s)", 0f, 10f, 0.1f, Bindings.QuestionDelay, Bindings.SetQuestionDelay, null);
             Def(1.5f);
             T("morality", "street crimes in story", Bindings.StoryCrimesOn, Bindings.SetStoryCrimesOn);
             Def(1f);

@@ -247,7 +247,7 @@ namespace Swing.UnityPort
                 Vector2 sp = W2S(img, wp.x, wp.z);
                 // Clamping keeps the arrow visible at the frame edge when the player is outside
                 // the view.
-                sp = new Vector2(Mathf.Clamp(sp.x, fit.x + MapZoomMax, fit.xMax - MapZoomMax), Mathf.Clamp(sp.y, fit.y + MapZoomMax, fit.yMax - MapZoomMax));
+                sp = new Vector2(Mathf.Clamp(sp.x, fit.x + 10f, fit.xMax - 10f), Mathf.Clamp(sp.y, fit.y + 10f, fit.yMax - 10f));
                 if (_noirPass) NoirYouDisc(sp);
                 var matrix = GUI.matrix;
                 // Heading is in screen terms, so the 90° card turn is added when the map is
@@ -355,7 +355,7 @@ namespace Swing.UnityPort
 
             // True-to-ground ruler (meters or kilometers).
             float screenPerWorld = (SwingMap.MaxX - SwingMap.MinX) / U / Mathf.Max(1f, img.width);
-            float[] candidates = { MapZoomMax, 20f, 50, 100, 200, 500, 1000, 2000 };
+            float[] candidates = { 10f, 20f, 50, 100, 200, 500, 1000, 2000 };
             float target = candidates[candidates.Length - 1];
             // The first candidate at least 60 px long is picked. If none reaches 60 px, the
             // largest is used.

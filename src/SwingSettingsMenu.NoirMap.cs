@@ -402,7 +402,7 @@ namespace Swing.UnityPort
 
             // A scale bar: the first round distance that is at least 70 units long.
             float pxMetre = (SwingMap.MaxX - SwingMap.MinX) / U / Mathf.Max(1, camR.width);
-            float[] cand = { MapZoomMax, 20, 50, 100, 200, 500, 1000, 2000 };
+            float[] cand = { 10, 20, 50, 100, 200, 500, 1000, 2000 };
             // If no candidate reaches 70 units, the last one is used and the bar comes out
             // shorter.
             float pick = cand[cand.Length - 1];
