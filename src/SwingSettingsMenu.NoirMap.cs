@@ -313,8 +313,7 @@ namespace Swing.UnityPort
                     // The distance is flat and ignores height. 1234 shows as "1.2 KM" and 850 as
                     // "850 M".
                     float dist = Vector3.Distance(new Vector3(p.at.x, 0, p.at.z), new Vector3(here.x, 0, here.z));
-                    string metres = dist >= 1000 ? (dist / 1000).ToString("0.0") + " KM" : Mathf.RoundToInt(dist) + " M";
-                    string fromText = metres;
+                    string fromText = dist >= 1000 ? (dist / 1000).ToString("0.0") + " KM" : Mathf.RoundToInt(dist) + " M";
                     NText(new Rect(px, py, pw, 44), fromText, 44, Color.white, TextAnchor.MiddleLeft);
                     NText(new Rect(px + NWidth(fromText, 44) + 12, py + 8, pw, 30), "FROM YOU", 14, NDim, TextAnchor.MiddleLeft);
                     py += 58;
