@@ -373,16 +373,16 @@ namespace Swing.UnityPort
             GUI.color = orc;
             GUI.matrix = orx;
 
-            Rect zin  = new Rect(map.xMax - 18 - 44, map.yMax - 18 - 44, 44, 44);
-            Rect zout = new Rect(zin.x, zin.y - 50, 44, 44);
-            Rect yu   = new Rect(zin.x, zout.y - 50, 44, 44);
+            Rect zoomOutBtn = new Rect(map.xMax - 18 - 44, map.yMax - 18 - 44, 44, 44);
+            Rect zoomInBtn  = new Rect(zoomOutBtn.x, zoomOutBtn.y - 50, 44, 44);
+            Rect youBtn     = new Rect(zoomOutBtn.x, zoomInBtn.y - 50, 44, 44);
             // The upper button scales by 1.6 and the lower by 1/1.6, so one press of each cancels
             // out.
-            if (NTool(zout, m, ref click)) ZoomMap(r, r.center, 1.6f);
-            NText(zout, "+", 30, NInk, TextAnchor.MiddleCenter);
-            if (NTool(zin, m, ref click)) ZoomMap(r, r.center, 1f / 1.6f);
-            NText(zin, "-", 30, NInk, TextAnchor.MiddleCenter);
-            if (NTool(yu, m, ref click) && motor)
+            if (NTool(zoomInBtn, m, ref click)) ZoomMap(r, r.center, 1.6f);
+            NText(zoomInBtn, "+", 30, NInk, TextAnchor.MiddleCenter);
+            if (NTool(zoomOutBtn, m, ref click)) ZoomMap(r, r.center, 1f / 1.6f);
+            NText(zoomOutBtn, "-", 30, NInk, TextAnchor.MiddleCenter);
+            if (NTool(youBtn, m, ref click) && motor)
             {
                 Vector3 t = motor.transform.position * U;
                 // Centring on the player also zooms in to at least 3.
@@ -391,7 +391,7 @@ namespace Swing.UnityPort
             }
 
             // A crosshair on the centre-on-you button.
-            Vector2 you = yu.center;
+            Vector2 you = youBtn.center;
             NFrame(new Rect(you.x - 8, you.y - 8, 16, 16), NInk, 2);
             NFill(new Rect(you.x - 1, you.y - 14, 2, 6), NInk);
             NFill(new Rect(you.x - 1, you.y + 8,  2, 6), NInk);
@@ -477,7 +477,7 @@ namespace Swing.UnityPort
             // start a pan.
             bool overPill = head.Contains(m) || foot.Contains(m) || panel.Contains(m)
                 || _drop != Drop.None && _dropPanel.Contains(m)
-                || orient.Contains(m) || zout.Contains(m) || zin.Contains(m) || yu.Contains(m);
+                || orient.Contains(m) || zoomInBtn.Contains(m) || zoomOutBtn.Contains(m) || youBtn.Contains(m);
             if (press)
             {
                 if (click && !overPill && map.Contains(m))
