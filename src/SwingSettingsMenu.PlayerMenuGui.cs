@@ -211,11 +211,11 @@ namespace Swing.UnityPort
             if (r.Type != RowType.Act && valueR.Contains(p))
             {
                 // The arrows change it one step, exactly as the keys do.
-                float nufoot = 54f * L.k;
+                float nudgeZone = 54f * L.k;
                 // A click within 54k of either end of the value steps it; a click in the middle
                 // falls through to activating the row.
-                if (p.x < valueR.x + nufoot) { Nudge(r, -1, 1f); return; }
-                if (p.x > valueR.xMax - nufoot) { Nudge(r, 1, 1f); return; }
+                if (p.x < valueR.x + nudgeZone) { Nudge(r, -1, 1f); return; }
+                if (p.x > valueR.xMax - nudgeZone) { Nudge(r, 1, 1f); return; }
             }
             RealActivate(r);
         }
@@ -491,13 +491,13 @@ namespace Swing.UnityPort
             }
 
             // The arrows either side of the value, on the focused row.
-            float arrowW = Mathf.Round(15f * k), nufoot = Mathf.Round(40f * k);
+            float arrowW = Mathf.Round(15f * k), nudgeZone = Mathf.Round(40f * k);
             if (focus)
             {
-                SwingBox.Arrow(new Vector2(valueR.x + nufoot - arrowW, box.center.y), Vector2.left, arrowW, tc);
-                SwingBox.Arrow(new Vector2(valueR.xMax - nufoot + arrowW, box.center.y), Vector2.right, arrowW, tc);
+                SwingBox.Arrow(new Vector2(valueR.x + nudgeZone - arrowW, box.center.y), Vector2.left, arrowW, tc);
+                SwingBox.Arrow(new Vector2(valueR.xMax - nudgeZone + arrowW, box.center.y), Vector2.right, arrowW, tc);
             }
-            var seg = new Rect(valueR.x + nufoot + 8f * k, box.y, valueR.width - 2 * nufoot - 16f * k, box.height);
+            var seg = new Rect(valueR.x + nudgeZone + 8f * k, box.y, valueR.width - 2 * nudgeZone - 16f * k, box.height);
             // A PENDING value reads as what it is: the new one waiting on its press.
             bool pend = (r == _rScreen && _scrPending >= 0) || (r == _rRes && _resPending >= 0);
             string segS = Fitted(RealValue(r) + (pend ? "  ·  apply" : ""), 36f, seg.width, out float sf);
