@@ -330,9 +330,8 @@ namespace Swing.UnityPort
             // Below 0.18 the stick reads as zero, so drift does not pan the map or scroll the
             // dropdown.
             _mapStick = rs.magnitude > 0.18f ? rs : Vector2.zero;
-            bool qe = pad != null && pad.rightShoulder.isPressed;
-            bool rk = kb != null && kb.tKey.isPressed;
-            _prevMapRB = qe; _prevMapT = rk;
+            _prevMapRB = pad != null && pad.rightShoulder.isPressed;
+            _prevMapT = kb != null && kb.tKey.isPressed;
             // Wheel delta builds up between steps. Each frame's share is clamped so one burst
             // cannot zoom across the whole range.
             _mapWheel += Mathf.Clamp(Input.mouseScrollDelta.y, -3f, 3f);
