@@ -238,7 +238,7 @@ namespace Swing.UnityPort
         public static float MouseScale = 1f;
 
         /// <summary>Floor on the scoped pad look slowdown; the slowdown itself is the zoom's FOV ratio raised to scopeAimSlowdownCurve.</summary>
-        [Tooltip("USER-REQUESTED, 2026-09-05: \"have a balance of further you zoom slower you aim\", then 2026-09-06: \"more slow and steady at extreme zooms.\" This is now the FLOOR on scoped look sensitivity — the slowest it may ever get, however far you zoom — NOT the value reached at max zoom, which is derived from real magnification at the use site. 0.10 lets the 9.5x full-zoom case run at its true ~0.105 instead of being clamped short of it. Same pad-only precedent as senseMul above; mouse look stays untouched.")]
+        [Tooltip("The FLOOR on scoped look sensitivity — the slowest it may ever get, however far you zoom — NOT the value reached at max zoom, which is derived from real magnification at the use site. 0.10 lets the 9.5x full-zoom case run at its true ~0.105 instead of being clamped short of it. Pad only; mouse look stays untouched.")]
         [Range(0.02f, 1f)] public float scopeAimSlowdown = 0.1f;
         [Tooltip("Exponent on the FOV ratio. 1 is physically exact — an angular input covers the same distance across the visible image at any zoom. Below 1 keeps more speed at high zoom; above 1 makes extreme zoom slower still.")]
         [Range(0.5f, 2f)] public float scopeAimSlowdownCurve = 1f;
