@@ -279,7 +279,7 @@ namespace Swing.UnityPort
             // Frame time in 60 fps units, clamped to 0.25..2. At 60 fps dt60 is 1 and the
             // magnitude keeps 0.55 of itself. At 240 fps it is still credited 0.25, keeping
             // 0.55^0.25 ≈ 0.86 per frame.
-            var dt60 = Mathf.Clamp(Time.unscaledDeltaTime * 60f, TapSeconds, 2f);
+            var dt60 = Mathf.Clamp(Time.unscaledDeltaTime * 60f, 0.25f, 2f);
             // Decay at a fixed real-time rate.
             LookInputMag *= Mathf.Pow(0.55f, dt60);
 
@@ -370,7 +370,7 @@ namespace Swing.UnityPort
                 moveAxes.x += ls.x; moveAxes.y += ls.y;
                 _padLs = ls;
 
-                var dt = Mathf.Clamp(Time.unscaledDeltaTime * 60f, TapSeconds, 2f);
+                var dt = Mathf.Clamp(Time.unscaledDeltaTime * 60f, 0.25f, 2f);
                 // Spider-sense look multiplier, pad only.
                 if (!_sense) _sense = Object.FindAnyObjectByType<SwingSpiderSense>();
                 float senseMul = _sense != null && _sense.SenseOn ? _sense.senseLookMultiplier : 1f;
