@@ -1041,11 +1041,11 @@ namespace Swing.UnityPort
         {
             if (!SwingBreakable.GoreOn || _rig == null || !isActiveAndEnabled) return;
             SwingCarGore.StruckRival(car, vel, Feet, null, default, null, null);
-            var flat = new Vector3(vel.x, 0f, vel.z); float kph = flat.magnitude;
-            // vel is treated as metres per second, even though the name says otherwise. Below 3,
+            var flat = new Vector3(vel.x, 0f, vel.z); float mps = flat.magnitude;
+            // vel is treated as metres per second. Below 3,
             // the car's gore is still stamped but no cuts follow.
-            if (kph < 3f) return;        // a creep of it takes no cuts
-            StartCoroutine(CarCuts(flat / kph, kph));
+            if (mps < 3f) return;        // a creep of it takes no cuts
+            StartCoroutine(CarCuts(flat / mps, mps));
         }
 
         IEnumerator CarCuts(Vector3 fwd, float mps)
