@@ -692,8 +692,7 @@ namespace Swing.UnityPort
                 float p0 = a2[i], d = b2[i] - a2[i];
                 // A segment parallel to a slab misses unless it already lies inside that slab.
                 if (Mathf.Abs(d) < 1e-6f) { if (p0 < mn || p0 > mx) return false; continue; }
-                float u(float ss) => (ss - p0) / d;
-                float ta = u(mn), tb = u(mx);
+                float ta = (mn - p0) / d, tb = (mx - p0) / d;
                 // This is a slab test: the entry and exit parameters clamp to [0,1], and the ray
                 // misses once the entry passes the exit.
                 if (ta > tb) { float s = ta; ta = tb; tb = s; }
