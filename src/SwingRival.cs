@@ -12,7 +12,7 @@ namespace Swing.UnityPort {
     public float ragdollT; public float getupT; public float ragdollFall;
     public int punchStage; public bool punchHit;
     public float staggerT; public float staggerX; public float staggerZ;
-    public float health = 6.0f; public float cd;
+    public float health = MaxHealth; public float cd;
     public bool grounded = true; public string mode = "approach"; public float aiCool = 0.5f; public float staggerDur = 0.38f;
     private Transform _root; private SwingProceduralRig _rig; private SwingRigRagdoll _rag = new SwingRigRagdoll(); float _ragdollFacingY;
     private SwingRivalAnim.Memory _animMemory = new SwingRivalAnim.Memory();
@@ -135,7 +135,7 @@ namespace Swing.UnityPort {
       }
       // The rival yields to parked cars, but not while ragdolling: a body hooked
       // under a car must be able to slide out (or be driven out).
-      if (mode != "ragdoll") SwingCarHulls.KeepOut(ref pos, 0.3f * 6.76f);
+      if (mode != "ragdoll") SwingCarHulls.KeepOut(ref pos, 0.3f * U);
       // The ground probe starts 2.5 above the feet, so he steps onto ledges lower than that but
       // not higher ones.
       float gnd = SwingCityBoxes.GroundHeightAt(pos.x, pos.z, pos.y + 2.5f);
