@@ -44,8 +44,7 @@ namespace Swing.UnityPort
             var d = (size.x * sin + size.z * cos) * U;
             // The footprint size test uses the unrotated size, so the yaw never decides whether a
             // box is dropped.
-            var m = (Mathf.Max(size.x, size.z) * U < MinFootprint);
-            if (m) return;
+            if (Mathf.Max(size.x, size.z) * U < MinFootprint) return;
             Box(owner, centre.x * U, centre.y * U, centre.z * U, w, size.y * U, d);
         }
 
