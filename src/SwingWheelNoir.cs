@@ -179,31 +179,31 @@ namespace Swing.UnityPort
 
             // The centre label shows "—" with no highlight. A highlighted locked slot shows
             // "LOCKED" only under storyLocked, and its name otherwise.
-            string lausbubName=highlight>=0&&highlight<slots.Length?usable(highlight)?slots[highlight].name:storyLocked?"LOCKED":slots[highlight].name:"—";
+            string hubName=highlight>=0&&highlight<slots.Length?usable(highlight)?slots[highlight].name:storyLocked?"LOCKED":slots[highlight].name:"—";
             // Verb returns null for any name it does not list, and then no action hint row is
             // drawn.
-            string lausbubHint=highlight>=0&&highlight<slots.Length&&usable(highlight)&&!refused(highlight)?Verb(slots[highlight].name):null;
-            if(highlight>=0&&highlight<slots.Length&&usable(highlight)&&refused(highlight))lausbubHint="NOT NOW";
+            string hubHint=highlight>=0&&highlight<slots.Length&&usable(highlight)&&!refused(highlight)?Verb(slots[highlight].name):null;
+            if(highlight>=0&&highlight<slots.Length&&usable(highlight)&&refused(highlight))hubHint="NOT NOW";
 
             float big=Big*k;
             // With a hint below it, the name is raised so the two lines sit together around the
             // hub centre.
-            Label(new Rect(m.x-hb,m.y-big*(lausbubHint!=null?1.05f:0.6f),hb*2,big*1.2f),lausbubName,big,new Color(1,1,1,shown),face);
-            if(lausbubHint!=null)
+            Label(new Rect(m.x-hb,m.y-big*(hubHint!=null?1.05f:0.6f),hb*2,big*1.2f),hubName,big,new Color(1,1,1,shown),face);
+            if(hubHint!=null)
             {
                 float small=Small*k;
-                if(lausbubHint=="NOT NOW")Label(new Rect(m.x-hb,m.y+6*k,hb*2,small*1.4f),lausbubHint,small,new Color(1,1,1,0.7f*shown),face);
+                if(hubHint=="NOT NOW")Label(new Rect(m.x-hb,m.y+6*k,hb*2,small*1.4f),hubHint,small,new Color(1,1,1,0.7f*shown),face);
                 else
                 {
                     float kw=SwingGlyph.Width(SwingBtn.RT,"LEFT CLICK");
-                    float vw=Measure(lausbubHint,small,face);
+                    float vw=Measure(hubHint,small,face);
                     float gap=8f*k;
                     // The button glyph and the verb are centred together as one row, spaced by
                     // gap.
                     float lft=m.x-(kw+gap+vw)*0.5f;
                     float cy=m.y+22f*k;
                     SwingGlyph.Draw(new Vector2(lft+kw*0.5f,cy),SwingBtn.RT,"LEFT CLICK",SwingGesture.Press,new Vector2(),shown);
-                    Label(new Rect(lft+kw+gap,cy-small*0.7f,vw+4,small*1.4f),lausbubHint,small,new Color(1,1,1,shown),face,TextAnchor.MiddleLeft);
+                    Label(new Rect(lft+kw+gap,cy-small*0.7f,vw+4,small*1.4f),hubHint,small,new Color(1,1,1,shown),face,TextAnchor.MiddleLeft);
                 }
             }
             GUI.color=prev;
@@ -243,7 +243,7 @@ namespace Swing.UnityPort
             if(look==Look.Locked)
             {
                 float s=22f*k;
-                float hh=AboveMiddle*k;
+                float hh=26f*k;
                 // With a name tag below, the padlock moves 20 pixels up to make room.
                 Vector2 g=name!=null?lc+new Vector2(0,-20*k):lc;
                 if(name!=null)
@@ -278,7 +278,7 @@ namespace Swing.UnityPort
                     GUI.DrawTexture(new Rect(lc.x-sz*0.5f,ib-sz*0.5f,sz,sz),ic,ScaleMode.ScaleToFit);
                     GUI.color=Color.white;
                 }
-                Label(new Rect(lc.x-120*k,lc.y+gap*0.55f-size*0.75f,240*k,size*RuleW),name,size,kap,face);
+                Label(new Rect(lc.x-120*k,lc.y+gap*0.55f-size*0.75f,240*k,size*1.5f),name,size,kap,face);
             }
         }
 
@@ -756,7 +756,7 @@ namespace Swing.UnityPort
         {
             if(_lock!=null)return _lock;
             int w=Mathf.CeilToInt(22f*k);
-            int h=Mathf.CeilToInt(AboveMiddle*k);
+            int h=Mathf.CeilToInt(26f*k);
             var px=new Color32[w*h];
             float body=h*0.55f;
             float arc=6.5f*k;
