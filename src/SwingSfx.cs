@@ -204,7 +204,7 @@ namespace Swing.UnityPort
         bool _drove;
         float _squeal, _shiftUntil;
         int _gear;
-        float _revs = 780f;
+        float _revs = Idle;
 
         /// <summary>
         /// Picks the trim group for a sound. The first matching test wins, so prefixes are checked
@@ -387,7 +387,7 @@ namespace Swing.UnityPort
         /// before a take is picked. That way a silent call does not count against the no-repeat
         /// rule.
         /// </summary>
-        static void Play(string name, Vector3 at, float scale, Kind kind, float near = 10f, float wander = 0.06f, float reverb = 0.12f, float cutoff = 22000f)
+        static void Play(string name, Vector3 at, float scale, Kind kind, float near = 10f, float wander = 0.06f, float reverb = 0.12f, float cutoff = Open)
         {
             if (!Enabled || !_instance || scale <= 0f || (SwingCharacterEditor.Active && kind != Kind.Ui)) return;
             AudioClip clip = Pick(name);
@@ -517,7 +517,7 @@ namespace Swing.UnityPort
         /// played costs nothing. Once created, a loop stays in the table for good and is just
         /// stopped when silent.
         /// </summary>
-        void SetLoop(string name, float scale, Vector3? at = null, float near = 10f, float pitch = 1f, float fade = 3f, float cutoff = 22000f, bool ducks = false)
+        void SetLoop(string name, float scale, Vector3? at = null, float near = 10f, float pitch = 1f, float fade = 3f, float cutoff = Open, bool ducks = false)
         {
             Loop loop;
             if (!_loops.TryGetValue(name, out loop))
@@ -587,7 +587,7 @@ namespace Swing.UnityPort
             public AudioLowPassFilter filter;
             public float want, level, rate;
             public bool outdoor, ducks;
-            public float cutoff = 22000f;
+            public float cutoff = Open;
         }
         enum Kind { Body, World, Ui }
         public enum Surface { Concrete, Brick, Asphalt, Dirt, Water, Wood, SheetMetal, Steel, Car, Glass, GlassSmall, Plastic, Foliage,
@@ -1087,7 +1087,7 @@ namespace Swing.UnityPort
         public static void LampClick(Vector3 at) => Play("lamp_click", at, 0.8f, Kind.World, 4f, 0.04f, 0.08f);
         public static void DoorOpen(Vector3 at) => Play("door_open", at, 1f, Kind.World, 6f, 0.05f, 0.1f);
 
-        public static void Scene(string name, Vector3 at, float scale = 1f, float near = 6f, float cutoff = 22000f) =>
+        public static void Scene(string name, Vector3 at, float scale = 1f, float near = 6f, float cutoff = Open) =>
             Play(name, at, scale, Kind.World, near, 0.04f, 0.1f, cutoff);
 
         /// <summary>
