@@ -1685,7 +1685,7 @@ namespace Swing.UnityPort
                 _pointFlown = true;
             // Once he has flown and really landed again, the point goes.
             if (_pointFlown && motor != null && !motor.Flying && motor.Grounded
-                && Time.time - _pointAt > CentreMassDrop)
+                && Time.time - _pointAt > 0.4f)
                 ClearPoint();
         }
 
@@ -2403,7 +2403,7 @@ namespace Swing.UnityPort
             float dx = target.x - p.x, dz = target.z - p.z;
             float horiz = Mathf.Sqrt(dx * dx + dz * dz);
             // The horizontal pull ramps in over 2 m.
-            float blend = Mathf.Clamp01((horiz / U - CentreMassDrop) / 2f);
+            float blend = Mathf.Clamp01((horiz / U - 0.4f) / 2f);
             // Blend is 0 within 0.4 m horizontally and full at 2.4 m, so a point right under the
             // player does not spin the yaw.
             float yaw = Mathf.LerpAngle(cameraRig.LookYaw, Mathf.Atan2(dx, dz) * Mathf.Rad2Deg, blend);
