@@ -56,7 +56,7 @@ namespace Swing.UnityPort
         public float PlayThwip(bool left)
         {
             SwingRumble.WebShot(left);
-            SwingSfx.WebShot(transform.position + Vector3.up * PumpMax);
+            SwingSfx.WebShot(transform.position + Vector3.up * 1.4f);
             // Advance by a random NON-ZERO step, then wrap: a shot can never be the
             // one just played (including across the two hands).
             _thwipCycle = (_thwipCycle + 1 + UnityEngine.Random.Range(0, 2)) % ThwipDur.Length;
@@ -539,17 +539,17 @@ namespace Swing.UnityPort
                 float fdx = bodyAt.x - rider.x, fdz = bodyAt.z - rider.z;
                 float fn = Mathf.Sqrt(fdx * fdx + fdz * fdz);
                 if (fn < 0.0001f) { fdx = 0f; fdz = 1f; fn = 1f; }
-                float flatReach01 = Mathf.Max(108f, SwingWebThrow.WebForce * 1.05f);
-                Hurl(target, rival, fdx / fn, fdz / fn, flatReach01, Mathf.Max(20f, 21.76f));
+                float speed = Mathf.Max(108f, SwingWebThrow.WebForce * 1.05f);
+                Hurl(target, rival, fdx / fn, fdz / fn, speed, 21.76f);
             }
         }
 
         // A quick release: a short shove, no reel.
         static void Bump(SwingOpponent o, SwingRival rv, float nx, float nz)
         {
-            float up = Mathf.Max(30f, SwingWebThrow.WebForce * 0.3f);
-            if (o != null) { o.cd = 0f; SwingOpponentDamage.Hit(o, nx, nz, up, 9f); SwingCombatWeb.ClearTarget(o); }
-            else if (rv != null) { rv.cd = 0f; rv.TakeHit(nx, nz, up, 9f); SwingCombatWeb.ClearTarget(rv); }
+            float force = Mathf.Max(30f, SwingWebThrow.WebForce * 0.3f);
+            if (o != null) { o.cd = 0f; SwingOpponentDamage.Hit(o, nx, nz, force, 9f); SwingCombatWeb.ClearTarget(o); }
+            else if (rv != null) { rv.cd = 0f; rv.TakeHit(nx, nz, force, 9f); SwingCombatWeb.ClearTarget(rv); }
         }
 
         static void Hurl(SwingOpponent o, SwingRival rv, float nx, float nz, float v, float up)
@@ -1013,14 +1013,14 @@ namespace Swing.UnityPort
                 hand.flying = false;
                 hand.attached = true;
                 SwingRumble.WebCatch(hand.left);
-                SwingSfx.WebCatch(transform.position + Vector3.up * PumpMax);
+                SwingSfx.WebCatch(transform.position + Vector3.up * 1.4f);
                 hand.ropeLength = Vector3.Distance(_rb.position, hand.anchor);
                 if (hand.line) hand.line.enabled = true;
                 PlayThwip(hand.left);
                 SwingWebShot shot = SwingWebShot.Instance;
                 if (shot != null)
                 {
-                    Vector3 wrist = rig ? rig.GetWristWorld(hand.left) : transform.position + Vector3.up * PumpMax;
+                    Vector3 wrist = rig ? rig.GetWristWorld(hand.left) : transform.position + Vector3.up * 1.4f;
                     shot.Spawn(wrist, hand.anchor, Vector3.forward, false, false);
                 }
                 return true;
@@ -1098,7 +1098,7 @@ namespace Swing.UnityPort
             hand.ropeLength = Vector3.Distance(_rb.position, hand.anchor);
             Debug.Log("[SWING] web · " + (hand.left ? "left" : "right") + " line caught at " + hand.anchor + ", " + hand.ropeLength.ToString("0.0") + " m of line");
             SwingRumble.WebCatch(hand.left);
-            SwingSfx.WebCatch(transform.position + Vector3.up * PumpMax);
+            SwingSfx.WebCatch(transform.position + Vector3.up * 1.4f);
 
             SwingWebBurst burst = SwingWebBurst.Instance;
             if (burst) burst.Spawn(hand.anchor, hand.anchorNormal, 8f);
@@ -1186,7 +1186,7 @@ namespace Swing.UnityPort
                 SwingFreeWebShot free = SwingFreeWebShot.Instance;
                 if (free != null)
                 {
-                    Vector3 wrist = rig ? rig.GetWristWorld(hand.left) : transform.position + Vector3.up * PumpMax;
+                    Vector3 wrist = rig ? rig.GetWristWorld(hand.left) : transform.position + Vector3.up * 1.4f;
                     float progress = Mathf.Clamp01(hand.flightTime / Mathf.Max(0.001f, hand.flightTotal));
                     Vector3 tip = Vector3.Lerp(wrist, hand.anchor, 1f - Mathf.Pow(1f - progress, 2f));
                     free.shotSpeed = webShotSpeed;
@@ -1238,7 +1238,7 @@ namespace Swing.UnityPort
             }
 
             hand.line.enabled = true;
-            Vector3 wrist = rig ? rig.StrandWrist(hand.left) : transform.position + Vector3.up * PumpMax;
+            Vector3 wrist = rig ? rig.StrandWrist(hand.left) : transform.position + Vector3.up * 1.4f;
 
             if (hand.attached)
             {
