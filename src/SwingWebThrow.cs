@@ -308,19 +308,18 @@ public sealed class SwingWebThrow : MonoBehaviour
         if (!_launched && _t >= LaunchAt)
         {
             _launched = true;
-            // Reach is always 96.
-            float force = WebForce * 1.85f, reach = Mathf.Max(92f, 96f);
+            float force = WebForce * 1.85f, up = 96f;
             for (int i = 0; i < _targets.Count; i++)
-            { _targets[i].cd = 0f; SwingOpponentDamage.Hit(_targets[i], _dirX, _dirZ, force, reach, null); }
+            { _targets[i].cd = 0f; SwingOpponentDamage.Hit(_targets[i], _dirX, _dirZ, force, up, null); }
             for (int i = 0; i < _rivalTargets.Count; i++)
-            { _rivalTargets[i].cd = 0f; _rivalTargets[i].TakeHit(_dirX, _dirZ, force, reach); }
+            { _rivalTargets[i].cd = 0f; _rivalTargets[i].TakeHit(_dirX, _dirZ, force, up); }
             for (int i = 0; i < _civTargets.Count; i++)
-            { _civTargets[i].hitCd = 0f; SwingBystanders.HisBlow(_civTargets[i], _dirX, _dirZ, force, reach, true); }
+            { _civTargets[i].hitCd = 0f; SwingBystanders.HisBlow(_civTargets[i], _dirX, _dirZ, force, up, true); }
             for (int i = 0; i < _actorTargets.Count; i++)
             {
                 var ga = _actorTargets[i];
                 if (ga == null) continue;
-                ga.Struck(_dirX, _dirZ, force, reach, false, ga.Body, "slung on a web");
+                ga.Struck(_dirX, _dirZ, force, up, false, ga.Body, "slung on a web");
             }
             // The player gets a smaller tug toward the throw while airborne than when grounded.
             float pull = motor && motor.Grounded ? 6.5f : 3.5f;
