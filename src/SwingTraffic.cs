@@ -614,7 +614,7 @@ namespace Swing.UnityPort
             if (sig >= 0f && sig < gap) gap = sig;
             if (gap < 0) gap = 0; // overlapped is stopped
             // Stop at 7 m; inside 7 m + 1.05·v slow linearly so every stop line is reached gently.
-            float stopGap = StopGap + c.speed * CarMu;
+            float stopGap = StopGap + c.speed * 1.05f;
             // The stop distance is 7 plus 1.05 · speed. Beyond it the car aims for cruise; inside
             // it the target falls linearly to zero at 7. For example, at speed 100 the stop
             // distance is 112, so a gap of 59.5 aims for (59.5 - 7) / 105 = half cruise.
