@@ -383,7 +383,7 @@ namespace Swing.UnityPort
             if (!n.unlocked && n.t >= unlockAt) {
                 n.unlocked = true;
                 if (n.his) SwingAbilityWheel.Offer(n.power);
-                SwingRumble.Pulse(0.55f, Flash, 0.14f, 0f, 0f);
+                SwingRumble.Pulse(0.55f, 0.35f, 0.14f, 0f, 0f);
             }
 
             // The click as the swing lands on the new wedge.
