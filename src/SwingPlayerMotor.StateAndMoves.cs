@@ -128,25 +128,19 @@ namespace Swing.UnityPort
         public float speedWallCarveBleed = 0.1f;
 
         // Fixed amounts the steps share.
-        const float AHoldMax = 0.2f;                 // grip held after a landing with the stick idle, s
-        const float BarSweetAngle = 0.1f;            // extra reach of the smash cast, m
+        const float AHoldMax = 0.2f;                 // longest a jump waits for a vault to take it, s
         const float CourseArcCarry = 0.72f;          // wall contact probe radius, times the capsule radius
-        const float CourseCoyote = 0.2f;             // course coyote time; also the idle-stick share and pose ease-in, s
+        const float CourseCoyote = 0.2f;             // course coyote time, s
         const float CourseExtraReach = 0.35f;        // m
         const float CourseJumpBuffer = 0.25f;        // course jump buffer, s
         const float FlightAimSnap = 6f;              // per second
         const float FlightLeavesGround = 4f;
-        const float LieHipsOverSeat = 0.1f;          // m over the cushion; also the least stick that starts a wall run
+        const float LieHipsOverSeat = 0.1f;          // m over the cushion
         const float LieRollDeg = 22f;                // lying rolled onto one side, degrees
         const float MarkClimbTop = 90f;              // the slope read when the probe finds nothing, degrees
         const float OnFootBreakSpeed = 9f;           // m/s
-        const float PendulumMinOmega = 0.35f;
-        const float RopeReach = 1.1f;                // ground drive, times the asked-for speed
         const float SmashSpeed = 14f;                // m/s
         const float ArcCoM = 0.85f;                  // hip height the poses pivot about, m
-        const float BarSwingQuicken = 2f;            // height of the roof probe over him, m
-        const float TapTime = 0.25f;                 // how far past the wall face the roof probe starts, m
-        const float BoostMax = 6f;                   // least rate of the neck follow, per second
         const float FirstPersonShoulderLock = 75f;   // degrees
         const bool WallRunGroundLike = false;        // wall runs fall down the wall, not toward it
 

@@ -8,9 +8,9 @@ namespace Swing.UnityPort
     {
         private bool TryMantleRoofFrom(Vector3 surfaceNormal)
         {
-            // The probe starts past the wall face (radius plus TapTime behind the contact plane)
+            // The probe starts past the wall face (radius plus 0.25 behind the contact plane)
             // and raised, so the downward ray lands on the roof top rather than the wall itself.
-            Vector3 probe = _rb.position - surfaceNormal * (_capsule.radius + TapTime) + Vector3.up * BarSwingQuicken;
+            Vector3 probe = _rb.position - surfaceNormal * (_capsule.radius + 0.25f) + Vector3.up * 2f;
             if (!Physics.Raycast(probe, Vector3.down, out RaycastHit roof, 2.6f, environmentMask,
                                  QueryTriggerInteraction.Ignore))
                 return false;
@@ -82,7 +82,7 @@ namespace Swing.UnityPort
 
         /// <summary>
         /// Entry needs an attached web, being airborne, no hop or detach lock, and stick push above
-        /// LieHipsOverSeat; the wall is probed from chest height in the travel direction.
+        /// 0.1; the wall is probed from chest height in the travel direction.
         /// </summary>
         private bool TryEnterWebWallRun()
         {
@@ -92,7 +92,7 @@ namespace Swing.UnityPort
                 return false;
             if (WallHopping || _wallDetachLock > 0f)
                 return false;
-            if (WebRunIntent() <= LieHipsOverSeat)
+            if (WebRunIntent() <= 0.1f)
                 return false;
 
             Vector3 chest = _rb.position + Vector3.up * (_capsule.height * 0.52f);
@@ -416,8 +416,8 @@ namespace Swing.UnityPort
                 Vector3 up = Vector3.up * Mathf.Cos(_barTheta) - _barSwingDir * Mathf.Sin(_barTheta);
                 Quaternion here = Quaternion.Euler(0f, _facingYaw, 0f);
                 Quaternion rot = Quaternion.FromToRotation(Vector3.up, up) * here;
-                // The pendulum tilt eases in over CourseCoyote after grabbing the bar.
-                rot = Quaternion.Slerp(here, rot, S01(_barTime / CourseCoyote));
+                // The pendulum tilt eases in over 0.2 s after grabbing the bar.
+                rot = Quaternion.Slerp(here, rot, S01(_barTime / 0.2f));
                 facingRoot.rotation = rot;
                 facingRoot.localPosition = Vector3.zero;
                 LeaveTilt(rot, Vector3.zero, 0.22f);
@@ -427,7 +427,7 @@ namespace Swing.UnityPort
             {
                 _facingYaw = Mathf.Atan2(_fwrAlong.x, _fwrAlong.z) * Mathf.Rad2Deg;
                 Quaternion rot = Quaternion.AngleAxis(_fwrSide * freeWallRunLeanDegrees *
-                                                      S01(_fwrTime / CourseCoyote), _fwrAlong) *
+                                                      S01(_fwrTime / 0.2f), _fwrAlong) *
                                  Quaternion.Euler(0f, _facingYaw, 0f);
                 Vector3 offset = HipPivotOffset(rot, ArcCoM);
                 facingRoot.rotation = rot;
@@ -561,11 +561,11 @@ namespace Swing.UnityPort
                     float sign = Mathf.Sign(neckDelta);
                     float target = _facingYaw + sign * excess;
                     _facingYaw = Mathf.LerpAngle(_facingYaw, target,
-                                                 1f - Mathf.Exp(-Mathf.Max(neckFollowRate, BoostMax) * dt));
+                                                 1f - Mathf.Exp(-Mathf.Max(neckFollowRate, 6f) * dt));
                 }
             }
 
-            float roll = -_wallRunSide * _wallRunAmt * PendulumMinOmega
+            float roll = -_wallRunSide * _wallRunAmt * 0.35f
                          * (1f - _wallRunUpAmt);
             // Bank with the wall run, fading as he runs upward.
             Quaternion bodyRot = Quaternion.Euler(0f, _facingYaw, roll * Mathf.Rad2Deg);

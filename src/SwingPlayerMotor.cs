@@ -115,7 +115,7 @@ public sealed partial class SwingPlayerMotor : MonoBehaviour {
         TickAutoWallRun(dt);
 
         // Web-brace owns the lift while he holds one; otherwise it eases back out.
-        if (WebWallRunning) _wallRunUpAmt = SwingAbilityWheel.WebsEnabled ? 1f : Mathf.MoveTowards(_wallRunUpAmt, LieHipsOverSeat, dt * 6f);
+        if (WebWallRunning) _wallRunUpAmt = SwingAbilityWheel.WebsEnabled ? 1f : Mathf.MoveTowards(_wallRunUpAmt, 0.1f, dt * 6f);
         else {
             _wallRunUpAmt += (0f - _wallRunUpAmt) * Mathf.Min(1f, dt * FlightAimSnap);
             _webRunBank += (0f - _webRunBank) * Mathf.Min(1f, dt * 8f);
@@ -262,7 +262,7 @@ public sealed partial class SwingPlayerMotor : MonoBehaviour {
         Vector3 dir = v / speed;
         Vector3 from = _rb.position + (_capsule != null ? _capsule.center : Vector3.up);
         // Two frames' worth of travel plus the body's own reach.
-        float reach = speed * dt * 2f + (_capsule != null ? _capsule.radius : CourseExtraReach) + BarSweetAngle;
+        float reach = speed * dt * 2f + (_capsule != null ? _capsule.radius : CourseExtraReach) + 0.1f;
         if (Physics.Raycast(from, dir, out RaycastHit hit, reach,
                             environmentMask, QueryTriggerInteraction.Ignore))
             Smash(hit, v);
@@ -277,7 +277,7 @@ public sealed partial class SwingPlayerMotor : MonoBehaviour {
         if (-Vector3.Dot(v, hit.normal) < BodyBreakSpeed(SmashSpeed)) return;
         if (!SwingWindowBreak.TryBreak(hit, v.normalized) || SwingWindowBreak.LastWasOpen) return;
         SwingSfx.WindowShatter(hit.point);
-        SwingRumble.Pulse(PendulumMinOmega, 0.6f, 0.25f);
+        SwingRumble.Pulse(0.35f, 0.6f, 0.25f);
     }
 
     /// <summary>Walking into a wall is a contact, not something swept for.</summary>
@@ -418,7 +418,7 @@ public sealed partial class SwingPlayerMotor : MonoBehaviour {
                                           float inputMagnitude, float targetSpeed, float friction,
                                           float gripMultiplier, float dt) {
         if (inputMagnitude > 0.01f && targetSpeed > 0f)   // an idle push asks for nothing
-            planeVelocity += wishDirection * (targetSpeed * friction * RopeReach * dt);
+            planeVelocity += wishDirection * (targetSpeed * friction * 1.1f * dt);
         float planeSpeed = planeVelocity.magnitude;
         if (planeSpeed > 0f) {                                  // a speed at rest has no direction to give
             float drop = planeSpeed * friction * gripMultiplier * dt;
@@ -454,7 +454,7 @@ public sealed partial class SwingPlayerMotor : MonoBehaviour {
         c.z = Mathf.Lerp(c.z, b.z / SourceUnitsPerMetre, k);
         _rb.position = c;
         Vector3 v = _rb.linearVelocity;
-        float retain = Mathf.Exp(-dt * OnFootBreakSpeed);
+        float retain = Mathf.Exp(-dt * 9f);
         v.x *= retain; v.z *= retain;
         _rb.linearVelocity = v;
     }
@@ -519,7 +519,7 @@ public sealed partial class SwingPlayerMotor : MonoBehaviour {
                 // Landing speed is held to 1.5 times the run speed unless continuous physics is
                 // on.
                 if (!ContinuousPhysics && hv.magnitude > landingCap) hv = hv.normalized * landingCap;
-                if (InputMagnitude < CourseCoyote) _landGrip = AHoldMax;
+                if (InputMagnitude < 0.2f) _landGrip = 0.2f;
                 _landingTimer = Mathf.Max(_landingTimer, 0.24f);
                 _comboWindow = 0.45f;
                 if (flipLanding) {
@@ -539,7 +539,7 @@ public sealed partial class SwingPlayerMotor : MonoBehaviour {
 
             if (_jumpBuffer > 0f && _coyote > 0f && !HoldJumpForMove(hv, dt)) PerformJump(ref v, hv);
 
-            float gripMul = _landGrip > 0f && InputMagnitude < CourseCoyote ? 4f : 1f;
+            float gripMul = _landGrip > 0f && InputMagnitude < 0.2f ? 4f : 1f;
             // The fight steals his feet — committing to a swing takes most of the grip away.
             float fightGrip = (_combat != null && _combat.Active) ? 0.25f : 1f;
             if (_driftCapable && !_driftTurning) {
@@ -574,7 +574,7 @@ public sealed partial class SwingPlayerMotor : MonoBehaviour {
                     Vector3 look = cam.transform.forward;
                     Vector3 flatLook = new Vector3(look.x, 0f, look.z);
                     float along = flatLook.sqrMagnitude > 0.0001f ? Vector3.Dot(WishDirection, flatLook.normalized) : 0f;
-                    v.y += look.y / Mathf.Max(CourseJumpBuffer, flatLook.magnitude) * along * FlightAimSnap * dt;
+                    v.y += look.y / Mathf.Max(0.25f, flatLook.magnitude) * along * FlightAimSnap * dt;
                 }
                 if (input != null && input.JumpHeld) v.y += FlightLeavesGround * dt;
                 v.y *= Mathf.Exp(-0.5f * dt);
