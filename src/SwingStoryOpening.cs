@@ -204,7 +204,7 @@ namespace Swing.UnityPort
                 float bright = (.08f + .5f * Mathf.Exp(-age * 3f)) * Smooth(age / .15f);
                 Color c = Color.Lerp(faint, e.left ? SwingUI.HeroC : SwingUI.VillainC, settle);
                 float lit = e.left ? _heroK : _villainK;
-                bright *= Mathf.Lerp(1f, ScoreVolume + 1.5f * lit, settle);
+                bright *= Mathf.Lerp(1f, .55f + 1.5f * lit, settle);
                 if (chosen > 0f)
                 {
                     c = Color.Lerp(c, chosenC, chosen);
@@ -244,7 +244,7 @@ namespace Swing.UnityPort
                 if (p.at > now) { break; }
                 bool done = shown + i + 1 >= _words.Length || _words[shown + i + 1].card || _words[shown + i + 1].at > now;
                 // A phrase is drawn dimmer until the next one begins.
-                float na = Smooth((now - p.at) / .5f) * show * a * (done ? 1f : ScoreVolume);
+                float na = Smooth((now - p.at) / .5f) * show * a * (done ? 1f : .55f);
                 SwingUI.Text(new Rect(0f, y + i * h, W, h), p.text, 40f,
                     new Color(SwingUI.Ink.r, SwingUI.Ink.g, SwingUI.Ink.b, na), TextAnchor.MiddleCenter);
             }
@@ -287,7 +287,7 @@ namespace Swing.UnityPort
             if (a <= .002f) { return; }
             float k = SwingUI.K;
             float size = 62f * (1f + .08f * lean + .12f * chosen);
-            float alpha = ScoreVolume + .45f * Mathf.Max(lean, chosen);
+            float alpha = .55f + .45f * Mathf.Max(lean, chosen);
             SwingUI.Text(r, word, size, new Color(c.r, c.g, c.b, a * alpha), TextAnchor.MiddleCenter, true);
             float rule = (.25f + .75f * Mathf.Max(lean, chosen)) * a;
             float w = SwingUI.Width(word, size, true) * (.35f + .65f * Mathf.Max(lean, chosen));
@@ -306,7 +306,7 @@ namespace Swing.UnityPort
             Color c = hero ? SwingUI.VillainC : SwingUI.HeroC;
             string job = hero ? "HEAD TO WORK" : "GO TO WORK";
             float wordW = Mathf.Max(SwingUI.Width(job, 44f, true), 360f * k) + 160f * k;
-            SwingUI.Plate(new Rect(W * .5f - wordW * .5f, H * .3f - 20f * k, wordW, 130f * k), ScoreVolume * show);
+            SwingUI.Plate(new Rect(W * .5f - wordW * .5f, H * .3f - 20f * k, wordW, 130f * k), .55f * show);
             SwingUI.Text(new Rect(0f, H * .3f - 6f * k, W, 30f * k), hero ? "the crew is expecting you" : "your shift starts soon",
                 16f, new Color(SwingUI.Dim.r, SwingUI.Dim.g, SwingUI.Dim.b, show), TextAnchor.MiddleCenter, true);
             SwingUI.Text(new Rect(0f, H * .3f + 26f * k, W, 64f * k), job, 44f,
@@ -393,7 +393,7 @@ namespace Swing.UnityPort
                 clip = kind == 3 ? "VO/story_ask_saved"
                      : kind == 2 ? "VO/story_ask_hurt" : "VO/story_ask_killed";
                 _fadeIn = .5f;
-                _slideAt = ThenAfter;
+                _slideAt = .7f;
                 _slideFor = 2f;
                 _voiceAt = 3.1f;
                 _chosenHold = 1.5f;
@@ -455,9 +455,9 @@ namespace Swing.UnityPort
         {
             int done = SwingStoryGuide.ChapterNow;
             int total = Mathf.Max(1, SwingStoryGuide.ChapterCount);
-            // VoiceVolume is 1 here, so a negative chapter index counts as full progress and (done
-            // + 1) counts the current chapter as done.
-            float real = done < 0 ? VoiceVolume : Mathf.Clamp01((done + VoiceVolume) / total);
+            // A negative chapter index counts as full progress and (done + 1) counts the current
+            // chapter as done.
+            float real = done < 0 ? 1f : Mathf.Clamp01((done + 1f) / total);
             // The ask sketch shows 30% of the edges with no chapter progress and 100% when the
             // chapters are done, never fewer than 1. With 10 chapters and ChapterNow 4 the
             // fraction is (4+1)/10 = 0.5, so about 65% of the edges show.
@@ -985,7 +985,7 @@ namespace Swing.UnityPort
 
             Vector3 heroEyes = _tv != null ? _tv.Centre : _hips + toTv * 3f + up * .6f;
             Vector3 hips = _hips + up * .75f;
-            Vector3 pick = Vector3.Lerp(_hips + up * .15f, heroEyes, ScoreVolume);
+            Vector3 pick = Vector3.Lerp(_hips + up * .15f, heroEyes, .55f);
 
             Vector3[] offers =
             {
