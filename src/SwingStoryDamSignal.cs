@@ -415,12 +415,12 @@ namespace Swing.UnityPort
             var foot = SwingPrimitives.Create(_steel, "Prong foot", PrimitiveType.Cube, Steel());
             foot.localPosition = new Vector3(0f, -0.02f, -0.44f);
             foot.localScale = new Vector3(0.36f, 0.26f, 0.07f);
-            foot.localRotation = Quaternion.Euler(0f, 0f, ThrowSpeed);
+            foot.localRotation = Quaternion.Euler(0f, 0f, 14f);
             var tip = SwingPrimitives.Create(_steel, "Torn end", PrimitiveType.Cube,
                 Emissive("SignalHotSteel", new Color(1f, 0.42f, 0.1f) * 3f));
             tip.localPosition = new Vector3(0f, -0.02f, -0.485f);
             tip.localScale = new Vector3(0.3f, 0.2f, 0.03f);
-            tip.localRotation = Quaternion.Euler(0f, 0f, ThrowSpeed);
+            tip.localRotation = Quaternion.Euler(0f, 0f, 14f);
             NoShadow(tip);
             // its sound source
             var so = _steel.gameObject.AddComponent<AudioSource>();
@@ -449,7 +449,7 @@ namespace Swing.UnityPort
             _whipFwd = -_e;
             _whipUp = Vector3.up;
             _whipSide = _n;
-            _whipWind = ThrowSpeed;
+            _whipWind = 14f;
             _whipEnd = 66f;
             SteelWay();
 
