@@ -68,14 +68,10 @@ namespace Swing.UnityPort
         // ---- looks and timings ----------------------------------------------------------------
 
         static readonly Color BlueC = new Color(0.35f, 0.62f, 1f);
-        /// <summary>Seconds a card or a line fades in; also the turn of the mast horns, radians.</summary>
+        /// <summary>Seconds a line fades in.</summary>
         const float DuckBark = 0.35f;
-        /// <summary>Seconds a subtitle stays past its line.</summary>
+        /// <summary>Seconds the music stays down past a line.</summary>
         const float OgSurgeLen = 1.2f;
-        /// <summary>Gap between the offer's line and its choice, in UI units.</summary>
-        const float NightTod = 70f;
-        /// <summary>A yacht's length, m, and the share of it one open-water step takes.</summary>
-        const float YachtL = 12f, CrestH = 0.5f;
 
         // ---- state ---------------------------------------------------------------------------
 

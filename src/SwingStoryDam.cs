@@ -252,9 +252,9 @@ namespace Swing.UnityPort
         void DrawPassed(float W, float H, float k)
         {
             float t = Time.unscaledTime - _passedAt;
-            // Fades in over DuckBark seconds and fades out from 5.6 s over 0.7 s. Below 0.002
+            // Fades in over 0.35 s and fades out from 5.6 s over 0.7 s. Below 0.002
             // nothing is drawn.
-            float a = Smooth(t / DuckBark) * (1f - Smooth((t - 5.6f) / 0.7f));
+            float a = Smooth(t / 0.35f) * (1f - Smooth((t - 5.6f) / 0.7f));
             if (a <= 0.002f) { return; }
             string one = "MISSION PASSED";
             string two = "ALL POWERS UNLOCKED";
@@ -299,7 +299,7 @@ namespace Swing.UnityPort
             {
                 float ty = H * 0.54f;
                 DrawSub(W, H, k, ty, "THE SHARK MAN", BlueC, "You're impressive. We should team up.");
-                _choice.Draw(ty + NightTod * k, "TEAM UP", "KILL HIM");
+                _choice.Draw(ty + 70f * k, "TEAM UP", "KILL HIM");
             }
             if (_step == Passed && _passedShown) { DrawPassed(W, H, k); }
             float b = FadeBlack();
@@ -363,7 +363,7 @@ namespace Swing.UnityPort
             float mast = SwingDam.LightTop.y - 4.6f;
             for (int i = 0; i < 4; i++)
             {
-                float a = i * Mathf.PI * 0.5f + DuckBark;
+                float a = i * Mathf.PI * 0.5f + 0.35f;
                 var outward = new Vector3(Mathf.Cos(a), 0f, Mathf.Sin(a));
                 spots.Add((new Vector3(top.x, mast, top.z) + outward * 15.2f, outward));
             }
@@ -538,8 +538,8 @@ namespace Swing.UnityPort
         {
             if (_barkText == null) { return; }
             float t = Time.unscaledTime - _barkStartAt;
-            // Past the line's length plus OgSurgeLen, the subtitle is not drawn at all.
-            if (t > _barkLen + OgSurgeLen) { return; }
+            // Past the line's length plus 1.2 s, the subtitle is not drawn at all.
+            if (t > _barkLen + 1.2f) { return; }
             float a = Smooth(t / 0.15f) * (1f - Smooth((t - _barkLen - 0.3f) / 0.5f));
             if (_stutterUntil > 0f && Mathf.Repeat(Time.unscaledTime * 23f, 1f) > 0.45f) { a *= 0.2f; }
             // Never drawn over a line that is already up.
@@ -566,7 +566,7 @@ namespace Swing.UnityPort
             for (int j = -1; j <= 1; j++)
                 if (i <= 2 || j == 0)
                 {
-                    Vector3 at = mid + fwd * (i * YachtL * CrestH) + across * (j * 5.9f);
+                    Vector3 at = mid + fwd * (i * 6f) + across * (j * 5.9f);
                     if (SwingOcean.IsLand(at.x * 6.76f, at.z * 6.76f)
                         || SwingDam.OnBridge(at.x * 6.76f, at.z * 6.76f))
                     { return false; }
