@@ -232,22 +232,10 @@ namespace Swing.UnityPort
         {
             public const float U = 6.76f;
             const string Mark = "[SWING] responders · ";
-            /// <summary>Range of the cruiser's bar light, m.</summary>
-            const float AmbulanceSpeed = 9f;
-            /// <summary>Seconds of backing out before the drive-off path.</summary>
-            const float Brake = 3.2f;
             /// <summary>Twice the braking, m/s²: v² over this is the stopping distance.</summary>
             const float SightWait = 14f;
             /// <summary>How far from the start the drive-off path runs, m.</summary>
             const float RideDropOut = 140f;
-            /// <summary>Wheel radius, and the door badge's place along the body, m.</summary>
-            const float SirenPeak = 0.36f;
-            /// <summary>Size of the door star.</summary>
-            const float HoseLevel = 0.2f;
-            /// <summary>Red share of the door lettering.</summary>
-            const float MotorLevel = 0.05f;
-            /// <summary>Where the bar light sits along the roof, m.</summary>
-            const float PumpLevel = 0.05f;
             /// <summary>A cruiser's cruising speed, m/s.</summary>
             const float PoliceSpeed = 14f;
             /// <summary>Room kept for the baked meshes of one car.</summary>

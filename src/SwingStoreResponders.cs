@@ -281,7 +281,7 @@ namespace Swing.UnityPort
                     Wheels(tr, dt);
                     // The drive-off path is built fresh from wherever the reverse ended, which
                     // also clears the reverse flag.
-                    if (tr.leaveT >= Brake)
+                    if (tr.leaveT >= 3.2f)
                     {
                         LeavePath(tr);
                     }
@@ -356,7 +356,7 @@ namespace Swing.UnityPort
                 tr.len = cruiser.l / U;
                 tr.wid = cruiser.w / U;
                 tr.tall = 1.7562131f;
-                tr.wheelR = SirenPeak;
+                tr.wheelR = 0.36f;
                 tr.wheelBase = 2.9f;
 
                 // the cruiser's shell carries its own contact shadow
@@ -418,12 +418,12 @@ namespace Swing.UnityPort
                         Transform hinge = SwingFidelityCar.FrontDoorHinge(tr.shell, side);
                         if (hinge != null)
                         {
-                            Vector3 at = new Vector3(side * (tr.wid * 0.5f + 0.012f), 0.86f, SirenPeak);
+                            Vector3 at = new Vector3(side * (tr.wid * 0.5f + 0.012f), 0.86f, 0.36f);
                             Transform badge = Part(tr.root, "Door badge", SwingPrimitives.Cube, Mat("Cruiser badge", 0xc9a227, 0.7f, 0.8f, null), 0f, 0f, 0f);
                             badge.localPosition = at;
                             badge.localScale = new Vector3(0.02f, 0.24f, 0.2f);
                             badge.SetParent(hinge, true);
-                            Transform star = Label(tr.root, "★", at + new Vector3(side * 0.012f, 0f, 0f), side > 0 ? -90f : 90f, HoseLevel, new Color(0.35f, 0.25f, 0.05f));
+                            Transform star = Label(tr.root, "★", at + new Vector3(side * 0.012f, 0f, 0f), side > 0 ? -90f : 90f, 0.2f, new Color(0.35f, 0.25f, 0.05f));
                             if (star != null)
                             {
                                 star.SetParent(hinge, true);
@@ -432,7 +432,7 @@ namespace Swing.UnityPort
                         Transform rearDoor = tr.doors[side < 0 ? 2 : 3];
                         if (rearDoor != null)
                         {
-                            Transform word = Label(tr.root, "POLICE", new Vector3(side * (tr.wid * 0.5f + 0.02f), 0.78f, -0.62f), side > 0 ? -90f : 90f, 0.16f, new Color(MotorLevel, 0.08f, 0.13f));
+                            Transform word = Label(tr.root, "POLICE", new Vector3(side * (tr.wid * 0.5f + 0.02f), 0.78f, -0.62f), side > 0 ? -90f : 90f, 0.16f, new Color(0.05f, 0.08f, 0.13f));
                             if (word != null)
                             {
                                 word.SetParent(rearDoor, true);
@@ -468,7 +468,7 @@ namespace Swing.UnityPort
                 // Only cruiser 1 gets a real point light; the others rely on emissive bar lamps.
                 if (i == 1)
                 {
-                    tr.light = BarLight(tr.root, new Vector3(0f, 1.75f, PumpLevel));
+                    tr.light = BarLight(tr.root, new Vector3(0f, 1.75f, 0.05f));
                 }
 
                 // Built hidden, so the cruiser stays out of the scene until it is dispatched.
@@ -487,7 +487,7 @@ namespace Swing.UnityPort
                 g.transform.localPosition = local;
                 Light bar = g.AddComponent<Light>();
                 bar.type = LightType.Point;
-                bar.range = AmbulanceSpeed;
+                bar.range = 9f;
                 // Starts dark and disabled, and casts no shadows; flashing drives its intensity
                 // later.
                 bar.intensity = 0f;
