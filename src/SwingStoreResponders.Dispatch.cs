@@ -233,7 +233,7 @@ namespace Swing.UnityPort
             public const float U = 6.76f;
             const string Mark = "[SWING] responders · ";
             /// <summary>Twice the braking, m/s²: v² over this is the stopping distance.</summary>
-            const float SightWait = 14f;
+            const float TwiceBraking = 14f;
             /// <summary>How far from the start the drive-off path runs, m.</summary>
             const float RideDropOut = 140f;
             /// <summary>A cruiser's cruising speed, m/s.</summary>
@@ -601,8 +601,8 @@ namespace Swing.UnityPort
             /// the way.</summary>
             void Drive(Truck tr, float dt)
             {
-                float target = Mathf.Min(tr.speed, Mathf.Sqrt(SightWait * Mathf.Max(0f, tr.total - tr.s)));
-                if (InTheWay(tr) || DeadAhead(tr, tr.v * tr.v / SightWait + 6f, out _) >= 0f || HisAhead(tr, tr.v * tr.v / SightWait + 6f, out _) >= 0f) target = 0f;
+                float target = Mathf.Min(tr.speed, Mathf.Sqrt(TwiceBraking * Mathf.Max(0f, tr.total - tr.s)));
+                if (InTheWay(tr) || DeadAhead(tr, tr.v * tr.v / TwiceBraking + 6f, out _) >= 0f || HisAhead(tr, tr.v * tr.v / TwiceBraking + 6f, out _) >= 0f) target = 0f;
                 tr.v = Mathf.MoveTowards(tr.v, target, (target > tr.v ? 3f : 7f) * dt);
                 tr.s = Mathf.Min(tr.total, tr.s + Mathf.Max(tr.v, target > 0f ? 0.3f : 0f) * dt);
                 float decel = (tr.lastV - tr.v) / dt;
@@ -761,7 +761,7 @@ namespace Swing.UnityPort
                 {
                     if (o == tr || o.gone || o.stuck || o.thrown || o.root == null || !o.root.gameObject.activeSelf) continue;
                     // Only what it would reach before its path ends: a car parked in the bay ahead of its own is no bar.
-                    if (Ahead(tr, o.root, o.len, o.wid, Mathf.Min(tr.v * tr.v / SightWait + 2f, tr.total - tr.s)) >= 0f) return true;
+                    if (Ahead(tr, o.root, o.len, o.wid, Mathf.Min(tr.v * tr.v / TwiceBraking + 2f, tr.total - tr.s)) >= 0f) return true;
                 }
                 return false;
             }

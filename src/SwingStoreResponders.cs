@@ -287,11 +287,11 @@ namespace Swing.UnityPort
                     }
                     return;
                 }
-                // Stops for anything in the way within the braking distance v²/SightWait plus 6;
-                // otherwise aims for 12. It speeds up at 2.4 per second and brakes at 7 per
-                // second.
-                float target = InTheWay(tr) || DeadAhead(tr, tr.v * tr.v / SightWait + 6f, out _) >= 0f ? 0f : 12f;
-                if (HisAhead(tr, tr.v * tr.v / SightWait + 6f, out _) >= 0f)
+                // Stops for anything in the way within the braking distance v²/TwiceBraking
+                // plus 6; otherwise aims for 12. It speeds up at 2.4 per second and brakes at 7
+                // per second.
+                float target = InTheWay(tr) || DeadAhead(tr, tr.v * tr.v / TwiceBraking + 6f, out _) >= 0f ? 0f : 12f;
+                if (HisAhead(tr, tr.v * tr.v / TwiceBraking + 6f, out _) >= 0f)
                 {
                     target = 0f;
                 }
