@@ -457,16 +457,15 @@ namespace Swing.UnityPort
                     }
 
                     // Distance of open air in front of the board, capped at 80; the ray starts
-                    // HardSlip off the face so it doesn't hit the board itself.
-                    float clear = Physics.Raycast(bc + n * HardSlip, n, out RaycastHit hit, 80f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore) ? hit.distance : 80f;
+                    // 0.6 off the face so it doesn't hit the board itself.
+                    float clear = Physics.Raycast(bc + n * 0.6f, n, out RaycastHit hit, 80f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore) ? hit.distance : 80f;
                     Vector3 toC = C - bc;
                     toC.y = 0f;
                     float inward = toC.sqrMagnitude > 1f ? Vector3.Dot(n, toC.normalized) : 0f;
-                    // High boards score down to FadeSeconds' worth (0.35x) above 90 up, blocked
-                    // ones to 0.25x below 8 clear, and boards facing away from the centre to
-                    // 0.55x.
+                    // High boards score down to 0.35x above 90 up, blocked ones to 0.25x below 8
+                    // clear, and boards facing away from the centre to 0.55x.
                     float score = pw
-                        * Mathf.Lerp(1f, FadeSeconds, Mathf.InverseLerp(35f, 90f, bc.y))
+                        * Mathf.Lerp(1f, 0.35f, Mathf.InverseLerp(35f, 90f, bc.y))
                         * Mathf.Lerp(0.25f, 1f, Mathf.InverseLerp(8f, 45f, clear))
                         * Mathf.Lerp(0.55f, 1f, inward * 0.5f + 0.5f);
                     _cands.Add(new Screen
@@ -1172,7 +1171,7 @@ namespace Swing.UnityPort
                     {
                         // Drift under 0.012 is ignored; larger drift bends the pitch by at most
                         // 6%.
-                        v.pitch = Mathf.Abs(off) < 0.012f ? 1f : 1f + Mathf.Clamp(off * PictureGain, -MaxBend, MaxBend);
+                        v.pitch = Mathf.Abs(off) < 0.012f ? 1f : 1f + Mathf.Clamp(off * 0.8f, -MaxBend, MaxBend);
                     }
                 }
             }
