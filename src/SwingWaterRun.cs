@@ -176,7 +176,7 @@ namespace Swing.UnityPort
                 Vector3 ahead = p + new Vector3(vel.x, 0f, vel.z) * 0.2f;
                 if (!OverWater(ahead, out _)
                     && Physics.Raycast(new Vector3(ahead.x, surf + 8f, ahead.z), Vector3.down,
-                        out RaycastHit hit, RunOn, ~0, QueryTriggerInteraction.Ignore)
+                        out RaycastHit hit, 12f, ~0, QueryTriggerInteraction.Ignore)
                     && hit.point.y - p.y < 4.5f && hit.point.y > surf)
                 {
                     _rb.position = new Vector3(p.x, hit.point.y + 0.08f, p.z);
