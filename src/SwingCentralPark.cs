@@ -603,8 +603,8 @@ namespace Swing.UnityPort
             for (int i = 0; i <= 54; i++)
             {
                 // The loop runs i over 0..54 but divides by 54, so the last rim vertex repeats the
-                // first at 2π and closes the fan; UvTileSource is only reused here as that count.
-                float u = i / UvTileSource * Mathf.PI * 2f, r = PondRadiusAt(pondR, u);
+                // first at 2π and closes the fan.
+                float u = i / 54f * Mathf.PI * 2f, r = PondRadiusAt(pondR, u);
                 v.Add(new Vector3(pondX + Mathf.Cos(u) * r * PondRx, waterY,
                     pondZ + Mathf.Sin(u) * r) / U);
             }
@@ -617,7 +617,7 @@ namespace Swing.UnityPort
             var rt = new List<int>();
             for (int i = 0; i < 54; i++)
             {
-                float u = i / UvTileSource * Mathf.PI * 2f;
+                float u = i / 54f * Mathf.PI * 2f;
                 float rr = PondRadiusAt(pondR, u) + 1.8f;
                 float s = 2.1f + rng.Next01() * 2.4f;
                 AddBox(rv, rt, new Vector3(pondX + Mathf.Cos(u) * rr * PondRx, _top + s * 0.3f,
