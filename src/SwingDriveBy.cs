@@ -28,8 +28,9 @@ namespace Swing.UnityPort
             var cam = Camera.main;
             if (!Up || Time.time < _nextAt || SwingBullets.Instance == null || cam == null) return;
             _nextAt = Time.time + Every;
-            // The muzzle is at his window, on the driver's side.
-            Vector3 from = car.root.position - car.root.right * (car.kind.w * 0.5f / U) + Vector3.up * 1.2f;
+            // The muzzle is out of his window, on the driver's side: 0.4 m clear of the car's side, so a
+            // round that spreads toward the car doesn't meet his own door.
+            Vector3 from = car.root.position - car.root.right * (car.kind.w * 0.5f / U + 0.4f) + Vector3.up * 1.2f;
             Vector3 at;
             if (lockOn != null && lockOn.Target != null && lockOn.Target.N != null) at = lockOn.Target.N[1].pos / U;
             else if (SwingDriverCamera.Overhead) { SwingDriverCamera.OverheadAim(out Vector3 eye, out Vector3 dir); at = eye + dir * (SwingBullets.BulletRange / U); }
