@@ -294,8 +294,8 @@ namespace Swing.Tests
             Assert.True(rival.Defeated);
         }
 
-        [Fact]
-        public void HisPunchAndHisKickLandOnTheRival()
+        /// <summary>Past the title in the sandbox, the rival standing six units from him.</summary>
+        static SwingRival RivalBesideHim()
         {
             ScriptedInput.Add(5, "key press Enter");   // SANDBOX: his keys are his past the title
             var (_, hero) = Boot(0);
@@ -303,6 +303,13 @@ namespace Swing.Tests
             var rival = Object.FindFirstObjectByType<SwingRival>();
             hero.transform.position = new Vector3(20200f, 0f, 0f) / U;
             rival.pos = new Vector3(20206f, 0f, 0f);
+            return rival;
+        }
+
+        [Fact]
+        public void HisPunchAndHisKickLandOnTheRival()
+        {
+            var rival = RivalBesideHim();
             ScriptedInput.Add(Host.Frame + 1, "key press X");
             Frames(12);
             Assert.Equal(SwingRival.MaxHealth - 1f, rival.health, 3);   // the first stage's punch
@@ -316,12 +323,7 @@ namespace Swing.Tests
         [Fact]
         public void HisPunchThatSpendsTheRivalsHealthPutsHimDownForGood()
         {
-            ScriptedInput.Add(5, "key press Enter");   // SANDBOX: his keys are his past the title
-            var (_, hero) = Boot(0);
-            for (int i = 0; i < 400 && hero.GetComponent<SwingInput>().SettingsOpen; i++) Frames(1);
-            var rival = Object.FindFirstObjectByType<SwingRival>();
-            hero.transform.position = new Vector3(20200f, 0f, 0f) / U;
-            rival.pos = new Vector3(20206f, 0f, 0f);
+            var rival = RivalBesideHim();
             rival.health = 1f;                          // one punch from the end
             ScriptedInput.Add(Host.Frame + 1, "key press X");
             Frames(12);

@@ -52,8 +52,8 @@ namespace Swing.Tests
             return Object.FindAnyObjectByType<SwingPlayerMotor>().GetComponent<Rigidbody>();
         }
 
-        [Fact]
-        public void TheLessonRunsFromItsRingThroughItsStagesToTheResults()
+        /// <summary>In the sandbox, the lesson begun from its ring with no best score kept.</summary>
+        static SwingGunner LessonBegun()
         {
             var rb = Sandbox();
             var gun = rb.GetComponent<SwingGunner>();
@@ -61,6 +61,13 @@ namespace Swing.Tests
             rb.position = SwingGunRange.LessonRing + Vector3.up * 0.1f;
             ScriptedInput.Add(Time.frameCount + 10, "key press T");
             Frames(20);
+            return gun;
+        }
+
+        [Fact]
+        public void TheLessonRunsFromItsRingThroughItsStagesToTheResults()
+        {
+            var gun = LessonBegun();
             Assert.True(SwingRangeMission.MenuLesson);
             Assert.True(SwingAbilityWheel.GunnerEnabled);
             int shots = gun.ShotCount;
@@ -82,12 +89,7 @@ namespace Swing.Tests
         [Fact]
         public void AStageReplayedWithYDropsTheHitsOfTheAttemptItDiscards()
         {
-            var rb = Sandbox();
-            var gun = rb.GetComponent<SwingGunner>();
-            PlayerPrefs.DeleteKey("swing.range.lesson.bestScore");
-            rb.position = SwingGunRange.LessonRing + Vector3.up * 0.1f;
-            ScriptedInput.Add(Time.frameCount + 10, "key press T");
-            Frames(20);
+            var gun = LessonBegun();
             bool replayed = false;
             for (int f = 0; f < 3000 && !SwingRangeMission.ResultsUp; f++)
             {
