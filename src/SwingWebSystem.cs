@@ -56,7 +56,7 @@ namespace Swing.UnityPort
         public float PlayThwip(bool left)
         {
             SwingRumble.WebShot(left);
-            SwingSfx.WebShot(transform.position + Vector3.up * 1.4f);
+            SwingSfx.WebShot(transform.position + Vector3.up * WristHeight);
             // Advance by a random NON-ZERO step, then wrap: a shot can never be the
             // one just played (including across the two hands).
             _thwipCycle = (_thwipCycle + 1 + UnityEngine.Random.Range(0, 2)) % ThwipDur.Length;
@@ -95,6 +95,8 @@ namespace Swing.UnityPort
         const float ThrumAmp = 0.35f, ThrumFade = 0.22f, ThrumSpeed = 45f, ThrumWidth = 0.18f, ThrumWaves = 2.5f, ThrumTaut = 0.15f;
         const int ThrumPoints = 14, TailLinks = 9;
         const float TailMax = 2.6f, TailOut = 6f, TailIn = 3f, TailDrag = 8f;
+        /// <summary>Height of his wrists over his feet, m: where a web leaves him and its sounds play when no rig shows the wrist.</summary>
+        const float WristHeight = 1.4f;
         
         public HandState leftHand = new HandState { left = true };
         public HandState rightHand = new HandState { left = false };
@@ -1013,14 +1015,14 @@ namespace Swing.UnityPort
                 hand.flying = false;
                 hand.attached = true;
                 SwingRumble.WebCatch(hand.left);
-                SwingSfx.WebCatch(transform.position + Vector3.up * 1.4f);
+                SwingSfx.WebCatch(transform.position + Vector3.up * WristHeight);
                 hand.ropeLength = Vector3.Distance(_rb.position, hand.anchor);
                 if (hand.line) hand.line.enabled = true;
                 PlayThwip(hand.left);
                 SwingWebShot shot = SwingWebShot.Instance;
                 if (shot != null)
                 {
-                    Vector3 wrist = rig ? rig.GetWristWorld(hand.left) : transform.position + Vector3.up * 1.4f;
+                    Vector3 wrist = rig ? rig.GetWristWorld(hand.left) : transform.position + Vector3.up * WristHeight;
                     shot.Spawn(wrist, hand.anchor, Vector3.forward, false, false);
                 }
                 return true;
@@ -1098,7 +1100,7 @@ namespace Swing.UnityPort
             hand.ropeLength = Vector3.Distance(_rb.position, hand.anchor);
             Debug.Log("[SWING] web · " + (hand.left ? "left" : "right") + " line caught at " + hand.anchor + ", " + hand.ropeLength.ToString("0.0") + " m of line");
             SwingRumble.WebCatch(hand.left);
-            SwingSfx.WebCatch(transform.position + Vector3.up * 1.4f);
+            SwingSfx.WebCatch(transform.position + Vector3.up * WristHeight);
 
             SwingWebBurst burst = SwingWebBurst.Instance;
             if (burst) burst.Spawn(hand.anchor, hand.anchorNormal, 8f);
@@ -1186,7 +1188,7 @@ namespace Swing.UnityPort
                 SwingFreeWebShot free = SwingFreeWebShot.Instance;
                 if (free != null)
                 {
-                    Vector3 wrist = rig ? rig.GetWristWorld(hand.left) : transform.position + Vector3.up * 1.4f;
+                    Vector3 wrist = rig ? rig.GetWristWorld(hand.left) : transform.position + Vector3.up * WristHeight;
                     float progress = Mathf.Clamp01(hand.flightTime / Mathf.Max(0.001f, hand.flightTotal));
                     Vector3 tip = Vector3.Lerp(wrist, hand.anchor, 1f - Mathf.Pow(1f - progress, 2f));
                     free.shotSpeed = webShotSpeed;
@@ -1238,7 +1240,7 @@ namespace Swing.UnityPort
             }
 
             hand.line.enabled = true;
-            Vector3 wrist = rig ? rig.StrandWrist(hand.left) : transform.position + Vector3.up * 1.4f;
+            Vector3 wrist = rig ? rig.StrandWrist(hand.left) : transform.position + Vector3.up * WristHeight;
 
             if (hand.attached)
             {
